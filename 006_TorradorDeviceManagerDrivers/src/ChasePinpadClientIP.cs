@@ -1,0 +1,127 @@
+using Torrador.DeviceManager.Shared;
+using System;
+using System.Net.Sockets;
+using System.Windows.Forms;
+
+namespace Torrador.DeviceManager.Drivers
+{
+    /// <summary>
+    /// Sends requests to the terminal over one TCP connection and polls for its reply with a
+    /// Windows Forms timer, so all reads run on the UI thread.
+    /// </summary>
+    public class ChasePinpadClientIP : IChasePinpadClient
+    {
+        private TcpClient _tcpClient;
+        private Timer _timer;
+        private Timer _timerHeartBeat;
+
+        public string IpAddress { get; set; }
+
+        public int IpPort { get; set; }
+
+        public ChasePinpadClientIP(string ipAddress, int ipPort)
+        {
+            IpAddress = ipAddress;
+            IpPort = ipPort;
+
+            _timer = new Timer();
+            _timer.Tick += _timer_Tick;
+            _timer.Enabled = false;
+
+            _timerHeartBeat = new Timer();
+            // The terminal's heartbeat is expected within 15000 ms, which is 15 seconds.
+            _timerHeartBeat.Interval = 15000;
+            _timerHeartBeat.Enabled = false;
+
+            _tcpClient = new TcpClient();
+        }
+
+        /// <summary>
+        /// Stopping first means each send leads to a single read, and the tick is not re-entered
+        /// while Read waits for data.
+        /// </summary>
+        private void _timer_Tick(object sender, EventArgs e)
+        {
+            // Stop the timer
+            _timer.Stop();
+
+            // Try to read the data
+            var bytes = new byte[1024];
+
+            try
+            {
+                // Read the data to the buffer
+                var bytesRead = _tcpClient.GetStream().Read(bytes, 0, 1024);
+
+                // Check - did we get data back?
+                if (bytes != null && bytesRead != 0)
+                {
+                    // Process the message to see what type it is
+                    ChasePinpadMessageType messageType = ProcessMessage(bytes, bytesRead, out byte[] response);
+
+                    // Check the message type
+                    if (messageType == ChasePinpadMessageType.E_HEARTBEAT)
+                    {
+                        // Stop followed by Start restarts the full 15-second interval, so each
+                        // heartbeat moves the deadline forward.
+                        _timerHeartBeat.Stop();
+                        _timerHeartBeat.Start();
+                    }
+                }
+            }
+            catch
+            {
+            }
+        }
+
+        public void Connect()
+        {
+            _tcpClient.Connect(IpAddress, IpPort);
+        }
+
+        public void SendPaymentRequest(string dataString)
+        {
+            // Convert the data string to a byte array
+            byte[] bytes = null;
+            bytes = SharedUtilities.HexStringToByteArray(dataString, 0, 0);
+
+            // Send the message to the device
+            _tcpClient.GetStream().Write(bytes, 0, bytes.Length);
+
+            // Start the timer wait for the response
+            _timer.Interval = 50;
+            // The first read is attempted 50 ms after the request is written.
+            _timer.Start();
+
+            // ... and start the hearbeat timer
+            _timerHeartBeat.Enabled = true;
+        }
+
+        /// <summary>
+        /// A first byte of 17 counts as a heartbeat at any length. Otherwise two or more bytes form
+        /// a frame, copied out at exactly size bytes. A single other byte is an error frame.
+        /// </summary>
+        private ChasePinpadMessageType ProcessMessage(byte[] message, int size, out byte[] response)
+        {
+            response = null;
+
+            // Check for a heart beat
+            if (message[0] == 17)
+            {
+                return ChasePinpadMessageType.E_HEARTBEAT;
+            }
+
+            // Is it a message frame?
+            if (size >= 2)
+            {
+                response = new byte[size];
+
+                Array.Copy(message, response, size);
+
+                return ChasePinpadMessageType.E_CORRECTFRAME;
+            }
+
+            return ChasePinpadMessageType.E_ERRORFRAME;
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Torrador.DeviceManager.Comms;
+
+/// <summary>
+/// Transport kind, stored in CommunicatorStatus.CommunicatorType.
+/// </summary>
+public enum EnumCommunicatorType
+{
+    VcCom,
+    WebSocket
+}
