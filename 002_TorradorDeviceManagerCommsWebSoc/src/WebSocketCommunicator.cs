@@ -14,7 +14,7 @@ public class WebSocketCommunicator : CommunicatorBase
 
     #region Local Variables
     private readonly string _deviceManagerVersionString;
-    private CommunicatorStatus _communicatorStatus = new CommunicatorStatus(EnumCommunicatorType.WebSockets);
+    private CommunicatorStatus _communicatorStatus = new CommunicatorStatus(EnumCommunicatorType.WebSocket);
     private WebSocketClient? _client;
     private string? _windowsLoginName;
     private string? _clientPCName;

@@ -76,4 +76,73 @@ namespace Torrador.DeviceManager.Devices
 		void OpenGateWithReleaseOption(string gateNumber, bool releaseImmediately);
 		bool HasGateNumber(string gateNumber);
 	}
+
+	public interface ISupportsPayment
+	{
+		event PaymentErrorHandler OnPaymentError;
+		event PaymentRefusedHandler OnPaymentRefused;
+		event PaymentProcessedHandler OnPaymentProcessed;
+		event PaymentCancelledHandler OnPaymentCancelled;
+		event TokenGeneratedHandler OnTokenGenerated;
+		event TokenRefusedHandler OnTokenRefused;
+		event TokenGeneratedPartiallyHandler OnTokenGeneratedPartially;
+		event PaymentVoidProcessedHandler OnPaymentVoidProcessed;
+		event PaymentProgressHandler OnPaymentProgress;
+		event CustomCommandCallBackHandler OnCustomCommandCallBack;
+
+		void CancelPayment();
+
+		/// <summary>
+		/// The outcome comes back through the payment events.
+		/// </summary>
+		void RequestPayment(string merchantAccountNumber,
+			string merchantReference, decimal amount, decimal cashbackAmount,
+			bool refund, bool offline, bool forceOnline, bool cardholderNotPresent,
+			bool authoriseOnly, bool continuousAuthority, bool recoveredTransaction,
+			bool allowZeroValuePreAuth, bool unattendedDevice, bool electronicCommerce,
+			bool cnpBetting,
+			string accountId, PinpadCardType cardType);
+
+		void Login(string userId, string password, string options);
+		void Logout();
+		void RequestToken(string merchantAccountNumber, string merchantReference, string accountId, bool customerNotPresent);
+		void RequestPaymentVoid(string orderId, string transactionNumber, decimal amount, bool cardholderNotPresent);
+		void RequestCustomCommand(string command);
+	}
+
+	public interface ISupportsReceiptPrinting
+	{
+		void PrintText(string text);
+	}
+
+	public interface ISupportsReceiptImagePrinting
+	{
+		void PrintReceiptImage(byte[] image);
+	}
+
+	public interface ISupportsTillDrawerOpening
+	{
+		void OpenDrawer();
+	}
+
+	/// <summary>
+	/// Marks a device type of which several can be configured.
+	/// </summary>
+	public interface IMultiDevice
+	{
+	}
+
+	/// <summary>
+	/// Marks a device that stands in for hardware; the device editor does not offer it.
+	/// </summary>
+	public interface IMockDevice
+	{
+	}
+
+	/// <summary>
+	/// Marks a device that is configured but not loaded.
+	/// </summary>
+	public interface IDeviceDisabled
+	{
+	}
 }

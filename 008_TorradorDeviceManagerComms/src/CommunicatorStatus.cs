@@ -10,10 +10,10 @@ public class CommunicatorStatus
 {
     public CommunicatorStatus(EnumCommunicatorType communicatorType)
     {
-        // Starts with no clients and disconnected, so a first move to HubConnected raises
+        // Starts with no clients and disconnected, so a first move to Connected raises
         // OnConnectionStatusChanged.
         this.ConnectTo = [];
-        this.ConnectionStatus = HubConnectionStatus.HubDisconnected;
+        this.ConnectionStatus = HubConnectionStatus.Disconnected;
 
         CommunicatorType = communicatorType;
     }

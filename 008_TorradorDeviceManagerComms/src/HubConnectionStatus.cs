@@ -4,7 +4,7 @@ namespace Torrador.DeviceManager.Comms;
 /// </summary>
 public enum HubConnectionStatus
 {
-    HubConnected = 1,
-    HubDisconnected = 2,
-    HubReconnecting = 3
+    Connected = 1,
+    Disconnected = 2,
+    Reconnecting = 3
 }

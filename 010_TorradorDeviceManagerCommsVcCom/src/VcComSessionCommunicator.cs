@@ -110,7 +110,7 @@ public class VcComSessionCommunicator : CommunicatorBase
     #endregion
 
     #region Properties
-    private CommunicatorStatus _communicatorStatus = new(EnumCommunicatorType.VCCOM);
+    private CommunicatorStatus _communicatorStatus = new(EnumCommunicatorType.VcCom);
     public override CommunicatorStatus CommunicatorStatus
     {
         get => _communicatorStatus;

@@ -14,4 +14,23 @@ namespace Torrador.DeviceManager.Shared
         Course = 1,
         DeviceManager = 2
 	}
+
+    public static class SharedConstants
+    {
+        /// <summary>
+        /// Age in minutes after which the access token is refreshed.
+        /// </summary>
+        public static double GetRefreshTokenMins()
+        {
+            return 60;
+        }
+
+        /// <summary>
+        /// Minutes between two checks of the token's age.
+        /// </summary>
+        public static double GetRefreshTokenIntervalMins()
+        {
+            return 5;
+        }
+    }
 }

@@ -18,6 +18,7 @@ namespace Torrador.DeviceManager.Shared.TorradorDevice
         void UnRegisterDevice();
         bool IsRegistered();
         Task<AccessControlEntrySummaryResponse> ProcessSwipeAsync(AccessControlEntryRequest request);
+        Task<AccessControlEntrySummaryResponse> AccessControlEntrySummaryAsync(string barcode, int? gateNumber, bool isMemberNo);
         int WebSocketPort { get; }
         string WebSocketAllowedOrigin { get; }
         bool BrowserConnectionEnabled { get; }
@@ -28,6 +29,7 @@ namespace Torrador.DeviceManager.Shared.TorradorDevice
         Task InitializeSettingsAsync();
         Task<IEnumerable<GateModel>> GetGatesAsync(Guid WorkstationLocationGuid);
 		Task<BarcodeProcessTypeResponseModel> GetBarcodeProcessTypeAsync(BarcodeProcessTypeRequestModel request);
+		Task<BarcodeProcessTypeResponseModel> GetBarcodeProcessTypeAsync(string barcode, int? gateNumber);
         Task<PaymentDeviceConfigurationModel> GetPaymentDeviceConfigurationAsync(Guid WorkstationLocationGuid);
         Task<int> SaveCardPaymentAsync(CardPaymentModel cardPayment);
 		/// <summary>

@@ -268,6 +268,11 @@ namespace Torrador.DeviceManager.Shared.TorradorDevice
             }
         }
 
+        public Task<AccessControlEntrySummaryResponse> AccessControlEntrySummaryAsync(string barcode, int? gateNumber, bool isMemberNo)
+        {
+            return ProcessSwipeAsync(new AccessControlEntryRequest() { Barcode = barcode, GateNumber = gateNumber, IsMemberNo = isMemberNo });
+        }
+
         public int WebSocketPort { get; private set; }
         public string WebSocketAllowedOrigin { get; private set; }
         public bool BrowserConnectionEnabled { get; private set; }
@@ -364,6 +369,11 @@ namespace Torrador.DeviceManager.Shared.TorradorDevice
                 throw;
             }
         }
+
+		public Task<BarcodeProcessTypeResponseModel> GetBarcodeProcessTypeAsync(string barcode, int? gateNumber)
+		{
+			return GetBarcodeProcessTypeAsync(new BarcodeProcessTypeRequestModel() { Barcode = barcode, GateNumber = gateNumber });
+		}
 
 		public async Task<PaymentDeviceConfigurationModel> GetPaymentDeviceConfigurationAsync(Guid WorkstationLocationGuid)
 		{

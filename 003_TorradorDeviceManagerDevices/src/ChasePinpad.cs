@@ -1,0 +1,94 @@
+namespace Torrador.DeviceManager.Devices
+{
+	/// <summary>
+	/// Payment terminal settings reached over IP; every payment request is a virtual no-op for a
+	/// subclass to implement.
+	/// </summary>
+	public class ChasePinpad : Device, ISupportsPayment
+	{
+		private string m_IpAddress = string.Empty;
+		private int m_IpPort;
+		private int m_Timeout;
+		private string m_Logfile = string.Empty;
+
+		public ChasePinpad()
+		{
+			this.DeviceName = "ChasePinpad";
+			this.DeviceDriver = "ChasePinpad";
+		}
+
+		public string IpAddress
+		{
+			get { return m_IpAddress; }
+			set { m_IpAddress = value; }
+		}
+
+		public int IpPort
+		{
+			get { return m_IpPort; }
+			set { m_IpPort = value; }
+		}
+
+		public int Timeout
+		{
+			get { return m_Timeout; }
+			set { m_Timeout = value; }
+		}
+
+		public string Logfile
+		{
+			get { return m_Logfile; }
+			set { m_Logfile = value; }
+		}
+
+		#region ISupportsPayment Members
+
+		public virtual event PaymentErrorHandler OnPaymentError;
+		public virtual event PaymentRefusedHandler OnPaymentRefused;
+		public virtual event PaymentProcessedHandler OnPaymentProcessed;
+		public virtual event PaymentCancelledHandler OnPaymentCancelled;
+		public virtual event TokenGeneratedHandler OnTokenGenerated;
+		public virtual event TokenRefusedHandler OnTokenRefused;
+		public virtual event TokenGeneratedPartiallyHandler OnTokenGeneratedPartially;
+		public virtual event PaymentVoidProcessedHandler OnPaymentVoidProcessed;
+		public virtual event PaymentProgressHandler OnPaymentProgress;
+		public virtual event CustomCommandCallBackHandler OnCustomCommandCallBack;
+
+		public virtual void CancelPayment()
+		{
+		}
+
+		public virtual void RequestPayment(string merchantAccountNumber,
+			string merchantReference, decimal amount, decimal cashbackAmount,
+			bool refund, bool offline, bool forceOnline, bool cardholderNotPresent,
+			bool authoriseOnly, bool continuousAuthority, bool recoveredTransaction,
+			bool allowZeroValuePreAuth, bool unattendedDevice, bool electronicCommerce,
+			bool cnpBetting,
+			string accountId, PinpadCardType cardType)
+		{
+		}
+
+		public virtual void Login(string userId, string password, string options)
+		{
+		}
+
+		public virtual void Logout()
+		{
+		}
+
+		public virtual void RequestToken(string merchantAccountNumber,
+			string merchantReference, string accountId, bool customerNotPresent)
+		{
+		}
+
+		public virtual void RequestPaymentVoid(string orderId, string transactionNumber, decimal amount, bool cardholderNotPresent)
+		{
+		}
+
+		public virtual void RequestCustomCommand(string command)
+		{
+		}
+
+		#endregion
+	}
+}
