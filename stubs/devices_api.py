@@ -50,6 +50,8 @@ def is_allowed(barcode, gate):
 
 
 class Handler(BaseHTTPRequestHandler):
+    protocol_version = 'HTTP/1.1'
+
     def log_message(self, fmt, *a):
         sys.stderr.write('devices_api: ' + (fmt % a) + '\n')
 

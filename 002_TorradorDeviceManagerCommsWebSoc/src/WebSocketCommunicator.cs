@@ -1,5 +1,4 @@
 using Microsoft.VisualStudio.Threading;
-using Torrador.DeviceManager.Comms.Extensions;
 using Torrador.DeviceManager.Comms.Models;
 using Torrador.DeviceManager.Shared.Extensions;
 using Torrador.DeviceManager.Shared.TorradorDevice;

@@ -82,6 +82,7 @@ public class VcComSessionCommunicator : CommunicatorBase
                 //We send an end dummy object so that the other side will know we are at the end.
                 var end = new MessageSlice(messageId, MessageSlice.SliceEnd);
                 await sendMessageStringAsync(MessageSlice.SlicePrefix + MessageSlice.Serialize(end));
+                await OnMessageSent.InvokeAsync(this, message);
             }
         }
         catch (Exception ex)
@@ -234,6 +235,24 @@ public class VcComSessionCommunicator : CommunicatorBase
             throw;
         }
 
+    }
+
+    /// <summary>
+    /// Opens the VcCom session and hooks its receive event. Where VcCom cannot be created it is not
+    /// installed.
+    /// </summary>
+    private void EstablishLink()
+    {
+        try
+        {
+            _vcComSession = new VcComSessionClass();
+        }
+        catch (Exception)
+        {
+            throw new VcComNotInstalledException(Strings.VcComNotFound);
+        }
+
+        _vcComSession.VcComReceive += VcComSession_VcComReceive;
     }
 
     public override async Task InitLinkAsync()

@@ -1,6 +1,7 @@
 using Microsoft.AspNetCore.SignalR;
 using Torrador.DeviceManager.Shared.Extensions;
 using Microsoft.AspNetCore.Http;
+using Torrador.DeviceManager.Enums;
 
 namespace Torrador.DeviceManager.WebHost;
 
@@ -17,12 +18,12 @@ public class DeviceManagerHub : Hub
 
     if (!AllowedUsers.Contains(user))
     {
-      throw new HubException(((int)Errors.FORBIDDEN).ToString());
+      throw new HubException(((int)HubExceptionCodes.InvalidUser).ToString());
     }
 
     if (_connections.GetConnections(user).Any())
     {
-      throw new HubException(((int)Errors.ALREADY_IN_USE).ToString());
+      throw new HubException(((int)HubExceptionCodes.AlreadyConnected).ToString());
     }
 
     _connections.Add(user, Context.ConnectionId);

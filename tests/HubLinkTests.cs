@@ -1,0 +1,120 @@
+using System.Collections.Concurrent;
+using Microsoft.AspNetCore.SignalR.Client;
+using Torrador.DeviceManager.Comms;
+using Torrador.DeviceManager.Comms.Models;
+using Torrador.DeviceManager.Comms.WebSockets;
+using Torrador.DeviceManager.Shared.TorradorDevice;
+
+namespace Torrador.DeviceManager.Tests;
+
+public class HubLinkTests : IClassFixture<HubProgram>
+{
+    private readonly HubProgram _hub;
+
+    public HubLinkTests(HubProgram hub)
+    {
+        _hub = hub;
+    }
+
+    private class Envelope
+    {
+        public string? SenderUser { get; set; }
+        public string? TargetUser { get; set; }
+        public DateTime SenderDateTimeUtc { get; set; }
+        public string? Message { get; set; }
+    }
+
+    /// <summary>
+    /// A POS client on the hub, as the point-of-sale program connects.
+    /// </summary>
+    private class Peer : IAsyncDisposable
+    {
+        public readonly HubConnection Connection;
+        public readonly ConcurrentQueue<Message> Received = new();
+
+        public Peer(string url, string user)
+        {
+            Connection = new HubConnectionBuilder().WithUrl(url + "hubs/devicemanager?user=" + user).Build();
+            Connection.On<Envelope>("DeviceMessage", e => Received.Enqueue(Message.Deserialize(e.Message!.Trim())));
+        }
+
+        public Task SendAsync(Message message) =>
+            Connection.SendAsync("DeviceMessage", new Envelope { SenderUser = "pos", SenderDateTimeUtc = DateTime.UtcNow, Message = Message.Serialize(message) });
+
+        public Task<Message> NextAsync(string subject) => Received.TakeAsync(m => m.Subject == subject);
+
+        public ValueTask DisposeAsync() => Connection.DisposeAsync();
+    }
+
+    private WebSocketCommunicator NewDeviceManagerLink()
+    {
+        var store = new TorradorDeviceConfigurationService();
+        store.Initialize(Path.GetTempFileName() + ".json");
+        var workstation = Guid.NewGuid();
+        store.SaveRegisterationInfo(Guid.NewGuid(), "Centre", "jwt", Guid.NewGuid(), workstation, Environment.MachineName, "DM", DateTime.Now);
+        var service = new TorradorDeviceService(store, "http://127.0.0.1:9/", Path.GetTempFileName());
+        return new WebSocketCommunicator("dm", _hub.Url, "till-user", "till-pc", workstation, service, "1.2.3");
+    }
+
+    [Fact]
+    public async Task Handshake_relay_and_disconnect_through_the_hub()
+    {
+        await using var pos = new Peer(_hub.Url, "pos");
+        await pos.Connection.StartAsync();
+        var link = NewDeviceManagerLink();
+        var received = new ConcurrentQueue<Message>();
+        link.OnMessageReceived += (s, m) => { received.Enqueue(m); return Task.CompletedTask; };
+
+        await link.InitLinkAsync();
+        Assert.Equal("dm", (await pos.NextAsync("CONNECT")).GetParameterValueOrNull("PROGRAMNAME"));
+        Assert.Equal(HubConnectionStatus.Connected, link.CommunicatorStatus.ConnectionStatus);
+
+        var connect = new Message(-1, "CONNECT");
+        connect.AddParameter("PROGRAMNAME", "pos");
+        await pos.SendAsync(connect);
+        Assert.Equal("dm", (await pos.NextAsync("CONNECTACKNOWLEDGE")).GetParameterValueOrNull("PROGRAMNAME"));
+        await Waiting.UntilAsync(() => link.ConnectTo.Contains("pos"));
+
+        await pos.SendAsync(new Message(3, "OPENDRAWER"));
+        Assert.Equal("CONNECT", (await received.TakeAsync()).Subject);
+        var drawer = await received.TakeAsync();
+        Assert.Equal((3, "OPENDRAWER"), (drawer.DeviceId, drawer.Subject));
+
+        var barcode = new Message(5, "BARCODE");
+        barcode.AddParameter("BARCODENUMBER", "M100");
+        await link.SendMessageAsync(barcode, "pos");
+        Assert.Equal("M100", (await pos.NextAsync("BARCODE")).GetParameterValueOrNull("BARCODENUMBER"));
+
+        await pos.Connection.StopAsync();
+        await Waiting.UntilAsync(() => !link.ConnectTo.Contains("pos"));
+        await link.ShutDownAsync();
+    }
+
+    [Fact]
+    public async Task Hub_refuses_an_unknown_user_and_a_second_connection_of_a_user()
+    {
+        await using var first = new Peer(_hub.Url, "mm");
+        await first.Connection.StartAsync();
+
+        foreach (var user in new[] { "stranger", "mm" })
+        {
+            await using var refused = new Peer(_hub.Url, user);
+            var closed = new TaskCompletionSource<Exception?>();
+            refused.Connection.Closed += e => { closed.TrySetResult(e); return Task.CompletedTask; };
+
+            try
+            {
+                await refused.Connection.StartAsync();
+                await Task.WhenAny(closed.Task, Task.Delay(10000));
+            }
+            catch (Exception ex)
+            {
+                closed.TrySetResult(ex);
+            }
+
+            Assert.True(closed.Task.IsCompleted, user + " was not refused");
+        }
+
+        Assert.Equal(HubConnectionState.Connected, first.Connection.State);
+    }
+}
