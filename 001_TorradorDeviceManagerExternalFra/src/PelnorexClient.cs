@@ -426,7 +426,7 @@ namespace Torrador.DeviceManager.ExternalFrameworks.Pelnorex {
     #endregion
 
     #region helper methods for initialization process with user feedback
-    private Timer timePostInitializationSteps;
+    private System.Timers.Timer timePostInitializationSteps;
     int _postInitializationStepNumber;
 
     /// <summary>

@@ -43,6 +43,30 @@ namespace Torrador.DeviceManager.Drivers
 
         #endregion
 
+        /// <summary>
+        /// Creates the legacy integration server (in process; there is no COM registration here) and
+        /// points it at the SmartGateway service. A timeout of 0 or less means the default.
+        /// </summary>
+        public CapitaPinpadSmartClient(string smartGatewayUrl, string smartClientAddress, int smartClientPort, string siteId, string machineCode, string userCode, string fundingCode, int timeout, string logFile)
+        {
+            _smartGatewayUrl = smartGatewayUrl;
+            _smartClientAddress = smartClientAddress;
+            _smartClientPort = smartClientPort;
+            _siteId = siteId;
+            _machineCode = machineCode;
+            _userCode = userCode;
+            _fundingCode = fundingCode;
+            _timeout = timeout > 0 ? timeout : Timeout_Default;
+            _logFile = logFile;
+
+            _server = new Torrador.DeviceManager.Legacy.Integrations.LegacyIntegrationServerImp();
+            var error = _server.CapitaInitialize(GetSmartGatewayUrl(), _timeout);
+            if (!string.IsNullOrEmpty(error))
+            {
+                throw new Exception(error);
+            }
+        }
+
         #region Status Check
 
         public CapitaPinpadSmartClientStatusCheckRes CheckStatus()

@@ -2,6 +2,7 @@ using Torrador.DeviceManager.Shared;
 using System;
 using System.Net.Sockets;
 using System.Windows.Forms;
+using Timer = System.Windows.Forms.Timer;
 
 namespace Torrador.DeviceManager.Drivers
 {

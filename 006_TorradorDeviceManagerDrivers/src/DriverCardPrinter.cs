@@ -1,4 +1,3 @@
-using DirectShowLib;
 using Torrador.DeviceManager.Drivers.Exceptions;
 using Torrador.DeviceManager.Drivers.Interfaces;
 using Torrador.DeviceManager.Shared.Extensions;

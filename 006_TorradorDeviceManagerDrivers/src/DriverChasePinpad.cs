@@ -1,6 +1,7 @@
 using Torrador.DeviceManager.Shared;
 using System;
 using System.Windows.Forms;
+using Timer = System.Windows.Forms.Timer;
 
 namespace Torrador.DeviceManager.Drivers
 {

@@ -53,7 +53,7 @@ namespace Torrador.DeviceManager.Drivers
 
             try
             {
-                img = TorradorWiaWrapper.WiaPhoto.RequestPhoto(width, height);
+                img = WiaPhoto.RequestPhoto(width, height);
             }
             catch (Exception e)
             {

@@ -1,3 +1,5 @@
+using Torrador.DeviceManager.Legacy.Integrations;
+
 namespace Torrador.DeviceManager.Drivers
 {
   /// <summary>

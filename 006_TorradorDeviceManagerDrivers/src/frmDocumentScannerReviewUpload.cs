@@ -1,15 +1,6 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using Spire.Doc;
-using Spire.Doc.Documents;
-using Spire.Doc.Fields;
-using Spire.Pdf;
-using Spire.Pdf.Annotations;
-using Spire.Pdf.Bookmarks;
-using Spire.Pdf.General;
-using Spire.Pdf.Graphics;
-using Spire.Pdf.Exporting.XPS.Schema;
 using System.IO;
 using Torrador.DeviceManager.Shared;
 

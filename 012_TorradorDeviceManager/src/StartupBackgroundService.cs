@@ -3,9 +3,9 @@ using Torrador.DeviceManager.Comms.VcCom;
 using Torrador.DeviceManager.Devices;
 using Torrador.DeviceManager.Shared;
 using Torrador.DeviceManager.Shared.TorradorDevice;
-using Torrador.DeviceManager.WebHost;
 using Microsoft.Extensions.Hosting;
 using Microsoft.VisualStudio.Threading;
+using System.Diagnostics;
 using System.Windows.Forms;
 
 namespace Torrador.DeviceManager;
@@ -16,7 +16,7 @@ internal class StartupBackgroundService : BackgroundService
   private DeviceManagerProgram? _deviceManagerProgram;
   private readonly ITorradorDeviceService _torradorDeviceService;
   private readonly Control _ctl;
-  private IHost? _host;
+  private Process? _host;
 
   public event AsyncEventHandler<string>? OnProgress;
   public event AsyncEventHandler<string>? OnError;
@@ -51,7 +51,7 @@ internal class StartupBackgroundService : BackgroundService
     if (_torradorDeviceService.BrowserConnectionEnabled)
     {
       await OnProgress.InvokeAsync(this, DeviceManagerStrings.Startup_Progress_SettingUpListener);
-      SetupSocketServer();
+      await SetupSocketServerAsync();
     }
 
     await OnProgress.InvokeAsync(this, DeviceManagerStrings.Startup_Progress_InitializingConnection);
@@ -73,11 +73,19 @@ internal class StartupBackgroundService : BackgroundService
     await OnError.InvokeAsync(this, args.Data);
   }
 
-  private void SetupSocketServer()
+  /// <summary>
+  /// Starts the hub program (built beside this one, in hub/) and waits until it listens. It ends
+  /// when this process ends.
+  /// </summary>
+  private async Task SetupSocketServerAsync()
   {
-    _host = WebHostBuilder.CreateHostBuilder(_torradorDeviceService.WebSocketPort,
-                                             _torradorDeviceService.WebSocketAllowedOrigin,
-                                             _torradorDeviceService.MaxMessageSizeLimit).Build();
-    _host.StartAsync();
+    var hub = Path.Combine(SharedUtilities.GetApplicationDirectory(), "hub", "Torrador.DeviceManager.Hub.dll");
+    _host = Process.Start(new ProcessStartInfo("dotnet",
+      $"\"{hub}\" {_torradorDeviceService.WebSocketPort} \"{_torradorDeviceService.WebSocketAllowedOrigin}\" \"{_torradorDeviceService.MaxMessageSizeLimit}\" {Process.GetCurrentProcess().Id}")
+    {
+      UseShellExecute = false,
+      RedirectStandardOutput = true,
+    });
+    await _host.StandardOutput.ReadLineAsync();
   }
 }

@@ -1,5 +1,4 @@
 using Torrador.DeviceManager.ExternalFrameworks.Pelnorex.Entities;
-using Torrador.DeviceManager.ExternalFrameworks.Pelnorex.Extensions;
 using System.Collections.Generic;
 using System.ComponentModel;
 

@@ -13,5 +13,6 @@ namespace Torrador.DeviceManager.ExternalFrameworks.Pelnorex.Enums
         ServerNotification,
         ClientRequest,
         ClientResponse,
+        InAndOut,
     }
 }

@@ -5,6 +5,8 @@ namespace Torrador.DeviceManager.Legacy.Contracts
     /// <summary>
     /// Late-bound IDispatch interface, so COM callers bind by DispId. Existing DispIds must not be
     /// renumbered.
+    /// Clients bind by this IID, so changing it or reordering members breaks every compiled host; add
+    /// members with new DispIds instead.
     /// </summary>
     [Guid(Guids.ILegacyIntegrationServer)]
     [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
@@ -13,6 +15,8 @@ namespace Torrador.DeviceManager.Legacy.Contracts
     {
         /// <summary>
         /// Connect to PaxtonNet2, error string or string.Empty
+        /// DispIds are the wire contract for late-bound callers and must stay unique and unchanged once
+        /// published.
         /// </summary>
         /// <param name="host"></param>
         /// <param name="port"></param>
@@ -54,6 +58,8 @@ namespace Torrador.DeviceManager.Legacy.Contracts
         [DispId(5)]
         void PaxtonRaiseCardSwipeEvent(int cardNumber, int gateNumber);
 
+        #region Capita
+
         /// <summary>
         /// Capita Iniatilie - custom card callouts
         /// </summary>
@@ -78,5 +84,7 @@ namespace Torrador.DeviceManager.Legacy.Contracts
         /// <returns></returns>
         [DispId(52)]
         string ExtendedPayment(string request);
+    
+        #endregion
     }
 }

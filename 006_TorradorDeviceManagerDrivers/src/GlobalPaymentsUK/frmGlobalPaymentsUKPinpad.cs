@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Forms;
 using Torrador.DeviceManager.Shared.Extensions;
+using Timer = System.Windows.Forms.Timer;
 
 namespace Torrador.DeviceManager.Drivers.GlobalPaymentsUK
 {
@@ -131,7 +132,7 @@ namespace Torrador.DeviceManager.Drivers.GlobalPaymentsUK
                 Amount = PaymentMetaData.AmountRequested,
                 Currency = Currency,
                 EPosNumber = _loginInfo.EPosNumber,
-                PaymentType = PaymentMetaData.Refund ? GlobalPaymentsUKPaymentMode.Return : GlobalPaymentsUKPaymentMode.Sale,
+                PaymentType = PaymentMetaData.Refund ? GlobalPaymentsUKPaymentMode.Refund : GlobalPaymentsUKPaymentMode.Sale,
                 PaymentMode = (PaymentMetaData.CardholderNotPresent) ? 1 : 0
             };
 
@@ -189,7 +190,7 @@ namespace Torrador.DeviceManager.Drivers.GlobalPaymentsUK
                 return;
             }
 
-            if (response.MessageType == GlobalPaymentsUKResponseMessageType.PaymentResult)
+            if (response.MessageType == GlobalPaymentsUKResponseMessageType.PaymentFinalization)
             {
                 var finResp = response as GlobalPaymentsUKResponseMessagePaymentFinalization;
 

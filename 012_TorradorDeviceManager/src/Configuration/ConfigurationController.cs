@@ -7,7 +7,6 @@ using Torrador.DeviceManager.Shared.Extensions;
 using Torrador.DeviceManager.Shared.TorradorDevice;
 using System.Xml;
 using System.IO;
-using Torrador.DeviceManager.Shared.TorradorDevice.Enums;
 
 namespace Torrador.DeviceManager.Configuration;
 
@@ -1592,7 +1591,7 @@ public static class ConfigurationController
     /// <summary>
     /// Load the paxton settings from the node
     /// </summary>
-    private static Paxton LoadPaxton(XmlNode node, Boolean validate)
+    private static Devices.Paxton LoadPaxton(XmlNode node, Boolean validate)
     {
         var elementName = node.Name;
         var driverName = node.Attributes[ATTRIBUTE_DRIVER].InnerText;

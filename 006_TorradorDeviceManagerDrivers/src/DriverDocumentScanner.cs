@@ -1,0 +1,16 @@
+using Torrador.DeviceManager.Devices;
+using Torrador.DeviceManager.Drivers.Interfaces;
+
+namespace Torrador.DeviceManager.Drivers
+{
+    public class DriverDocumentScanner : DocumentScanner, IDriver
+    {
+        public void DeviceInitialize()
+        {
+        }
+
+        public void DeviceTerminate()
+        {
+        }
+    }
+}
