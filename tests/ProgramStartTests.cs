@@ -117,6 +117,39 @@ public class ProgramStartTests : IClassFixture<ProgramStartTests.StandIn>
         await ui.RunAsync(() => main.Close());
     }
 
+    [Fact]
+    public void Edited_devices_are_saved_to_the_devices_file()
+    {
+        File.Delete(Shared.SharedUtilities.GetDevicesFileName());
+
+        // Saving ends the application (Application.Exit), so it runs in a domain of its own.
+        var domain = AppDomain.CreateDomain("save", null, AppDomain.CurrentDomain.SetupInformation);
+        try
+        {
+            domain.DoCallBack(SaveEditedDevices);
+        }
+        finally
+        {
+            AppDomain.Unload(domain);
+        }
+
+        var reloaded = ConfigurationController.GetConfiguredDevices(File.ReadAllText(Shared.SharedUtilities.GetDevicesFileName()), true, null!);
+        Assert.Equal(new[] { 3, 5, 7 }, reloaded.Select(d => d.DeviceId).OrderBy(i => i));
+        Assert.Equal("/tmp/labels", ((Devices.BarTender)reloaded.GetDeviceById(7)).Directory);
+        Assert.Equal(3, ((Devices.Nortech)reloaded.GetDeviceById(5)).GateOpenTime);
+    }
+
+    private static void SaveEditedDevices()
+    {
+        var devices = ConfigurationController.GetConfiguredDevices(DevicesXml, true, null!);
+        using var ui = new UiThread();
+        var editor = ui.RunAsync(() => { var f = new frmEditDevices(); f.Configure(devices); f.Show(); return f; }).Result;
+        ((Devices.BarTender)devices.GetDeviceById(7)).Directory = "/tmp/labels";
+        _ = ui.RunAsync(() => Field<Button>(editor, "btnSave").PerformClick());
+        var saved = UntilOpenAsync<Form>(ui, f => f.Text == "Settings Saved").Result;
+        ui.RunAsync(() => saved.Close()).Wait();
+    }
+
     private static async Task<T> UntilOpenAsync<T>(UiThread ui, Func<T, bool>? match = null) where T : Form
     {
         T? found = null;

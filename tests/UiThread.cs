@@ -45,7 +45,10 @@ public sealed class UiThread : IDisposable
 
     public void Dispose()
     {
-        _host?.BeginInvoke(new Action(() => _host.Close()));
+        if (_host != null && _host.IsHandleCreated && !_host.IsDisposed)
+        {
+            _host.BeginInvoke(new Action(() => _host.Close()));
+        }
         _thread.Join(5000);
     }
 }

@@ -18,7 +18,6 @@ internal static class Program
   [STAThread]
   private static void Main()
   {
-    Application.EnableVisualStyles();
     Application.SetCompatibleTextRenderingDefault(false);
 
     AppConfiguration.Initialize();
@@ -35,7 +34,11 @@ internal static class Program
       UpdaterService.AutoUpdateWithPrompt();
     }
 
-    Application.Run(new frmMain(devices, torradorDeviceService));
+    var main = new frmMain(devices, torradorDeviceService);
+    // Mono leaves the message loop waiting when Application.Exit is called from a modal dialog (the
+    // device editors' save): once the main form is gone, the program ends all the same.
+    new Thread(() => { while (!main.IsDisposed) Thread.Sleep(500); Thread.Sleep(3000); Environment.Exit(0); }) { IsBackground = true }.Start();
+    Application.Run(main);
 
     foreach (var device in devices.OfType<IDriver>())
     {

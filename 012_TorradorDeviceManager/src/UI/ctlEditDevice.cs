@@ -77,16 +77,17 @@ namespace Torrador.DeviceManager.UI
                 return null;
             }
 
-            if (chkEnabled.Checked && numDeviceId.Value < 1)
+            // The typed text is read, as it may not have been taken into Value yet.
+            if (!int.TryParse(numDeviceId.Text, out var deviceId) || !int.TryParse(numParentId.Text, out var parentDeviceId) || (chkEnabled.Checked && deviceId < 1))
             {
-                MessageBox.Show("A device that is enabled needs an Id of 1 or more.", "Invalid Device Id");
+                MessageBox.Show("A device that is enabled needs an Id of 1 or more, and a parent Id that is a number.", "Invalid Device Id");
                 return null;
             }
 
             var oldId = DeviceData.Device.DeviceId;
             DeviceData.Enabled = chkEnabled.Checked;
-            DeviceData.Device.DeviceId = (int)numDeviceId.Value;
-            DeviceData.Device.ParentDeviceId = (int)numParentId.Value;
+            DeviceData.Device.DeviceId = deviceId;
+            DeviceData.Device.ParentDeviceId = parentDeviceId;
 
             if (oldId != DeviceData.Device.DeviceId)
             {
