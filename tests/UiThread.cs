@@ -43,12 +43,11 @@ public sealed class UiThread : IDisposable
 
     public Task RunAsync(Action work) => RunAsync(() => { work(); return true; });
 
+    /// <summary>
+    /// The thread is left running: under Mono every WinForms thread posts through the control of the
+    /// first thread that made one, so ending a thread would stop the others' awaits.
+    /// </summary>
     public void Dispose()
     {
-        if (_host != null && _host.IsHandleCreated && !_host.IsDisposed)
-        {
-            _host.BeginInvoke(new Action(() => _host.Close()));
-        }
-        _thread.Join(5000);
     }
 }

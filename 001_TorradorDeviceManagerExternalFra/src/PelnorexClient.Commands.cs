@@ -1,4 +1,5 @@
 using Torrador.DeviceManager.ExternalFrameworks.Pelnorex.Commands;
+using Torrador.DeviceManager.ExternalFrameworks.Pelnorex.Controllers;
 using System;
 
 namespace Torrador.DeviceManager.ExternalFrameworks.Pelnorex {
@@ -28,6 +29,10 @@ namespace Torrador.DeviceManager.ExternalFrameworks.Pelnorex {
       if (command == null) {
         return;
       }
+
+      // As with notifications, every command received is reported as activity (the configuration
+      // screen's log) before it is looked at.
+      raiseActivityHappened(MainController.CommandController.CreateJsonFromCommand(command), true);
 
       if (command.Caption == Caption_AddFunlineDeviceResponse || command.Caption == Caption_AddCardReaderDeviceResponse) {
         var response = command as GenericResponse;

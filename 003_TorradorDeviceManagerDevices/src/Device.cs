@@ -123,7 +123,7 @@ namespace Torrador.DeviceManager.Devices
                     bytes[i] = Convert.ToByte(codes[i]);
                 }
 
-                return System.Text.Encoding.ASCII.GetString(bytes);
+                return System.Text.Encoding.GetEncoding(28591).GetString(bytes);
             }
         }
 

@@ -11,7 +11,7 @@ namespace Torrador.DeviceManager.Devices
 		private string m_IpAddress = string.Empty;
 		private int m_Port;
 		private string m_Password = string.Empty;
-		private string m_ClientName = string.Empty;
+		private string m_ClientName = Environment.MachineName;
 		private string m_TextAccessDenied = "Access Denied";
 		private string m_TextEntryAllowed = "Entry Allowed";
 		private string m_TextLockerInUse = "Locker In Use";
@@ -42,8 +42,8 @@ namespace Torrador.DeviceManager.Devices
 		}
 
 		/// <summary>
-		/// Not read from configuration; an empty name means no client name is sent to the
-		/// controller.
+		/// Not read from configuration: the machine name. The controller's answer to this client
+		/// name is what starts adding and starting the configured devices, so it must not be empty.
 		/// </summary>
 		public string ClientName
 		{

@@ -9,10 +9,10 @@ namespace Torrador.DeviceManager.Devices
 		/// The field below repeats this text instead of using the constant, so both must change
 		/// together.
 		/// </summary>
-		private const string DEFAULT_POPCODE = "PPPPPPPPPPPPPPPPPP\r\n";
+		private const string DEFAULT_POPCODE = "80,80,80,80,80,80,80,80,80,80,80,80,80,80,80,80,80,80,13,10";
 
 		private string m_PortName = string.Empty;
-		private string m_PopCode = "PPPPPPPPPPPPPPPPPP\r\n";
+		private string m_PopCode = "80,80,80,80,80,80,80,80,80,80,80,80,80,80,80,80,80,80,13,10";
 
 		public SerialTillDrawer()
 		{

@@ -45,7 +45,8 @@ namespace Torrador.DeviceManager.Drivers
 
         /// <summary>
         /// Creates the legacy integration server (in process; there is no COM registration here) and
-        /// points it at the SmartGateway service. A timeout of 0 or less means the default.
+        /// points it at the SmartGateway service. The timeout is in minutes (0 or less means the
+        /// default); the SOAP proxy takes milliseconds.
         /// </summary>
         public CapitaPinpadSmartClient(string smartGatewayUrl, string smartClientAddress, int smartClientPort, string siteId, string machineCode, string userCode, string fundingCode, int timeout, string logFile)
         {
@@ -60,7 +61,7 @@ namespace Torrador.DeviceManager.Drivers
             _logFile = logFile;
 
             _server = new Torrador.DeviceManager.Legacy.Integrations.LegacyIntegrationServerImp();
-            var error = _server.CapitaInitialize(GetSmartGatewayUrl(), _timeout);
+            var error = _server.CapitaInitialize(GetSmartGatewayUrl(), _timeout * 60000);
             if (!string.IsNullOrEmpty(error))
             {
                 throw new Exception(error);
@@ -210,9 +211,10 @@ namespace Torrador.DeviceManager.Drivers
         {
             if (_server != null)
             {
-                // Releases the COM reference so the server object is freed; _server is cleared to
-                // make a second call a no-op.
-                Marshal.ReleaseComObject(_server);
+                // Releases the COM reference when the server is a COM object (the in-process one
+                // is not); _server is cleared to make a second call a no-op.
+                if (Marshal.IsComObject(_server))
+                    Marshal.ReleaseComObject(_server);
                 _server = null;
             }
         }

@@ -16,6 +16,16 @@ namespace Torrador.DeviceManager.Drivers
         private Timer _timer;
         private Timer _timerHeartBeat;
 
+        /// <summary>
+        /// A reply frame to the last request (the heartbeat is not passed on).
+        /// </summary>
+        public event Action<byte[]> OnResponseReceived;
+
+        /// <summary>
+        /// Reading the reply failed or the terminal closed the connection.
+        /// </summary>
+        public event Action<string> OnLinkError;
+
         public string IpAddress { get; set; }
 
         public int IpPort { get; set; }
@@ -38,8 +48,9 @@ namespace Torrador.DeviceManager.Drivers
         }
 
         /// <summary>
-        /// Stopping first means each send leads to a single read, and the tick is not re-entered
-        /// while Read waits for data.
+        /// Stopping first means the tick is not re-entered while a read is handled. Until the reply
+        /// frame arrives the timer is started again, and only data already received is read, so
+        /// the UI thread never waits in Read.
         /// </summary>
         private void _timer_Tick(object sender, EventArgs e)
         {
@@ -51,6 +62,13 @@ namespace Torrador.DeviceManager.Drivers
 
             try
             {
+                // Readable means data has arrived or the terminal has closed the connection.
+                if (!_tcpClient.Client.Poll(0, SelectMode.SelectRead))
+                {
+                    _timer.Start();
+                    return;
+                }
+
                 // Read the data to the buffer
                 var bytesRead = _tcpClient.GetStream().Read(bytes, 0, 1024);
 
@@ -68,10 +86,22 @@ namespace Torrador.DeviceManager.Drivers
                         _timerHeartBeat.Stop();
                         _timerHeartBeat.Start();
                     }
+                    else if (messageType == ChasePinpadMessageType.E_CORRECTFRAME)
+                    {
+                        OnResponseReceived?.Invoke(response);
+                        return;
+                    }
+
+                    _timer.Start();
+                }
+                else
+                {
+                    OnLinkError?.Invoke("The terminal closed the connection");
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                OnLinkError?.Invoke(ex.Message);
             }
         }
 

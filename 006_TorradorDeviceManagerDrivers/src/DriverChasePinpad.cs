@@ -1,18 +1,34 @@
+using Torrador.DeviceManager.Devices;
 using Torrador.DeviceManager.Shared;
 using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Text;
 using System.Windows.Forms;
 using Timer = System.Windows.Forms.Timer;
 
 namespace Torrador.DeviceManager.Drivers
 {
     /// <summary>
-    /// Builds sale and refund requests as hex text and hands them to ChasePinpadClientIP.
+    /// Builds sale and refund requests as hex text and hands them to ChasePinpadClientIP. The
+    /// terminal's reply echoes the transaction code and carries tagged fields (FS, 3-digit tag,
+    /// text): 001 amount in minor units, 010 reference, 100 result ("00" approved, "99" cancelled
+    /// on the terminal, anything else refused), 101 auth code, 102 message, 103 masked PAN,
+    /// 104 card scheme, 105 terminal id.
     /// </summary>
     public class DriverChasePinpad : Torrador.DeviceManager.Devices.ChasePinpad, Interfaces.IDriver
     {
+        private const string RESULT_APPROVED = "00";
+        private const string RESULT_CANCELLED = "99";
+
         private Timer _timer;
 
         private ChasePinpadClientIP _pinpadClient;
+
+        public override event PaymentProcessedHandler OnPaymentProcessed;
+        public override event PaymentRefusedHandler OnPaymentRefused;
+        public override event PaymentErrorHandler OnPaymentError;
+        public override event PaymentCancelledHandler OnPaymentCancelled;
 
         public DriverChasePinpad()
         {
@@ -41,6 +57,8 @@ namespace Torrador.DeviceManager.Drivers
             // Each call makes a new client and connection. RequestPayment relies on this having
             // run first.
             _pinpadClient = new ChasePinpadClientIP(IpAddress, IpPort);
+            _pinpadClient.OnResponseReceived += PinpadClient_OnResponseReceived;
+            _pinpadClient.OnLinkError += message => OnPaymentError?.Invoke(this, new PaymentErrorEventArgs(this, message));
             _pinpadClient.Connect();
         }
 
@@ -61,10 +79,42 @@ namespace Torrador.DeviceManager.Drivers
                 szTnxCode = "00";
 
             // Build the message
-            var paymentMessage = BuildPaymentRequest(szTnxCode, GetAmountFormated(amount.ToString("c")), merchantReference);
+            var paymentMessage = BuildPaymentRequest(szTnxCode, GetAmountFormated(amount.ToString("0.00", CultureInfo.InvariantCulture)), merchantReference);
 
-            // Send the request to the payment device
-            _pinpadClient.SendPaymentRequest(paymentMessage);
+            // Send the request to the payment device; without a connection it fails here.
+            try
+            {
+                _pinpadClient.SendPaymentRequest(paymentMessage);
+            }
+            catch (Exception ex)
+            {
+                OnPaymentError?.Invoke(this, new PaymentErrorEventArgs(this, ex.Message));
+            }
+        }
+
+        /// <summary>
+        /// Raises the outcome of the terminal's reply (layout in the class comment).
+        /// </summary>
+        private void PinpadClient_OnResponseReceived(byte[] response)
+        {
+            var tags = new Dictionary<string, string>();
+            foreach (var field in Encoding.ASCII.GetString(response).Split('\x1C'))
+            {
+                if (field.Length >= 3)
+                    tags[field.Substring(0, 3)] = field.Substring(3);
+            }
+            string Tag(int tag) => tags.TryGetValue(FormatTagThreeDigit(tag), out var value) ? value : "";
+
+            decimal amount = decimal.TryParse(Tag(1), NumberStyles.Integer, CultureInfo.InvariantCulture, out var minorUnits) ? minorUnits / 100 : 0;
+            string result = Tag(100);
+
+            if (result == RESULT_APPROVED)
+                OnPaymentProcessed?.Invoke(this, new PaymentProcessedEventArgs(this, amount, 0, 0, "", "", "", DateTime.Now, "", Tag(105), Tag(104), 0, "", Tag(101), "", ""));
+            else if (result == RESULT_CANCELLED)
+                OnPaymentCancelled?.Invoke(this, new PaymentCancelledEventArgs(this, Tag(102)));
+            else
+                OnPaymentRefused?.Invoke(this, new PaymentRefusedEventArgs(this, OciusTransactionResult.CardholderRefused, amount, 0, 0, "", "", "", DateTime.Now, "",
+                    Tag(105), Tag(104), 0, "", Tag(101), "", "", result + ": " + Tag(102)));
         }
 
         /// <summary>

@@ -20,7 +20,8 @@ namespace Torrador.DeviceManager.Drivers
 		#region Constants
 
 		/// <summary>
-		/// Every request creates a fresh instance of this COM component.
+		/// Every request creates a fresh instance of this COM component. Mono has no COM
+		/// activation, so the type is the managed stand-in of that name (stubs/FJSmartCard.cs).
 		/// </summary>
 		private const string PROG_ID				= "FJSmartCard.CCDAReader";
 		private const string FIELD_SMARTCARDID		= "SMARTCARDID";
@@ -117,7 +118,7 @@ namespace Torrador.DeviceManager.Drivers
 		{
 			try
 			{
-				Activator.CreateInstance(Type.GetTypeFromProgID(PROG_ID));
+				Activator.CreateInstance(Type.GetType(PROG_ID));
 			}
 			catch
 			{
@@ -160,7 +161,7 @@ namespace Torrador.DeviceManager.Drivers
       var smartcardId = string.Empty;
       try
       {
-        var objectType = Type.GetTypeFromProgID(PROG_ID);
+        var objectType = Type.GetType(PROG_ID);
         var obj = Activator.CreateInstance(objectType);
         smartcardId = GetField(FIELD_SMARTCARDID, objectType, obj);
         // References are dropped before collecting so the COM wrapper is unreachable and can be
@@ -260,7 +261,7 @@ namespace Torrador.DeviceManager.Drivers
         m_frmProgress.Maximum = ROUGH_FIELD_COUNT;
         m_frmProgress.Show();
         AddProgress(Strings.FUJITSU_PROGRESS_CONNECTING);
-        objectType = Type.GetTypeFromProgID(PROG_ID);
+        objectType = Type.GetType(PROG_ID);
         obj = Activator.CreateInstance(objectType);
         // The PIN is presented before the first field is read.
         PresentPin(HARDCODED_PIN, objectType, obj);

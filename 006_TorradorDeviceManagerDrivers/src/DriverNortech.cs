@@ -86,6 +86,7 @@ namespace Torrador.DeviceManager.Drivers
                 // reaches it.
                 _port.DataReceived += new SerialDataReceivedEventHandler(_port_DataReceived);
                 _port.Open();
+                _port.PollDataReceivedUnderMono(_port_DataReceived);
             }
             catch (Exception ex)
             {

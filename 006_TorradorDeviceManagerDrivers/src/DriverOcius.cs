@@ -318,6 +318,9 @@ namespace Torrador.DeviceManager.Drivers
                 return;
             }
 
+            // A cancel received while no payment was running does not carry over to this one.
+            this._cancelCurrentPayment = false;
+
             try
             {
                 this._socket = new Socket(System.Net.Sockets.AddressFamily.InterNetwork, System.Net.Sockets.SocketType.Stream, System.Net.Sockets.ProtocolType.Tcp);

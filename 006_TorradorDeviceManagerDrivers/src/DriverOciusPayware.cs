@@ -7,7 +7,7 @@ using Torrador.DeviceManager.Shared.Extensions;
 
 namespace Torrador.DeviceManager.Drivers
 {
-    public class DriverOciusPayware : OciusPayware, IDriver, IHasExtraConfig
+    public class DriverOciusPayware : OciusPayware, IDriver, IHasExtraConfig, ISupportsNotifyMessage
     {
         private OciusPaywareCommunicator _ocisuCommunicator;
         private frmOciusPaywarePinpad _frmOciusPaywarePinpad;

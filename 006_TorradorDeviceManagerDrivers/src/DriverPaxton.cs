@@ -15,7 +15,8 @@ namespace Torrador.DeviceManager.Drivers
         public override event BarcodeReceivedHandler OnBarcodeReceived;
 
         /// <summary>
-        /// Connects and monitors every numbered door; a failure to connect throws.
+        /// Connects and logs in as LoginName; a failure to connect or log in throws. No door is
+        /// monitored until the gate list arrives (ProcessGateList).
         /// </summary>
         public void DeviceInitialize()
         {

@@ -205,9 +205,20 @@ namespace Torrador.DeviceManager.Drivers
             }
         }
 
+        /// <summary>
+        /// Stops the expiry sweep and closes the connection to the controller.
+        /// </summary>
         public void DeviceTerminate()
         {
-            
+            if (_timerCleanup != null)
+            {
+                _timerCleanup.Enabled = false;
+            }
+
+            if (_pelnorexClient != null)
+            {
+                _pelnorexClient.Dispose();
+            }
         }
 
         public override string ToFriendlyName()
@@ -217,7 +228,7 @@ namespace Torrador.DeviceManager.Drivers
 
         public override string GetDeviceDetails()
         {
-            return string.Format(Strings.DETAILS_PELNOREX, IpAddress, Port);
+            return string.Format(Strings.DETAILS_PELNOREX, Port, IpAddress);
         }
 
         public override string GetDeviceDescription()

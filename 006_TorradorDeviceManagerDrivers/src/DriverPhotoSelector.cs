@@ -54,7 +54,8 @@ namespace Torrador.DeviceManager.Drivers
                 }
                 catch (Exception ex)
                 {
-                    OnPhotoError?.Invoke(this, new PhotoErrorEventArgs(this, ex.Message));
+                    // GDI+ reports a file that is not a picture as out of memory, so the file is named.
+                    OnPhotoError?.Invoke(this, new PhotoErrorEventArgs(this, "Cannot read " + Path.GetFileName(dialog.FileName) + " as a picture: " + ex.Message));
                     return;
                 }
 

@@ -70,6 +70,7 @@ namespace Torrador.DeviceManager.Drivers
                 // opening is lost.
                 _port.DataReceived += _port_DataReceived;
                 _port.Open();
+                _port.PollDataReceivedUnderMono(_port_DataReceived);
             }
             catch (Exception e)
             {
@@ -153,7 +154,8 @@ namespace Torrador.DeviceManager.Drivers
             while (existing != string.Empty)
             {
                 Thread.Sleep(MaxTimeBetweenChars);
-                existing = _port.ReadExisting();
+                // Mono's ReadExisting waits for data when none has come.
+                existing = _port.BytesToRead > 0 ? _port.ReadExisting() : string.Empty;
 
                 new_existing += existing;
             }

@@ -59,7 +59,9 @@ namespace Torrador.DeviceManager.Drivers
         {
             SerialPort port = new()
             {
-                PortName = PortName
+                PortName = PortName,
+                // One byte per character, so codes above 127 (e.g. 250) go out as they are.
+                Encoding = System.Text.Encoding.GetEncoding(28591)
             };
             port.Open();
             port.Write(PopCodeAscii);

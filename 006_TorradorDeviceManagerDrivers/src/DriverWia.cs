@@ -21,9 +21,9 @@ namespace Torrador.DeviceManager.Drivers
         #region Methods
         public void DeviceInitialize()
         {
-            // Major version 6 means Windows Vista, 7 or 8.x, and on those versions initialisation
-            // is refused.
-            if (Environment.OSVersion.Version.Major == 6)
+            // On Windows, major version 6 means Vista, 7 or 8.x, and on those versions initialisation
+            // is refused. Elsewhere (Mono) the version is the kernel's and says nothing about WIA.
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT && Environment.OSVersion.Version.Major == 6)
                 throw new DriverInitialisationFailure(Strings.WIA_NOT_VISTA);
         }
 
@@ -49,7 +49,7 @@ namespace Torrador.DeviceManager.Drivers
         /// </summary>
         public override void RequestPhoto(int width, int height)
         {
-            Image img = new Bitmap(width, height);
+            Image img;
 
             try
             {

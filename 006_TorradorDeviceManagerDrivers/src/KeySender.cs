@@ -21,7 +21,7 @@ namespace Torrador.DeviceManager.Drivers
         /// <summary>
         /// With this flag set, SendInput takes the key from ScanCode and ignores VirtualKeyCode.
         /// </summary>
-        private const uint KEY_SCANCODE = 0x0004;
+        private const uint KEY_SCANCODE = 0x0008;
 
 
         #endregion
@@ -30,14 +30,10 @@ namespace Torrador.DeviceManager.Drivers
 
         //This is used to send 32 bit(application) keystrokes even when running on 64 bit(applicaion and OS) which is
         //perfectly OK as long as these keystrokes are not sent to 64 bit applications.
-        [DllImport("user32.dll", EntryPoint = "SendInput", SetLastError = true)]
-        public static extern uint SendInput32(uint numInputs,
-            [MarshalAs(UnmanagedType.LPArray, SizeConst = 1)] SEND_INPUT_FOR_32_BIT[] sendInputsFor, int cbSize);
+        public static uint SendInput32(uint numInputs, SEND_INPUT_FOR_32_BIT[] sendInputsFor, int cbSize) => User32.SendInput(numInputs, sendInputsFor, cbSize);
 
         //This should me used for 64 bit application to send 64 bit keystrokes(does not work for 32 bit applications)
-        [DllImport("user32.dll", EntryPoint = "SendInput", SetLastError = true)]
-        public static extern uint SendInput64(uint numInputs,
-            [MarshalAs(UnmanagedType.LPArray, SizeConst = 1)] SEND_INPUT_FOR_64_BIT[] sendInputsFor, int cbSize);
+        public static uint SendInput64(uint numInputs, SEND_INPUT_FOR_64_BIT[] sendInputsFor, int cbSize) => User32.SendInput(numInputs, sendInputsFor, cbSize);
 
         private static void press(int scanCode)
         {

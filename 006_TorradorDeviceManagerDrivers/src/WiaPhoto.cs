@@ -18,8 +18,8 @@ namespace Torrador.DeviceManager.Drivers
         /// </summary>
         public static Image RequestPhoto(int width, int height)
         {
-            // Create the output image
-            Image img = new Bitmap(width, height);
+            // Stays null (cancelled) unless a picture is transferred.
+            Image img = null;
             
             WIALib.Wia WIA = new WIALib.WiaClass();
             object missing = Missing.Value;

@@ -41,6 +41,13 @@ namespace Torrador.DeviceManager.Drivers
             return new Bitmap(_image);
         }
 
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+                _image?.Dispose();
+            base.Dispose(disposing);
+        }
+
         private void Transform(RotateFlipType transform)
         {
             _image.RotateFlip(transform);

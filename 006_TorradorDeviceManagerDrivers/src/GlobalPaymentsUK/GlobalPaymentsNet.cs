@@ -282,8 +282,7 @@ namespace Torrador.DeviceManager.Drivers.GlobalPaymentsUK
         public GlobalPaymentsUKReceiptRequest()
             : base()
         {
-            // "TICKET" is padded to "TICKET0000". The EPos number is left at its default of 0,
-            // since RequestReceiptsFromPinpad never sets it.
+            // "TICKET" is padded to "TICKET0000".
             PrivateData = "TICKET";
         }
 

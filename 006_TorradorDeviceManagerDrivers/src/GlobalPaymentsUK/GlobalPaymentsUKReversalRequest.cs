@@ -13,9 +13,9 @@ namespace Torrador.DeviceManager.Drivers.GlobalPaymentsUK
         public GlobalPaymentsUKReversalRequest(String tranNo, Int32 terminalId)
         {
             // The reversal is carried as a payment request whose private data is "REV" followed by
-            // the transaction number to reverse.
+            // the transaction number to reverse, zero-filled on the left to the 7 characters left.
             this.EPosNumber = terminalId;
-            this.PrivateData = "REV" + tranNo;
+            this.PrivateData = "REV" + tranNo.PadLeft(7, '0');
         }
     }
 }

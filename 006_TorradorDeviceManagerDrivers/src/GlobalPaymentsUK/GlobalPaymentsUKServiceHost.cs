@@ -484,8 +484,12 @@ namespace Torrador.DeviceManager.Drivers.GlobalPaymentsUK
                         continue;
                     }
 
-                    // The best IP is the IP got from DHCP server
-                    if (address.PrefixOrigin != PrefixOrigin.Dhcp)
+                    // The best IP is the IP got from DHCP server. Mono does not implement
+                    // PrefixOrigin; there an address counts as not from DHCP.
+                    bool fromDhcp;
+                    try { fromDhcp = address.PrefixOrigin == PrefixOrigin.Dhcp; }
+                    catch (NotImplementedException) { fromDhcp = false; }
+                    if (!fromDhcp)
                     {
                         if (mostSuitableIp == null || !mostSuitableIp.IsDnsEligible)
                             mostSuitableIp = address;

@@ -224,8 +224,8 @@ namespace Torrador.DeviceManager.Drivers.GlobalPaymentsUK
             else if (response.MessageType == GlobalPaymentsUKResponseMessageType.Broadcast)
             {
                 var broadcast = response as GlobalPaymentsUKResponseMessagePaymentBroadcast;
-                // If Description has data, the Code is shown, not the Description.
-                DisplayMessage(broadcast.Description.ContainsData() ? broadcast.Code : broadcast.Description);
+                // The Description is shown; the Code only when there is no Description.
+                DisplayMessage(broadcast.Description.ContainsData() ? broadcast.Description : broadcast.Code);
             }
             else if (response.MessageType == GlobalPaymentsUKResponseMessageType.Receipt)
             {
@@ -337,7 +337,7 @@ namespace Torrador.DeviceManager.Drivers.GlobalPaymentsUK
 
         void requestReceiptWorker_DoWork(object sender, System.ComponentModel.DoWorkEventArgs e)
         {
-            var receiptReq = new GlobalPaymentsUKReceiptRequest();
+            var receiptReq = new GlobalPaymentsUKReceiptRequest { EPosNumber = _loginInfo.EPosNumber };
             _host.SendMessage(receiptReq.GetString());
         }
 

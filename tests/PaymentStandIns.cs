@@ -1,0 +1,106 @@
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using Microsoft.AspNetCore.SignalR.Client;
+using Torrador.DeviceManager.Devices;
+
+namespace Torrador.DeviceManager.Tests;
+
+/// <summary>
+/// Runs a terminal stand-in from stubs/ (a python script); its first output line (LISTENING port,
+/// or CONNECTED) is kept, and what it logs to standard error is queued.
+/// </summary>
+public sealed class TerminalStandIn : IDisposable
+{
+    private readonly Process _process;
+
+    public TerminalStandIn(string script, string arguments)
+    {
+        var path = Path.Combine(DevicesApiStandIn.RepositoryRoot, "stubs", script);
+        _process = Process.Start(new ProcessStartInfo("python3", $"\"{path}\" {arguments}")
+        {
+            UseShellExecute = false,
+            RedirectStandardOutput = true,
+            RedirectStandardError = true,
+        })!;
+        _process.ErrorDataReceived += (s, e) => { if (e.Data != null) Log.Enqueue(e.Data); };
+        _process.BeginErrorReadLine();
+        FirstLine = _process.StandardOutput.ReadLine() ?? throw new InvalidOperationException(script + " did not start");
+    }
+
+    public string FirstLine { get; }
+
+    public int Port => int.Parse(FirstLine.Split(' ')[1]);
+
+    public ConcurrentQueue<string> Log { get; } = new();
+
+    public void Dispose()
+    {
+        if (!_process.HasExited)
+        {
+            _process.Kill();
+        }
+        _process.Dispose();
+    }
+}
+
+/// <summary>
+/// The point-of-sale client on the hub, as the till program connects.
+/// </summary>
+public sealed class PosPeer : IAsyncDisposable
+{
+    private class Envelope
+    {
+        public string? SenderUser { get; set; }
+        public string? TargetUser { get; set; }
+        public string? Message { get; set; }
+    }
+
+    private readonly HubConnection _connection;
+
+    public PosPeer(string hubUrl)
+    {
+        _connection = new HubConnectionBuilder().WithUrl(hubUrl + "hubs/devicemanager?user=pos").Build();
+        _connection.On<Envelope>("DeviceMessage", e => Received.Enqueue(Message.Deserialize(e.Message!.Trim())));
+    }
+
+    public ConcurrentQueue<Message> Received { get; } = new();
+
+    public Task StartAsync() => _connection.StartAsync();
+
+    public Task SendAsync(int deviceId, string subject, params (string Name, string Value)[] parameters)
+    {
+        var message = new Message(deviceId, subject);
+        foreach (var (name, value) in parameters)
+        {
+            message.AddParameter(name, value);
+        }
+        return _connection.SendAsync("DeviceMessage", new Envelope { SenderUser = "pos", Message = Message.Serialize(message) });
+    }
+
+    /// <summary>
+    /// A REQUESTPAYMENT with every parameter the program reads.
+    /// </summary>
+    public Task RequestPaymentAsync(int deviceId, decimal amount, string reference, bool refund = false, bool notPresent = false) =>
+        SendAsync(deviceId, "REQUESTPAYMENT", ("MERCHANTACCOUNTNUMBER", "001"), ("MERCHANTREFERENCE", reference),
+            ("AMOUNT", amount.ToString(System.Globalization.CultureInfo.InvariantCulture)), ("CASHBACKAMOUNT", "0"),
+            ("REFUND", refund.ToString()), ("OFFLINE", "false"), ("FORCEONLINE", "false"), ("CARDHOLDERNOTPRESENT", notPresent.ToString()),
+            ("AUTHORISEONLY", "false"), ("CONTINUOUSAUTHORITY", "false"), ("RECOVEREDTRANSACTION", "false"), ("ALLOWZEROVALUE", "false"),
+            ("UNATTENDEDDEVICE", "false"), ("ELECTRONICCOMMERCE", "false"), ("ALLOWCNPBETTING", "false"), ("ACCOUNTID", ""));
+
+    /// <summary>
+    /// The next message the program sends about this device.
+    /// </summary>
+    public Task<Message> NextAsync(int deviceId) => Received.TakeAsync(m => m.DeviceId == deviceId);
+
+    public ValueTask DisposeAsync() => _connection.DisposeAsync();
+}
+
+/// <summary>
+/// A receipt printer that keeps what it is given to print.
+/// </summary>
+public class RecordingReceiptPrinter : ReceiptPrinter
+{
+    public ConcurrentQueue<string> Printed { get; } = new();
+
+    public override void PrintText(string text) => Printed.Enqueue(text);
+}

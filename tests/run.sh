@@ -1,0 +1,20 @@
+#!/usr/bin/env bash
+# Runs each test class in a test process of its own (under Mono, WinForms keeps one process-wide
+# post target, so the classes that drive forms are kept apart), and the payment tests in the till's
+# test network (stubs/till_lan.sh). Prints "N passed, N failed" at the end.
+set -uo pipefail
+cd "$(dirname "$0")/.."
+dotnet build tests || exit 1
+passed=0; failed=0; status=0
+for class in $(grep -ho "^public class [A-Za-z]*Tests\b" tests/*.cs | awk '{print $3}' | sort -u); do
+  run=(xvfb-run -a dotnet test tests --no-build --filter "FullyQualifiedName~.$class.")
+  [ "$class" = PaymentTests ] && run=(sh stubs/till_lan.sh "${run[@]}")
+  out=$("${run[@]}" 2>&1) || status=1
+  echo "$out" | grep -E "Passed!|Failed!|^\s+Failed |Error Message" -A3
+  line=$(echo "$out" | grep -E "Passed!|Failed!" | tail -1)
+  p=$(echo "$line" | sed -n 's/.*Passed: *\([0-9]*\).*/\1/p'); f=$(echo "$line" | sed -n 's/.*Failed: *\([0-9]*\),.*/\1/p')
+  passed=$((passed + ${p:-0})); failed=$((failed + ${f:-0}))
+  [ -n "$line" ] || { echo "$class: no result"; status=1; }
+done
+echo "$passed passed, $failed failed"
+exit $status
