@@ -212,6 +212,10 @@ public class SerialDevicesTests : IClassFixture<SerialDevicesTests.Till>, IAsync
 
         await _pos.SendAsync(Multi, "OPENGATE", ("GATENUMBER", "3"));
         Assert.Equal("g3\r\n", await _till.MultiPort.ReceivedAsync("\n"));
+        await _pos.SendAsync(Kicker, "OPENGATEWITHRELEASEOPTION", ("GATENUMBER", "1"), ("GATE_RELEASE_IMMEDIATELY", "True"));
+        Assert.Equal("o", await _till.Kicker1Port.ReceivedAsync("o"));
+        await _pos.SendAsync(Multi, "OPENGATEWITHRELEASEOPTION", ("GATENUMBER", "5"), ("GATE_RELEASE_IMMEDIATELY", "False"));
+        Assert.Equal("g5\r\n", await _till.MultiPort.ReceivedAsync("\n"));
         var form = await _till.OpenTestFormAsync(Multi);
         await _till.FillAndClickAsync(form, "", "4", "btnOpenGateTest");
         Assert.Equal("g4\r\n", await _till.MultiPort.ReceivedAsync("\n"));

@@ -31,8 +31,12 @@ namespace Torrador.DeviceManager.Devices
 		{
 		}
 
+		/// <summary>
+		/// A kicker only pulses the gate, so a release option opens it as OpenGate does.
+		/// </summary>
 		public virtual void OpenGateWithReleaseOption(string gateNumber, bool releaseImmediately)
 		{
+			OpenGate(gateNumber);
 		}
 
 		/// <summary>
