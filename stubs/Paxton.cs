@@ -7,7 +7,8 @@
 // How it works: new OemClient(host, port) opens one TCP connection. Failure to connect does not
 // throw: LastErrorMessage is set instead (it is null after a successful call, and holds the reason
 // after a failed one). A background thread reads every line the server sends: EVENT lines raise
-// Net2AccessEvent on that thread; all other lines are answers to the request in progress. Requests
+// Net2AccessEvent, in order, on a thread of their own (so a handler that waits on a request does
+// not hold up its answer); all other lines are answers to the request in progress. Requests
 // are sent one at a time (a lock), and each waits up to 10 seconds for its answer; a request left
 // unanswered that long closes the connection.
 //
@@ -127,11 +128,12 @@ namespace Paxton.Net2.OemClientLibrary
 
         private readonly object _requestLock = new object();
         private readonly BlockingCollection<string> _answers = new BlockingCollection<string>();
+        private readonly BlockingCollection<IEventView> _events = new BlockingCollection<IEventView>();
         private TcpClient _tcp;
         private StreamWriter _writer;
         private volatile bool _closed;
 
-        /// <summary>Raised on the client's reader thread for each EVENT line from the server.</summary>
+        /// <summary>Raised on the client's event thread for each EVENT line from the server.</summary>
         public event EventHandler<IEventView> Net2AccessEvent;
 
         /// <summary>Null after a successful call; the reason after a failed one.</summary>
@@ -154,6 +156,7 @@ namespace Paxton.Net2.OemClientLibrary
                 _writer = new StreamWriter(stream, new UTF8Encoding(false)) { AutoFlush = true, NewLine = "\n" };
                 var reader = new StreamReader(stream, new UTF8Encoding(false));
                 new Thread(() => Receive(reader)) { IsBackground = true, Name = "Net2 OEM client stand-in" }.Start();
+                new Thread(() => { foreach (var view in _events.GetConsumingEnumerable()) RaiseEvent(view); }) { IsBackground = true, Name = "Net2 OEM client stand-in events" }.Start();
                 LastErrorMessage = null;
             }
             catch (Exception ex)
@@ -314,7 +317,7 @@ namespace Paxton.Net2.OemClientLibrary
                 {
                     if (line.StartsWith("EVENT", StringComparison.Ordinal) && (line.Length == 5 || line[5] == ' '))
                     {
-                        RaiseEvent(EventView.Parse(line.Substring(5)));
+                        _events.Add(EventView.Parse(line.Substring(5)));
                     }
                     else
                     {
@@ -331,6 +334,7 @@ namespace Paxton.Net2.OemClientLibrary
                 _closed = true;
                 // Wakes a request that is waiting for an answer: it sees the end of the answers.
                 _answers.CompleteAdding();
+                _events.CompleteAdding();
             }
         }
 
@@ -348,8 +352,8 @@ namespace Paxton.Net2.OemClientLibrary
             }
             catch (Exception ex)
             {
-                // A failing handler must not stop the reader thread, or no further answers or
-                // events would arrive.
+                // A failing handler must not stop the event thread, or no further events would
+                // be raised.
                 System.Diagnostics.Trace.WriteLine("Net2AccessEvent handler failed: " + ex);
             }
         }

@@ -193,10 +193,17 @@ public class AccessControlTests : IClassFixture<AccessControlTests.Site>
             await _pos.SendAsync(12, "SENDGATELIST", ("1001", "false"), ("5", "false"));
             await net2.SeenAsync("MONITOR 777001");
 
-            net2.Send("SWIPE 777001 12345678");
-            Assert.Equal("Yes", (await _pos.ReceivedAsync(12, "ACCESSCONTROLCHECK", ("BARCODENUMBER", "12345678"), ("SCANNERNUMBER", "1001"))).GetParameterValueOrNull("ALLOWED"));
-            await _pos.ReceivedAsync(12, "GATEOPENED", ("GATENUMBER", "1001"));
-            await net2.SeenAsync("OPENED 777001 2500");
+            // Swipes in a row each open the door, the later ones arriving while it opens.
+            for (var swipe = 0; swipe < 3; swipe++)
+            {
+                net2.Send("SWIPE 777001 12345678");
+            }
+            for (var swipe = 0; swipe < 3; swipe++)
+            {
+                Assert.Equal("Yes", (await _pos.ReceivedAsync(12, "ACCESSCONTROLCHECK", ("BARCODENUMBER", "12345678"), ("SCANNERNUMBER", "1001"))).GetParameterValueOrNull("ALLOWED"));
+                await _pos.ReceivedAsync(12, "GATEOPENED", ("GATENUMBER", "1001"));
+            }
+            await Waiting.UntilAsync(() => net2.Lines.Count(l => l == "OPENED 777001 2500") == 3);
 
             net2.Send("SWIPE 777001 555");
             Assert.Equal("No", (await _pos.ReceivedAsync(12, "ACCESSCONTROLCHECK", ("BARCODENUMBER", "555"))).GetParameterValueOrNull("ALLOWED"));
@@ -204,7 +211,7 @@ public class AccessControlTests : IClassFixture<AccessControlTests.Site>
             await net2.SeenAsync("SWIPED 777002 12345678 23 TO 0");
 
             await _pos.SendAsync(12, "OPENGATE", ("GATENUMBER", "1001"));
-            await Waiting.UntilAsync(() => net2.Lines.Count(l => l == "OPENED 777001 2500") == 2);
+            await Waiting.UntilAsync(() => net2.Lines.Count(l => l == "OPENED 777001 2500") == 4);
         }
         finally
         {

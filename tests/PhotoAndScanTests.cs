@@ -41,7 +41,7 @@ public class PhotoAndScanTests : IClassFixture<PhotoAndScanRig>
     }
 
     [Fact]
-    public async Task DirectShow_camera_sends_the_frame_upright_at_the_requested_size_and_a_missing_camera_as_an_error()
+    public async Task DirectShow_camera_sends_the_frame_upright_at_the_requested_size_a_cancel_once_and_a_missing_camera_as_an_error()
     {
         await _rig.SendAsync(PhotoAndScanRig.DirectShow, "REQUESTPHOTO", Dimensions(200, 150));
         var form = await _rig.FormAsync<frmDirectShowCapture>();
@@ -55,6 +55,13 @@ public class PhotoAndScanTests : IClassFixture<PhotoAndScanRig>
             var corner = picture.GetPixel(2, 2);
             Assert.True(corner.R > 180 && corner.G < 80 && corner.B < 80, corner.ToString());
         }
+
+        // Cancel, which also closes the form, is reported once.
+        await _rig.SendAsync(PhotoAndScanRig.DirectShow, "REQUESTPHOTO", Dimensions(200, 150));
+        await _rig.ClickAsync(await _rig.FormAsync<frmDirectShowCapture>(), "cmdCancel");
+        Assert.Equal("PHOTOCANCELLED", (await _rig.NextAsync("PHOTO", "PHOTOERROR", "PHOTOCANCELLED")).Subject);
+        await Task.Delay(500);
+        Assert.DoesNotContain(_rig.Received, m => m.Subject == "PHOTOCANCELLED");
 
         // Camera 1 does not exist: the error is shown, then sent.
         await _rig.SendAsync(PhotoAndScanRig.MissingCamera, "REQUESTPHOTO", Dimensions(200, 150));

@@ -118,7 +118,7 @@ public class ProgramStartTests : IClassFixture<ProgramStartTests.StandIn>
     }
 
     [Fact]
-    public void Edited_devices_are_saved_to_the_devices_file()
+    public void Edited_devices_are_saved_to_the_devices_file_once_a_refused_duplicate_Id_is_corrected()
     {
         File.Delete(Shared.SharedUtilities.GetDevicesFileName());
 
@@ -145,8 +145,22 @@ public class ProgramStartTests : IClassFixture<ProgramStartTests.StandIn>
         using var ui = new UiThread();
         var editor = ui.RunAsync(() => { var f = new frmEditDevices(); f.Configure(devices); f.Show(); return f; }).Result;
         ((Devices.BarTender)devices.GetDeviceById(7)).Directory = "/tmp/labels";
-        _ = ui.RunAsync(() => Field<Button>(editor, "btnSave").PerformClick());
-        var saved = UntilOpenAsync<Form>(ui, f => f.Text == "Settings Saved").Result;
+
+        // Nortech's Id typed as the drawer's is refused; typed back, the next Save writes.
+        var list = Field<ListBox>(editor, "listBox1");
+        ui.RunAsync(() => list.SelectedItem = list.Items.OfType<DeviceData>().Single(d => d.Enabled && d.Device.DeviceId == 5)).Wait();
+        Form SaveWithNortechId(string id, string answer)
+        {
+            _ = ui.RunAsync(() =>
+            {
+                Field<NumericUpDown>(Field<Panel>(editor, "pnlDeviceEdit").Controls[0], "numDeviceId").Text = id;
+                Field<Button>(editor, "btnSave").PerformClick();
+            });
+            return UntilOpenAsync<Form>(ui, f => f.Text == answer).Result;
+        }
+        var refused = SaveWithNortechId("3", "Duplicate Device Ids");
+        ui.RunAsync(() => refused.Close()).Wait();
+        var saved = SaveWithNortechId("5", "Settings Saved");
         ui.RunAsync(() => saved.Close()).Wait();
     }
 

@@ -4,6 +4,7 @@ using Torrador.DeviceManager.Devices;
 using Torrador.DeviceManager.Drivers;
 using Torrador.DeviceManager.Drivers.Forms;
 using Torrador.DeviceManager.Drivers.Interfaces;
+using Torrador.DeviceManager.Shared;
 using Torrador.DeviceManager.Shared.TorradorDevice;
 
 namespace Torrador.DeviceManager.Tests;
@@ -286,6 +287,20 @@ public class SerialDevicesTests : IClassFixture<SerialDevicesTests.Till>, IAsync
             nortech.Port.Send(sent);
             Assert.Contains(error, await nortech.Raised.TakeAsync());
         }
+    }
+
+    [Fact]
+    public async Task A_serial_reader_that_goes_away_ends_its_poll_with_a_log_line_and_the_other_devices_work_on()
+    {
+        var log = Path.Combine(SharedUtilities.GetApplicationDirectory(), "DeviceManager.log");
+        var logged = File.Exists(log) ? File.ReadAllText(log).Length : 0;
+        var gone = new Started<DriverSerialPortBarcodeReader>(port => $"<BarcodeScanner Id='1' Driver='SerialPort'><PortName>{port}</PortName><MaxTimeBetweenChars>50</MaxTimeBetweenChars></BarcodeScanner>");
+        gone.Port.Dispose();
+        await Waiting.UntilAsync(() => File.Exists(log) && File.ReadAllText(log).Substring(logged).Contains("BytesToRead"));
+        gone.Driver.DeviceTerminate();
+
+        _till.ReaderPort.Send("X43\\r");
+        Assert.Equal("X43", Value(await _pos.NextAsync(Reader), "BARCODENUMBER"));
     }
 
     [Fact]

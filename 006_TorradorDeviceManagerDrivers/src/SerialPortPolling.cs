@@ -1,6 +1,7 @@
 using System;
 using System.IO.Ports;
 using System.Threading;
+using Torrador.DeviceManager.Shared;
 
 namespace Torrador.DeviceManager.Drivers
 {
@@ -9,7 +10,7 @@ namespace Torrador.DeviceManager.Drivers
         /// <summary>
         /// Mono never raises SerialPort.DataReceived. Under Mono a background thread watches
         /// BytesToRead and calls the handler as the event would, one call at a time, until the port
-        /// is closed; elsewhere the event does the work and this does nothing.
+        /// is closed or fails; elsewhere the event does the work and this does nothing.
         /// </summary>
         public static void PollDataReceivedUnderMono(this SerialPort port, SerialDataReceivedEventHandler handler)
         {
@@ -34,9 +35,13 @@ namespace Torrador.DeviceManager.Drivers
                         }
                     }
                 }
-                catch (Exception) when (!port.IsOpen)
+                catch (Exception ex)
                 {
-                    // Closed while reading.
+                    // Closed while reading, or the device went away: this port's poll ends.
+                    if (port.IsOpen)
+                    {
+                        SharedUtilities.AddToLogFile(ex);
+                    }
                 }
             }) { IsBackground = true, Name = "Serial port " + port.PortName }.Start();
         }

@@ -87,8 +87,15 @@ namespace Torrador.DeviceManager.Drivers.Forms
             }
         }
 
+        /// <summary>
+        /// Under Mono the cancel button closes the form before its Click runs, so the FormClosed
+        /// handler may have answered already.
+        /// </summary>
         private void cmdCancel_Click(object sender, EventArgs e)
         {
+            if (_answered)
+                return;
+
             _answered = true;
             OnPictureCancelled?.Invoke(this);
             DialogResult = DialogResult.Cancel;

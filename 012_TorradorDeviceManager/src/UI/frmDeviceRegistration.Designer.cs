@@ -104,6 +104,7 @@ namespace Torrador.DeviceManager.UI
             ClientSize = new System.Drawing.Size(483, 230);
             Controls.Add(lblErrorMessage);
             Controls.Add(pnlMain);
+            Font = new System.Drawing.Font("Segoe UI", 9F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, 0);
             FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
             MaximizeBox = false;
             MinimizeBox = false;

@@ -586,8 +586,10 @@ namespace Torrador.DeviceManager.UI
 
         private void updateListbox()
         {
-            // Refreshes every row, so a changed DeviceId or name shows in the list at once.
+            // Refreshes every row, so a changed DeviceId or name shows in the list at once. Under
+            // Mono the refresh drops the selection that Save needs, so the row is selected again.
             _availableDevices.ResetBindings();
+            listBox1.SelectedItem = _currentDevice;
         }
     }
 }

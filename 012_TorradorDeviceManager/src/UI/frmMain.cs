@@ -1009,6 +1009,9 @@ namespace Torrador.DeviceManager.UI
             if (disposing && (components != null))
             {
                 components.Dispose();
+                // Mono's NotifyIcon(IContainer) does not join the container; left undisposed, the
+                // tray icon's finalizer holds up the end of the process.
+                notifyIconTray.Dispose();
             }
             base.Dispose(disposing);
         }

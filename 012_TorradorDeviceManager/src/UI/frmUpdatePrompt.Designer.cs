@@ -79,6 +79,7 @@ public partial class frmUpdatePrompt
         // 
         this.AutoScaleDimensions = new System.Drawing.SizeF(7F, 15F);
         this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+        this.Text = "Torrador Device Manager";
         this.ClientSize = new Size(378, 254);
         this.ControlBox = false;
         this.Controls.Add(this.btnLater);
@@ -86,11 +87,11 @@ public partial class frmUpdatePrompt
         this.Controls.Add(this.label3);
         this.Controls.Add(this.label2);
         this.Controls.Add(this.label1);
+        this.Font = new Font("Segoe UI", 9F, FontStyle.Regular, GraphicsUnit.Point, 0);
         this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedSingle;
         this.Icon = (System.Drawing.Icon)resources.GetObject("$this.Icon");
         this.Name = "frmUpdatePrompt";
         this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
-        this.Text = "Torrador Device Manager";
         ResumeLayout(false);
     }
     #endregion
