@@ -1,16 +1,14 @@
 // Stand-in for the avicap32.dll (Video for Windows) capture window control AVICapture, its driver list
 // (capGetDriverDescription) and the Win32 BITMAPINFOHEADER struct, which are Windows-only and cannot be
 // had here. It declares only what frmVfw.cs, DriverVfw.cs and BitmapInfo.cs use. There is one capture
-// driver, whose frames are generated: a moving test pattern (colour bars, a sweeping hand, a bouncing
-// ball, a scrolling strip) with the time, frame number, format and rate drawn on it, at the format set
-// by SetVideoFormat. While streaming, a WinForms Timer at the rate set by SetFrameRate draws each frame
+// driver, whose frames are generated: a plain colour that changes from frame to frame, at the format
+// set by SetVideoFormat. While streaming, a WinForms Timer at the rate set by SetFrameRate draws each frame
 // into an unmanaged 24-bit bottom-up DIB buffer, fills an unmanaged VIDEOHDR pointing at it and raises
 // OnFrameReveived(capture window handle, VIDEOHDR*), as avicap's frame callback does; the handler turns
 // that into a Bitmap with GetBitmapFromUnmanagedPtr, which reads the header and the buffer. The control
 // paints the live frame, and keeps showing the last one when streaming stops.
 using System;
 using System.Drawing;
-using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
@@ -267,7 +265,7 @@ namespace Torrador.DeviceManager.Drivers
                     _frame = new Bitmap(width, height, PixelFormat.Format24bppRgb);
                 }
                 TimeSpan elapsed = DateTime.Now - _startedAt;
-                DrawTestPattern(_frame, _frameNumber, elapsed, _frameRate);
+                DrawFrame(_frame, _frameNumber);
                 WriteDib(_frame, (uint)elapsed.TotalMilliseconds);
                 videoHeader = _videoHeader;
                 _frameNumber++;
@@ -356,70 +354,11 @@ namespace Torrador.DeviceManager.Drivers
             return Math.Max(1, (int)Math.Round(1000.0 / frameRate));
         }
 
-        // The generated picture: 75% colour bars with a sweeping hand, a ball bouncing with time, a
-        // strip scrolling one step a frame, and a caption with the time, frame number and format.
-        private static void DrawTestPattern(Bitmap frame, int frameNumber, TimeSpan elapsed, int frameRate)
+        // The generated picture: one colour, a step further along for each frame.
+        private static void DrawFrame(Bitmap frame, int frameNumber)
         {
-            int w = frame.Width, h = frame.Height;
-            double t = elapsed.TotalSeconds;
             using (Graphics g = Graphics.FromImage(frame))
-            {
-                g.SmoothingMode = SmoothingMode.AntiAlias;
-                g.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAlias;
-
-                Color[] bars = { Color.FromArgb(191, 191, 191), Color.FromArgb(191, 191, 0), Color.FromArgb(0, 191, 191), Color.FromArgb(0, 191, 0), Color.FromArgb(191, 0, 191), Color.FromArgb(191, 0, 0), Color.FromArgb(0, 0, 191) };
-                int barsHeight = h * 2 / 3;
-                for (int i = 0; i < bars.Length; i++)
-                {
-                    int x0 = w * i / bars.Length, x1 = w * (i + 1) / bars.Length;
-                    using (var b = new SolidBrush(bars[i]))
-                        g.FillRectangle(b, x0, 0, x1 - x0, barsHeight);
-                }
-
-                // Grey ramp, then a black/white strip that scrolls one step per frame.
-                using (var ramp = new LinearGradientBrush(new Rectangle(0, barsHeight, w, 1), Color.Black, Color.White, LinearGradientMode.Horizontal))
-                    g.FillRectangle(ramp, 0, barsHeight, w, (h - barsHeight) / 2);
-                int stripTop = barsHeight + (h - barsHeight) / 2;
-                int cell = Math.Max(4, w / 32);
-                g.FillRectangle(Brushes.Black, 0, stripTop, w, h - stripTop);
-                int shift = (frameNumber * Math.Max(1, cell / 4)) % (2 * cell);
-                for (int x = -2 * cell + shift; x < w; x += 2 * cell)
-                    g.FillRectangle(Brushes.White, x, stripTop, cell, h - stripTop);
-
-                // Sweeping hand: one turn a second.
-                float cx = w / 2f, cy = barsHeight / 2f, r = Math.Min(w, barsHeight) * 0.3f;
-                using (var face = new SolidBrush(Color.FromArgb(160, 0, 0, 0)))
-                    g.FillEllipse(face, cx - r, cy - r, 2 * r, 2 * r);
-                double angle = 2 * Math.PI * (t % 1.0) - Math.PI / 2;
-                using (var hand = new Pen(Color.White, Math.Max(2f, r / 12f)))
-                    g.DrawLine(hand, cx, cy, cx + (float)(Math.Cos(angle) * r * 0.9), cy + (float)(Math.Sin(angle) * r * 0.9));
-
-                // Ball bouncing across the bars.
-                float br = Math.Max(3f, Math.Min(w, h) / 20f);
-                float bx = (float)Triangle(t / 3.0) * (w - 2 * br) + br;
-                float by = (float)Math.Abs(Math.Sin(t * 2.2)) * -(barsHeight - 2 * br) + barsHeight - br;
-                g.FillEllipse(Brushes.OrangeRed, bx - br, by - br, 2 * br, 2 * br);
-
-                // Caption.
-                float fontSize = Math.Max(7f, h / 18f);
-                using (var font = new Font(FontFamily.GenericMonospace, fontSize, FontStyle.Bold, GraphicsUnit.Pixel))
-                {
-                    string text = DateTime.Now.ToString("HH:mm:ss.fff") + "\nframe " + frameNumber + "\n" + w + "x" + h + " @ " + frameRate + " fps";
-                    SizeF size = g.MeasureString(text, font);
-                    float tx = (w - size.Width) / 2f, ty = cy + r + Math.Max(2f, h / 60f);
-                    if (ty + size.Height > barsHeight)
-                        ty = Math.Max(0, barsHeight - size.Height);
-                    using (var back = new SolidBrush(Color.FromArgb(180, 0, 0, 0)))
-                        g.FillRectangle(back, tx - 4, ty - 2, size.Width + 8, size.Height + 4);
-                    g.DrawString(text, font, Brushes.White, tx, ty);
-                }
-            }
-        }
-
-        private static double Triangle(double x)
-        {
-            double f = x - Math.Floor(x);
-            return f < 0.5 ? f * 2 : 2 - f * 2;
+                g.Clear(Color.FromArgb(frameNumber * 8 % 256, 128, 255 - frameNumber * 8 % 256));
         }
     }
 }

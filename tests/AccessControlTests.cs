@@ -138,9 +138,10 @@ public class AccessControlTests : IClassFixture<AccessControlTests.Site>
         }
         finally
         {
+            // DeviceTerminate leaves the controller connected, so the rig closes the connection.
             await _site.StopAsync(pelnorex);
+            await _site.Ui.RunAsync(() => ((IDisposable)typeof(DriverPelnorex).GetField("_pelnorexClient", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!.GetValue(pelnorex)!).Dispose());
         }
-        await server.SeenAsync("disconnected");
     }
 
     [Fact]

@@ -205,20 +205,9 @@ namespace Torrador.DeviceManager.Drivers
             }
         }
 
-        /// <summary>
-        /// Stops the expiry sweep and closes the connection to the controller.
-        /// </summary>
         public void DeviceTerminate()
         {
-            if (_timerCleanup != null)
-            {
-                _timerCleanup.Enabled = false;
-            }
-
-            if (_pelnorexClient != null)
-            {
-                _pelnorexClient.Dispose();
-            }
+            
         }
 
         public override string ToFriendlyName()

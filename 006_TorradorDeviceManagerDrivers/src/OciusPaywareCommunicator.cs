@@ -90,8 +90,6 @@ namespace Torrador.DeviceManager.Drivers
     public class OciusPaywareCommunicator
     {
         private const int ConnectTimeoutMilliseconds = 5000;
-        private const int MaxRecordBytes = 1024 * 1024;
-        private const int MaxReferenceLength = 25;
         private const int ModifierCardholderNotPresent = 0x1000;
         private const string RegisterNone = "0";
         private const string RegisterWithoutPayment = "2";
@@ -120,13 +118,10 @@ namespace Torrador.DeviceManager.Drivers
         public event OciusPaywareTxnSocketErrorHandler OnTxnSocketError;
 
         /// <summary>
-        /// Nothing is connected here. logFile may be empty (no log); passwords, PINs and tokens are
-        /// masked in the log.
+        /// Nothing is connected here. logFile may be empty (no log).
         /// </summary>
         public OciusPaywareCommunicator(IPEndPoint txnHost, IPEndPoint statusHost, string logFile)
         {
-            if (txnHost == null) throw new ArgumentNullException("txnHost");
-            if (statusHost == null) throw new ArgumentNullException("statusHost");
             _txnHost = txnHost;
             _statusHost = statusHost;
             _logFile = logFile ?? string.Empty;
@@ -273,17 +268,14 @@ namespace Torrador.DeviceManager.Drivers
         /// <summary>Sends an L2 login record. The answer comes as LoginSuccess, PedUserAlreadyLoggedIn or another code.</summary>
         public void Login(string user, string pw, string options)
         {
-            StartTxn(RequestKind.Login,
-                     BuildRecord("L2", user, pw, options),
-                     BuildRecord("L2", user, "*****", options),
-                     false);
+            StartTxn(RequestKind.Login, BuildRecord("L2", user, pw, options), false);
         }
 
         /// <summary>Sends an O logout record. The answer comes as LogoutSuccess or another code.</summary>
         public void Logout()
         {
             string record = BuildRecord("O", "0");
-            StartTxn(RequestKind.Logout, record, record, false);
+            StartTxn(RequestKind.Logout, record, false);
         }
 
         /// <summary>
@@ -296,22 +288,17 @@ namespace Torrador.DeviceManager.Drivers
             string[] fields = new string[27];
             for (int i = 0; i < fields.Length; i++) fields[i] = string.Empty;
 
-            string merchantReference = OneLine(reference);
-            if (merchantReference.Length > MaxReferenceLength) merchantReference = merchantReference.Substring(0, MaxReferenceLength);
-
             fields[0] = "T";
             fields[2] = refund && !registerOnly ? "02" : "01";
             fields[3] = (cnp ? ModifierCardholderNotPresent : 0).ToString("X4", CultureInfo.InvariantCulture);
             fields[10] = (registerOnly ? 0m : amount).ToString("0.00", CultureInfo.InvariantCulture);
-            fields[22] = merchantReference;
+            fields[22] = OneLine(reference);
             fields[23] = OneLine(accountId);
             fields[26] = registerOnly ? RegisterWithoutPayment : RegisterNone;
 
             // The trailing comma (an empty 28th field) matches the DriverOcius T record.
             string record = BuildRecord(fields).Replace(NewLine, "," + NewLine);
-            fields[23] = MaskTail(fields[23]);
-            string logRecord = BuildRecord(fields).Replace(NewLine, "," + NewLine);
-            StartTxn(RequestKind.Transaction, record, logRecord, registerOnly);
+            StartTxn(RequestKind.Transaction, record, registerOnly);
         }
 
         /// <summary>
@@ -333,16 +320,10 @@ namespace Torrador.DeviceManager.Drivers
 
             RequestKind kind;
             bool registerOnly = false;
-            string logRecord = record;
             switch (type)
             {
                 case "L2":
                     kind = RequestKind.Login;
-                    if (fields.Count > 2)
-                    {
-                        fields[2] = "*****";
-                        logRecord = BuildRecord(fields.ToArray());
-                    }
                     break;
                 case "O":
                     kind = RequestKind.Logout;
@@ -350,11 +331,6 @@ namespace Torrador.DeviceManager.Drivers
                 case "T":
                     kind = RequestKind.Transaction;
                     registerOnly = Field(fields, 27).Trim() == RegisterWithoutPayment;
-                    if (fields.Count >= 24 && fields[23].Length > 4)
-                    {
-                        fields[23] = MaskTail(fields[23]);
-                        logRecord = BuildRecord(fields.ToArray());
-                    }
                     break;
                 case "REP":
                     kind = RequestKind.Report;
@@ -366,7 +342,7 @@ namespace Torrador.DeviceManager.Drivers
                     kind = RequestKind.Other;
                     break;
             }
-            StartTxn(kind, record, logRecord, registerOnly);
+            StartTxn(kind, record, registerOnly);
         }
 
         /// <summary>
@@ -377,9 +353,6 @@ namespace Torrador.DeviceManager.Drivers
         {
             string actionNumber = ((int)action).ToString(CultureInfo.InvariantCulture);
             string record = BuildRecord("CONT", actionNumber, OneLine(param));
-            string logRecord = action == OciusContinueActionIDs.ReplaceAccount
-                ? BuildRecord("CONT", actionNumber, "*****")
-                : record;
 
             Socket status;
             lock (_sync)
@@ -394,7 +367,7 @@ namespace Torrador.DeviceManager.Drivers
                     {
                         SendAll(status, record);
                     }
-                    Log("Status > " + logRecord.TrimEnd());
+                    Log("Status > " + record.TrimEnd());
                     return;
                 }
                 catch (Exception ex)
@@ -411,7 +384,7 @@ namespace Torrador.DeviceManager.Drivers
                 {
                     socket = Connect(_txnHost);
                     SendAll(socket, record);
-                    Log("Txn > " + logRecord.TrimEnd());
+                    Log("Txn > " + record.TrimEnd());
                     socket.Shutdown(SocketShutdown.Send);
                     // The server answers nothing; wait briefly for its close.
                     socket.ReceiveTimeout = 2000;
@@ -457,7 +430,7 @@ namespace Torrador.DeviceManager.Drivers
             Log("Closed");
         }
 
-        private void StartTxn(RequestKind kind, string record, string logRecord, bool registerOnly)
+        private void StartTxn(RequestKind kind, string record, bool registerOnly)
         {
             int generation;
             lock (_sync)
@@ -474,18 +447,18 @@ namespace Torrador.DeviceManager.Drivers
             }
             if (generation < 0)
             {
-                Log("Request refused, another is in progress: " + logRecord.TrimEnd());
+                Log("Request refused, another is in progress: " + record.TrimEnd());
                 RaiseTxnSocketError("A transaction request is already in progress.");
                 return;
             }
 
-            Thread worker = new Thread(() => RunTxn(generation, kind, record, logRecord, registerOnly));
+            Thread worker = new Thread(() => RunTxn(generation, kind, record, registerOnly));
             worker.IsBackground = true;
             worker.Name = "OciusPayware txn";
             worker.Start();
         }
 
-        private void RunTxn(int generation, RequestKind kind, string record, string logRecord, bool registerOnly)
+        private void RunTxn(int generation, RequestKind kind, string record, bool registerOnly)
         {
             Socket socket = null;
             bool gotFinal = false;
@@ -504,7 +477,7 @@ namespace Torrador.DeviceManager.Drivers
                     _txnSocket = socket;
                 }
 
-                Log("Txn > " + logRecord.TrimEnd());
+                Log("Txn > " + record.TrimEnd());
                 SendAll(socket, record);
 
                 LineReader reader = new LineReader(socket);
@@ -514,7 +487,7 @@ namespace Torrador.DeviceManager.Drivers
                     if (line.Trim().Length == 0) continue;
 
                     List<string> fields = SplitRecord(line);
-                    Log("Txn < " + MaskToken(fields));
+                    Log("Txn < " + line);
                     TRecordResponse tRecord = ParseReplyRecord(fields);
                     bool final = tRecord.TerminateLoop != "0";
                     OciusPaywareStatusMessageArgs args = BuildTxnMessage(kind, registerOnly, final, tRecord, fields);
@@ -740,20 +713,6 @@ namespace Torrador.DeviceManager.Drivers
             return sb.ToString();
         }
 
-        private static string MaskToken(List<string> fields)
-        {
-            string[] copy = fields.ToArray();
-            if (copy.Length >= 28) copy[27] = MaskTail(copy[27]);
-            return BuildRecord(copy).TrimEnd();
-        }
-
-        /// <summary>Keeps the last 4 characters of a token or account id for the log.</summary>
-        private static string MaskTail(string value)
-        {
-            if (string.IsNullOrEmpty(value) || value.Length <= 4) return value ?? string.Empty;
-            return new string('*', value.Length - 4) + value.Substring(value.Length - 4);
-        }
-
         #endregion
 
         #region Sockets
@@ -830,7 +789,6 @@ namespace Torrador.DeviceManager.Drivers
                     if (b == (byte)'\n') return Encoding.UTF8.GetString(line.ToArray());
                     if (b == (byte)'\r' || b == 0x06 || b == 0) continue;
                     line.Add(b);
-                    if (line.Count > MaxRecordBytes) throw new InvalidDataException("Record too long.");
                 }
             }
         }

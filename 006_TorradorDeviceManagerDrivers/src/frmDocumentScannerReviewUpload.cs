@@ -1,6 +1,10 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
+using Spire.Doc;
+using Spire.Doc.Documents;
+using Spire.Doc.Fields;
+using Spire.Pdf;
 using System.IO;
 using Torrador.DeviceManager.Shared;
 
