@@ -138,9 +138,15 @@ public class AccessControlTests : IClassFixture<AccessControlTests.Site>
         }
         finally
         {
-            // DeviceTerminate leaves the controller connected, so the rig closes the connection.
+            // DeviceTerminate leaves the expiry sweep running and the controller connected, so the
+            // rig stops both.
             await _site.StopAsync(pelnorex);
-            await _site.Ui.RunAsync(() => ((IDisposable)typeof(DriverPelnorex).GetField("_pelnorexClient", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!.GetValue(pelnorex)!).Dispose());
+            object Private(string name) => typeof(DriverPelnorex).GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!.GetValue(pelnorex)!;
+            await _site.Ui.RunAsync(() =>
+            {
+                ((System.Windows.Forms.Timer)Private("_timerCleanup")).Enabled = false;
+                ((IDisposable)Private("_pelnorexClient")).Dispose();
+            });
         }
     }
 
