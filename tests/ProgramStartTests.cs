@@ -122,16 +122,10 @@ public class ProgramStartTests : IClassFixture<ProgramStartTests.StandIn>
     {
         File.Delete(Shared.SharedUtilities.GetDevicesFileName());
 
-        // Saving ends the application (Application.Exit), so it runs in a domain of its own.
-        var domain = AppDomain.CreateDomain("save", null, AppDomain.CurrentDomain.SetupInformation);
-        try
-        {
-            domain.DoCallBack(SaveEditedDevices);
-        }
-        finally
-        {
-            AppDomain.Unload(domain);
-        }
+        // Saving ends the application (Application.Exit), so it runs in a domain of its own. The domain
+        // is left loaded: under Mono, unloading a domain that ran WinForms can leave the next test's
+        // forms hanging.
+        AppDomain.CreateDomain("save", null, AppDomain.CurrentDomain.SetupInformation).DoCallBack(SaveEditedDevices);
 
         var reloaded = ConfigurationController.GetConfiguredDevices(File.ReadAllText(Shared.SharedUtilities.GetDevicesFileName()), true, null!);
         Assert.Equal(new[] { 3, 5, 7 }, reloaded.Select(d => d.DeviceId).OrderBy(i => i));
@@ -162,6 +156,8 @@ public class ProgramStartTests : IClassFixture<ProgramStartTests.StandIn>
         ui.RunAsync(() => refused.Close()).Wait();
         var saved = SaveWithNortechId("5", "Settings Saved");
         ui.RunAsync(() => saved.Close()).Wait();
+        // The application exits: its forms are disposed.
+        Waiting.UntilAsync(() => editor.IsDisposed).Wait();
     }
 
     private static async Task<T> UntilOpenAsync<T>(UiThread ui, Func<T, bool>? match = null) where T : Form
