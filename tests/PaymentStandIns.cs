@@ -65,7 +65,13 @@ public sealed class PosPeer : IAsyncDisposable
 
     public ConcurrentQueue<Message> Received { get; } = new();
 
-    public Task StartAsync() => _connection.StartAsync();
+    /// <summary>Connects and says CONNECT, as the till program does, until the program acknowledges.</summary>
+    public async Task ConnectAsync()
+    {
+        await _connection.StartAsync();
+        await SendAsync(-1, "CONNECT", ("PROGRAMNAME", "pos"));
+        await Received.TakeAsync(m => m.Subject == "CONNECTACKNOWLEDGE");
+    }
 
     public Task SendAsync(int deviceId, string subject, params (string Name, string Value)[] parameters)
     {

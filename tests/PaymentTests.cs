@@ -83,9 +83,7 @@ public class PaymentTests : IClassFixture<PaymentTests.Till>, IAsyncLifetime
             await await Ui.RunAsync(() => program.InitLinkAsync());
 
             Pos = new PosPeer(Hub.Url);
-            await Pos.StartAsync();
-            await Pos.SendAsync(-1, "CONNECT", ("PROGRAMNAME", "pos"));
-            await Pos.Received.TakeAsync(m => m.Subject == "CONNECTACKNOWLEDGE");
+            await Pos.ConnectAsync();
         }
 
         public async Task DisposeAsync()

@@ -1,6 +1,5 @@
 using System.Collections.Concurrent;
 using System.Diagnostics;
-using Microsoft.AspNetCore.SignalR.Client;
 using Torrador.DeviceManager.Configuration;
 using Torrador.DeviceManager.Devices;
 using Torrador.DeviceManager.Shared.TorradorDevice;
@@ -30,12 +29,12 @@ public sealed class PhotoAndScanRig : IAsyncLifetime
 
     private HubProgram? _hub;
     private DevicesApiStandIn? _api;
-    private HubConnection? _pos;
+    private PosPeer? _pos;
 
     public UiThread Ui { get; } = new UiThread();
     public DeviceCollection Devices { get; private set; } = null!;
     public DeviceManagerProgram Program { get; private set; } = null!;
-    public ConcurrentQueue<Message> Received { get; } = new();
+    public ConcurrentQueue<Message> Received => _pos!.Received;
     public UploadStandIn Uploads { get; } = new UploadStandIn();
     public UploadStandIn SmallUploads { get; } = new UploadStandIn("--max-bytes 1000");
 
@@ -59,23 +58,12 @@ public sealed class PhotoAndScanRig : IAsyncLifetime
         });
         await await Ui.RunAsync(() => Program.InitLinkAsync());
 
-        _pos = new HubConnectionBuilder().WithUrl(_hub.Url + "hubs/devicemanager?user=pos").Build();
-        _pos.On<Envelope>("DeviceMessage", e => Received.Enqueue(Message.Deserialize(e.Message!.Trim())));
-        await _pos.StartAsync();
-        await SendAsync(-1, "CONNECT", ("PROGRAMNAME", "pos"));
-        await NextAsync("CONNECTACKNOWLEDGE");
+        _pos = new PosPeer(_hub.Url);
+        await _pos.ConnectAsync();
     }
 
     /// <summary>Sends a message from the POS to the program.</summary>
-    public Task SendAsync(int deviceId, string subject, params (string Name, string Value)[] parameters)
-    {
-        var message = new Message(deviceId, subject);
-        foreach (var (name, value) in parameters)
-        {
-            message.AddParameter(name, value);
-        }
-        return _pos!.SendAsync("DeviceMessage", new Envelope { SenderUser = "pos", SenderDateTimeUtc = DateTime.UtcNow, Message = Message.Serialize(message) });
-    }
+    public Task SendAsync(int deviceId, string subject, params (string Name, string Value)[] parameters) => _pos!.SendAsync(deviceId, subject, parameters);
 
     /// <summary>The next message the POS receives with one of the subjects.</summary>
     public Task<Message> NextAsync(params string[] subjects) => Received.TakeAsync(m => subjects.Contains(m.Subject));
@@ -107,14 +95,6 @@ public sealed class PhotoAndScanRig : IAsyncLifetime
         _api?.Dispose();
         Uploads.Dispose();
         SmallUploads.Dispose();
-    }
-
-    private class Envelope
-    {
-        public string? SenderUser { get; set; }
-        public string? TargetUser { get; set; }
-        public DateTime SenderDateTimeUtc { get; set; }
-        public string? Message { get; set; }
     }
 }
 

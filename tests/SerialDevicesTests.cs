@@ -69,9 +69,7 @@ public class SerialDevicesTests : IClassFixture<SerialDevicesTests.Till>, IAsync
             await await Ui.RunAsync(() => Program.InitLinkAsync());
 
             Pos = new PosPeer(Hub.Url);
-            await Pos.StartAsync();
-            await Pos.SendAsync(-1, "CONNECT", ("PROGRAMNAME", "pos"));
-            await Pos.Received.TakeAsync(m => m.Subject == "CONNECTACKNOWLEDGE");
+            await Pos.ConnectAsync();
         }
 
         public async Task DisposeAsync()
