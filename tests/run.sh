@@ -1,13 +1,15 @@
 #!/usr/bin/env bash
 # Runs each test class in a test process of its own (under Mono, WinForms keeps one process-wide
 # post target, so the classes that drive forms are kept apart), and the payment tests in the till's
-# test network (stubs/till_lan.sh). Prints "N passed, N failed" at the end.
+# test network (stubs/till_lan.sh). Xvfb runs with -noreset: by default it resets when its last client
+# leaves, and Mono's WinForms opens the display twice at start, so the second open could fail
+# ("Could not open display") while the server reset. Prints "N passed, N failed" at the end.
 set -uo pipefail
 cd "$(dirname "$0")/.."
 dotnet build tests || exit 1
 passed=0; failed=0; status=0
 for class in $(grep -ho "^public class [A-Za-z]*Tests\b" tests/*.cs | awk '{print $3}' | sort -u); do
-  run=(xvfb-run -a dotnet test tests --no-build --filter "FullyQualifiedName~.$class.")
+  run=(xvfb-run -a -s "-screen 0 1280x1024x24 -noreset" dotnet test tests --no-build --filter "FullyQualifiedName~.$class.")
   [ "$class" = PaymentTests ] && run=(sh stubs/till_lan.sh "${run[@]}")
   out=$("${run[@]}" 2>&1) || status=1
   echo "$out" | grep -E "Passed!|Failed!|^\s+Failed |Error Message" -A3
