@@ -32,19 +32,9 @@ public class AccessControlTests : IClassFixture<AccessControlTests.Site>
         {
             Api = new DevicesApiStandIn("--setup-token SETUP-GATES", "--workstation " + Environment.MachineName, "--ws-port " + Hub.Port,
                 "--gate 1", "--gate 2:exit", "--gate 1001", "--allow 7B:1", "--allow 12345678:1001");
-            var store = new TorradorDeviceConfigurationService();
-            store.Initialize(Path.GetTempFileName() + ".json");
-            var service = new TorradorDeviceService(store, Api.Url, Path.GetTempFileName());
-            await service.RegisterDeviceAsync(Environment.MachineName, "SETUP-GATES");
-            await service.InitializeSettingsAsync();
+            var service = await Api.RegisterAsync("SETUP-GATES");
 
-            var program = await Ui.RunAsync(() =>
-            {
-                var control = new Control();
-                control.CreateControl();
-                return new DeviceManagerProgram(Devices, control, service, false);
-            });
-            await await Ui.RunAsync(() => program.InitLinkAsync());
+            await Ui.StartProgramAsync(Devices, service);
 
             Pos = new AccessControlPos(Hub.Url);
             await Pos.StartAsync();

@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using Torrador.DeviceManager.Shared.TorradorDevice;
 
 namespace Torrador.DeviceManager.Tests;
 
@@ -36,6 +37,17 @@ public class DevicesApiStandIn : IDisposable
             }
             return dir.FullName;
         }
+    }
+
+    /// <summary>A device service registered with this stand-in by the setup token, its settings read.</summary>
+    public async Task<TorradorDeviceService> RegisterAsync(string setupToken)
+    {
+        var store = new TorradorDeviceConfigurationService();
+        store.Initialize(Path.GetTempFileName() + ".json");
+        var service = new TorradorDeviceService(store, Url, Path.GetTempFileName());
+        await service.RegisterDeviceAsync(Environment.MachineName, setupToken);
+        await service.InitializeSettingsAsync();
+        return service;
     }
 
     public async Task<string> GetAsync(string path)

@@ -57,11 +57,7 @@ public class PaymentTests : IClassFixture<PaymentTests.Till>, IAsyncLifetime
                 $"<CapitaPinpad Id='{Capita}' Driver='CapitaPinpad'><SmartGatewayServiceUrl>http://127.0.0.1:{CapitaGateway.Port}/</SmartGatewayServiceUrl><SmartClientAddress>127.0.0.1</SmartClientAddress><SmartClientPort>8080</SmartClientPort></CapitaPinpad>" +
                 "</Devices>";
 
-            var store = new TorradorDeviceConfigurationService();
-            store.Initialize(Path.GetTempFileName() + ".json");
-            var service = new TorradorDeviceService(store, Api.Url, Path.GetTempFileName());
-            await service.RegisterDeviceAsync(Environment.MachineName, "SETUP-PAY");
-            await service.InitializeSettingsAsync();
+            var service = await Api.RegisterAsync("SETUP-PAY");
 
             Devices = await Ui.RunAsync(() =>
             {
@@ -74,13 +70,7 @@ public class PaymentTests : IClassFixture<PaymentTests.Till>, IAsyncLifetime
                 return devices;
             });
             GlobalPaymentsTerminal = new TerminalStandIn("gpuk_terminal.py", $"--host {lanAddress} --port {globalPaymentsPort} --decline-amount 5.00 --signature-amount 7.00 --card-delay 0.1");
-            var program = await Ui.RunAsync(() =>
-            {
-                var control = new Control();
-                control.CreateControl();
-                return new DeviceManagerProgram(Devices, control, service, false);
-            });
-            await await Ui.RunAsync(() => program.InitLinkAsync());
+            await Ui.StartProgramAsync(Devices, service);
 
             Pos = new PosPeer(Hub.Url);
             await Pos.ConnectAsync();

@@ -43,20 +43,10 @@ public sealed class PhotoAndScanRig : IAsyncLifetime
         _hub = new HubProgram();
         _api = new DevicesApiStandIn("--setup-token SETUP-PHOTO", "--ws-port " + _hub.Port);
 
-        var store = new TorradorDeviceConfigurationService();
-        store.Initialize(Path.GetTempFileName() + ".json");
-        var service = new TorradorDeviceService(store, _api.Url, Path.GetTempFileName());
-        await service.RegisterDeviceAsync(Environment.MachineName, "SETUP-PHOTO");
-        await service.InitializeSettingsAsync();
+        var service = await _api.RegisterAsync("SETUP-PHOTO");
 
         Devices = ConfigurationController.GetConfiguredDevices(DevicesXml, true, service);
-        Program = await Ui.RunAsync(() =>
-        {
-            var control = new Control();
-            _ = control.Handle;
-            return new DeviceManagerProgram(Devices, control, service, false);
-        });
-        await await Ui.RunAsync(() => Program.InitLinkAsync());
+        Program = await Ui.StartProgramAsync(Devices, service);
 
         _pos = new PosPeer(_hub.Url);
         await _pos.ConnectAsync();

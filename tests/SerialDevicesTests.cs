@@ -45,11 +45,7 @@ public class SerialDevicesTests : IClassFixture<SerialDevicesTests.Till>, IAsync
                 $"<TillDrawer Id='{Drawer}' Driver='SerialTillDrawer'><PortName>{DrawerPort.PortName}</PortName><PopCode>27,112,0,25,250</PopCode></TillDrawer>" +
                 "</Devices>";
 
-            var store = new TorradorDeviceConfigurationService();
-            store.Initialize(Path.GetTempFileName() + ".json");
-            var service = new TorradorDeviceService(store, Api.Url, Path.GetTempFileName());
-            await service.RegisterDeviceAsync(Environment.MachineName, "SETUP-SERIAL");
-            await service.InitializeSettingsAsync();
+            var service = await Api.RegisterAsync("SETUP-SERIAL");
 
             Devices = await Ui.RunAsync(() =>
             {
@@ -60,13 +56,7 @@ public class SerialDevicesTests : IClassFixture<SerialDevicesTests.Till>, IAsync
                 }
                 return devices;
             });
-            Program = await Ui.RunAsync(() =>
-            {
-                var control = new Control();
-                control.CreateControl();
-                return new DeviceManagerProgram(Devices, control, service, false);
-            });
-            await await Ui.RunAsync(() => Program.InitLinkAsync());
+            Program = await Ui.StartProgramAsync(Devices, service);
 
             Pos = new PosPeer(Hub.Url);
             await Pos.ConnectAsync();

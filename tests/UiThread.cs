@@ -1,3 +1,6 @@
+using Torrador.DeviceManager.Devices;
+using Torrador.DeviceManager.Shared.TorradorDevice;
+
 namespace Torrador.DeviceManager.Tests;
 
 /// <summary>
@@ -42,6 +45,19 @@ public sealed class UiThread : IDisposable
     }
 
     public Task RunAsync(Action work) => RunAsync(() => { work(); return true; });
+
+    /// <summary>A DeviceManagerProgram in browser mode made on this thread, its link to the hub started.</summary>
+    public async Task<DeviceManagerProgram> StartProgramAsync(DeviceCollection devices, TorradorDeviceService service)
+    {
+        var program = await RunAsync(() =>
+        {
+            var control = new Control();
+            control.CreateControl();
+            return new DeviceManagerProgram(devices, control, service, false);
+        });
+        await await RunAsync(() => program.InitLinkAsync());
+        return program;
+    }
 
     /// <summary>
     /// The thread is left running: under Mono every WinForms thread posts through the control of the
