@@ -23,27 +23,16 @@ item the card does not hold reads as "". With no card in the reader every reques
 printed as "READ <item>" / "REFUSED <item> <reason>". Other diagnostics go to stderr. The end of standard
 input does not stop the reader; Ctrl-C or SIGTERM does.
 """
-import argparse, json, signal, socket, sys, threading
+import argparse, json, sys, threading
 from urllib.parse import quote, unquote
+from standin_server import log, say, serve_forever
 
 p = argparse.ArgumentParser(description='Stand-in for the Fujitsu smartcard reader (see the module docstring).')
 p.add_argument('--port', type=int, default=0)
 p.add_argument('--card', default=None)
 args = p.parse_args()
 
-lock = threading.Lock()
 card = None          # the card in the reader: dict item -> text, or None
-
-
-def say(text):
-    with lock:
-        sys.stdout.write(text + '\n')
-        sys.stdout.flush()
-
-
-def log(text):
-    sys.stderr.write(text + '\n')
-    sys.stderr.flush()
 
 
 def load(path):
@@ -128,23 +117,9 @@ def read_stdin():
 
 def main():
     global card
-    signal.signal(signal.SIGTERM, lambda *_: sys.exit(0))
     if args.card:
         card = load(args.card)
-    srv = socket.socket(socket.AF_INET, socket.SOCK_STREAM)
-    srv.setsockopt(socket.SOL_SOCKET, socket.SO_REUSEADDR, 1)
-    srv.bind(('127.0.0.1', args.port))
-    srv.listen(16)
-    say('LISTENING %d' % srv.getsockname()[1])
-    threading.Thread(target=read_stdin, daemon=True).start()
-    try:
-        while True:
-            sock, peer = srv.accept()
-            threading.Thread(target=serve, args=(sock, '%s:%d' % peer), daemon=True).start()
-    except KeyboardInterrupt:
-        pass
-    finally:
-        srv.close()
+    serve_forever(args.port, read_stdin, lambda sock, peer: threading.Thread(target=serve, args=(sock, peer), daemon=True).start())
 
 
 if __name__ == '__main__':

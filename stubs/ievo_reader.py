@@ -18,7 +18,8 @@ Fingers are placed from standard input, one command a line:
 Lines sent end with "\\r\\n". Other diagnostics go to stderr. The end of standard input does not stop the
 reader; Ctrl-C or SIGTERM does.
 """
-import argparse, signal, socket, sys, threading
+import argparse, sys, threading
+from standin_server import log, say, serve_forever
 
 
 def enrol_arg(text):
@@ -33,20 +34,8 @@ p.add_argument('--port', type=int, default=0)
 p.add_argument('--enrol', type=enrol_arg, action='append', default=[], metavar='FINGER:ID')
 args = p.parse_args()
 
-lock = threading.Lock()
 enrolled = dict(args.enrol)     # finger -> id
 clients = set()
-
-
-def say(text):
-    with lock:
-        sys.stdout.write(text + '\n')
-        sys.stdout.flush()
-
-
-def log(text):
-    sys.stderr.write(text + '\n')
-    sys.stderr.flush()
 
 
 def place(scanner, finger):
@@ -89,24 +78,14 @@ def read_stdin():
             log('? expected: PLACE <1|2> <finger> | ENROL <finger> <id>')
 
 
+def accept(sock, peer):
+    clients.add(sock)
+    log('%s: connected' % peer)
+    threading.Thread(target=watch, args=(sock, peer), daemon=True).start()
+
+
 def main():
-    signal.signal(signal.SIGTERM, lambda *_: sys.exit(0))
-    srv = socket.socket(socket.AF_INET, socket.SOCK_STREAM)
-    srv.setsockopt(socket.SOL_SOCKET, socket.SO_REUSEADDR, 1)
-    srv.bind(('127.0.0.1', args.port))
-    srv.listen(16)
-    say('LISTENING %d' % srv.getsockname()[1])
-    threading.Thread(target=read_stdin, daemon=True).start()
-    try:
-        while True:
-            sock, peer = srv.accept()
-            clients.add(sock)
-            log('%s:%d: connected' % peer)
-            threading.Thread(target=watch, args=(sock, '%s:%d' % peer), daemon=True).start()
-    except KeyboardInterrupt:
-        pass
-    finally:
-        srv.close()
+    serve_forever(args.port, read_stdin, accept)
 
 
 if __name__ == '__main__':

@@ -29,8 +29,9 @@ monitoring it get nothing, as an unmonitored ACU reports to nobody. It prints
 Other diagnostics go to stderr. The end of standard input does not stop the server; Ctrl-C or
 SIGTERM does.
 """
-import argparse, datetime, itertools, signal, socket, sys, threading
+import argparse, datetime, itertools, sys, threading
 from urllib.parse import quote, unquote
+from standin_server import log, say, serve_forever
 
 ACCESS_DENIED_INVALID_CARD = 23
 EVENT_TYPE_DESCRIPTIONS = {ACCESS_DENIED_INVALID_CARD: 'Access denied - invalid card'}
@@ -62,22 +63,9 @@ for op_id, op_name, op_password in args.operator:
 DOORS = list(args.door)             # [(name, address)] in the order given
 ADDRESSES = {address: name for name, address in reversed(DOORS)}  # first door wins on a shared address
 
-out_lock = threading.Lock()
 clients_lock = threading.Lock()
 clients = set()
 event_ids = itertools.count(1)
-
-
-def say(text):
-    with out_lock:
-        sys.stdout.write(text + '\n')
-        sys.stdout.flush()
-
-
-def log(text):
-    with out_lock:
-        sys.stderr.write(text + '\n')
-        sys.stderr.flush()
 
 
 def enc(text):
@@ -214,26 +202,16 @@ def read_stdin():
             log('? expected: SWIPE <address> <cardnumber> [<eventtype>]')
 
 
+def accept(sock, peer):
+    client = Client(sock, peer)
+    with clients_lock:
+        clients.add(client)
+    log('%s: connected' % (client.peer,))
+    threading.Thread(target=client.serve, daemon=True).start()
+
+
 def main():
-    signal.signal(signal.SIGTERM, lambda *_: sys.exit(0))
-    srv = socket.socket(socket.AF_INET, socket.SOCK_STREAM)
-    srv.setsockopt(socket.SOL_SOCKET, socket.SO_REUSEADDR, 1)
-    srv.bind(('127.0.0.1', args.port))
-    srv.listen(16)
-    say('LISTENING %d' % srv.getsockname()[1])
-    threading.Thread(target=read_stdin, daemon=True).start()
-    try:
-        while True:
-            sock, peer = srv.accept()
-            client = Client(sock, '%s:%d' % peer)
-            with clients_lock:
-                clients.add(client)
-            log('%s: connected' % (client.peer,))
-            threading.Thread(target=client.serve, daemon=True).start()
-    except KeyboardInterrupt:
-        pass
-    finally:
-        srv.close()
+    serve_forever(args.port, read_stdin, accept)
 
 
 if __name__ == '__main__':

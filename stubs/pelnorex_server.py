@@ -48,7 +48,8 @@ one command a line, and go to every logged-in connection:
 The device must be in the server's list. Other diagnostics go to stderr. The end of standard input
 does not stop the server; Ctrl-C or SIGTERM does.
 """
-import argparse, base64, gzip, json, signal, socket, sys, threading, uuid
+import argparse, base64, gzip, json, sys, threading, uuid
+from standin_server import log, say, serve_forever
 
 STX, ETX = 0x02, 0x03
 ZERO_GUID = '00000000-0000-0000-0000-000000000000'
@@ -151,25 +152,12 @@ p.add_argument('--password', default='')
 p.add_argument('--device', type=device_arg, action='append', default=[], metavar='ID:TYPE[:IP[:PORT]]')
 args = p.parse_args()
 
-out_lock = threading.Lock()
 state_lock = threading.Lock()
 clients = set()
 DEVICES = {}                # deviceId -> device dict, in insertion order
 for d in args.device:
     DEVICES.setdefault(d['DeviceId'], d)
 PENDING = {}                # card identification request id -> (deviceId, cardNo)
-
-
-def say(text):
-    with out_lock:
-        sys.stdout.write(text + '\n')
-        sys.stdout.flush()
-
-
-def log(text):
-    with out_lock:
-        sys.stderr.write(text + '\n')
-        sys.stderr.flush()
 
 
 def status(ok, text=''):
@@ -417,28 +405,18 @@ def read_stdin():
             log('? expected: CARD <deviceId> <cardNo> [antenna] [lockerInUse] | DETECT <deviceId> <cardNo>')
 
 
+def accept(sock, peer):
+    client = Client(sock, peer)
+    with state_lock:
+        clients.add(client)
+    log('%s: connected' % (client.peer,))
+    threading.Thread(target=client.serve, daemon=True).start()
+
+
 def main():
-    signal.signal(signal.SIGTERM, lambda *_: sys.exit(0))
     if len(args.password) > 16:
         log('warning: the client cannot decrypt with a password longer than 16 characters')
-    srv = socket.socket(socket.AF_INET, socket.SOCK_STREAM)
-    srv.setsockopt(socket.SOL_SOCKET, socket.SO_REUSEADDR, 1)
-    srv.bind(('127.0.0.1', args.port))
-    srv.listen(16)
-    say('LISTENING %d' % srv.getsockname()[1])
-    threading.Thread(target=read_stdin, daemon=True).start()
-    try:
-        while True:
-            sock, peer = srv.accept()
-            client = Client(sock, '%s:%d' % peer)
-            with state_lock:
-                clients.add(client)
-            log('%s: connected' % (client.peer,))
-            threading.Thread(target=client.serve, daemon=True).start()
-    except KeyboardInterrupt:
-        pass
-    finally:
-        srv.close()
+    serve_forever(args.port, read_stdin, accept)
 
 
 if __name__ == '__main__':
