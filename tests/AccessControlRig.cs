@@ -1,5 +1,4 @@
 using System.Diagnostics;
-using Microsoft.AspNetCore.SignalR.Client;
 
 namespace Torrador.DeviceManager.Tests;
 
@@ -84,70 +83,4 @@ public sealed class AccessControlStandIn : IDisposable
         }
         _process.Dispose();
     }
-}
-
-/// <summary>
-/// The point-of-sale client on the hub: sends messages as the till program does and keeps every
-/// message the Device Manager sends it.
-/// </summary>
-public sealed class AccessControlPos : IAsyncDisposable
-{
-    private class Envelope
-    {
-        public string? SenderUser { get; set; }
-        public string? TargetUser { get; set; }
-        public string? Message { get; set; }
-    }
-
-    private readonly HubConnection _connection;
-    private readonly List<Message> _received = new();
-
-    public AccessControlPos(string hubUrl)
-    {
-        _connection = new HubConnectionBuilder().WithUrl(hubUrl + "hubs/devicemanager?user=pos").Build();
-        _connection.On<Envelope>("DeviceMessage", e =>
-        {
-            lock (_received)
-            {
-                _received.Add(Message.Deserialize(e.Message!.Trim()));
-            }
-        });
-    }
-
-    public Task StartAsync() => _connection.StartAsync();
-
-    public Task SendAsync(int deviceId, string subject, params (string Name, string Value)[] parameters)
-    {
-        var message = new Message(deviceId, subject);
-        foreach (var (name, value) in parameters)
-        {
-            message.AddParameter(name, value);
-        }
-        return _connection.SendAsync("DeviceMessage", new Envelope { SenderUser = "pos", Message = Message.Serialize(message) });
-    }
-
-    public List<Message> Received
-    {
-        get
-        {
-            lock (_received)
-            {
-                return _received.ToList();
-            }
-        }
-    }
-
-    /// <summary>
-    /// The first message received (so far or within 10 s) from this device with this subject whose
-    /// parameters hold the given values.
-    /// </summary>
-    public async Task<Message> ReceivedAsync(int deviceId, string subject, params (string Name, string Value)[] parameters)
-    {
-        Message? found = null;
-        await Waiting.UntilAsync(() => (found = Received.FirstOrDefault(m => m.DeviceId == deviceId && m.Subject == subject
-            && parameters.All(p => m.GetParameterValueOrNull(p.Name) == p.Value))) != null);
-        return found!;
-    }
-
-    public ValueTask DisposeAsync() => _connection.DisposeAsync();
 }

@@ -26,7 +26,7 @@ public class AccessControlTests : IClassFixture<AccessControlTests.Site>
         public readonly UiThread Ui = new();
         public readonly DeviceCollection Devices = new();
         public DevicesApiStandIn Api = null!;
-        public AccessControlPos Pos = null!;
+        public PosPeer Pos = null!;
 
         public async Task InitializeAsync()
         {
@@ -36,10 +36,8 @@ public class AccessControlTests : IClassFixture<AccessControlTests.Site>
 
             await Ui.StartProgramAsync(Devices, service);
 
-            Pos = new AccessControlPos(Hub.Url);
-            await Pos.StartAsync();
-            await Pos.SendAsync(-1, "CONNECT", ("PROGRAMNAME", "pos"));
-            await Pos.ReceivedAsync(-1, "CONNECTACKNOWLEDGE");
+            Pos = new PosPeer(Hub.Url);
+            await Pos.ConnectAsync();
         }
 
         /// <summary>
@@ -70,7 +68,7 @@ public class AccessControlTests : IClassFixture<AccessControlTests.Site>
     }
 
     private readonly Site _site;
-    private readonly AccessControlPos _pos;
+    private readonly PosPeer _pos;
 
     public AccessControlTests(Site site)
     {
@@ -118,7 +116,7 @@ public class AccessControlTests : IClassFixture<AccessControlTests.Site>
             server.Send("CARD 2 556 1 true");
             await server.SeenAsync("CARDRESPONSE", " 2 555 AUTHORIZED ReleaseImmediately=true Texts=\"Exit Allowed\"");
             await server.SeenAsync("CARDRESPONSE", " 2 556 DENIED ReleaseImmediately=false Texts=\"Locker In Use\"");
-            Assert.DoesNotContain(_pos.Received, m => m.GetParameterValueOrNull("BARCODENUMBER") is "22B" or "22C");
+            Assert.DoesNotContain(_pos.History, m => m.GetParameterValueOrNull("BARCODENUMBER") is "22B" or "22C");
 
             // The start-up: the client name, then the configured devices added and started.
             await server.SeenAsync("RECV DC_SetClientNameRequest", "\"name\":\"" + Environment.MachineName + "\"");
@@ -273,7 +271,7 @@ public class AccessControlTests : IClassFixture<AccessControlTests.Site>
             reader.Send("ENROL bob-index M200");
             reader.Send("PLACE 2 bob-index");
             await _pos.ReceivedAsync(13, "BARCODE", ("BARCODENUMBER", "M200"), ("SCANNERNUMBER", "2"));
-            Assert.Equal(2, _pos.Received.Count(m => m.DeviceId == 13));
+            Assert.Equal(2, _pos.History.Count(m => m.DeviceId == 13));
         }
         finally
         {
@@ -319,7 +317,7 @@ public class AccessControlTests : IClassFixture<AccessControlTests.Site>
             await reader.SeenAsync("REMOVED");
             await _pos.SendAsync(14, "REQUESTBARCODE");
             await _pos.ReceivedAsync(14, "BARCODEERROR");
-            Assert.DoesNotContain(_pos.Received, m => m.GetParameterValueOrNull("BARCODENUMBER") == "6338009999");
+            Assert.DoesNotContain(_pos.History, m => m.GetParameterValueOrNull("BARCODENUMBER") == "6338009999");
         }
         finally
         {

@@ -44,7 +44,8 @@ public sealed class TerminalStandIn : IDisposable
 }
 
 /// <summary>
-/// The point-of-sale client on the hub, as the till program connects.
+/// The point-of-sale client on the hub, as the till program connects: what it receives is queued
+/// to be taken, and kept in order to be searched.
 /// </summary>
 public sealed class PosPeer : IAsyncDisposable
 {
@@ -56,14 +57,47 @@ public sealed class PosPeer : IAsyncDisposable
     }
 
     private readonly HubConnection _connection;
+    private readonly List<Message> _history = new();
 
     public PosPeer(string hubUrl)
     {
         _connection = new HubConnectionBuilder().WithUrl(hubUrl + "hubs/devicemanager?user=pos").Build();
-        _connection.On<Envelope>("DeviceMessage", e => Received.Enqueue(Message.Deserialize(e.Message!.Trim())));
+        _connection.On<Envelope>("DeviceMessage", e =>
+        {
+            var message = Message.Deserialize(e.Message!.Trim());
+            lock (_history)
+            {
+                _history.Add(message);
+            }
+            Received.Enqueue(message);
+        });
     }
 
     public ConcurrentQueue<Message> Received { get; } = new();
+
+    /// <summary>Every message received so far, in order.</summary>
+    public List<Message> History
+    {
+        get
+        {
+            lock (_history)
+            {
+                return _history.ToList();
+            }
+        }
+    }
+
+    /// <summary>
+    /// The first message received (so far or within 10 s) from this device with this subject whose
+    /// parameters hold the given values.
+    /// </summary>
+    public async Task<Message> ReceivedAsync(int deviceId, string subject, params (string Name, string Value)[] parameters)
+    {
+        Message? found = null;
+        await Waiting.UntilAsync(() => (found = History.FirstOrDefault(m => m.DeviceId == deviceId && m.Subject == subject
+            && parameters.All(p => m.GetParameterValueOrNull(p.Name) == p.Value))) != null);
+        return found!;
+    }
 
     /// <summary>Connects and says CONNECT, as the till program does, until the program acknowledges.</summary>
     public async Task ConnectAsync()
