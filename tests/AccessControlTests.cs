@@ -88,7 +88,7 @@ public class AccessControlTests : IClassFixture<AccessControlTests.Site>
     [Fact]
     public async Task Pelnorex_logs_in_adds_and_starts_its_devices_and_card_reads_are_answered_from_access_control()
     {
-        using var server = new AccessControlStandIn("pelnorex_server.py", "--password secret");
+        using var server = new ScriptStandIn("pelnorex_server.py", "--port 0 --password secret");
         File.WriteAllText(SharedUtilities.GetPelnorexConfiguredDevicesFileFullName(),
             "<Devices><GATAccess><Id>1</Id><IpAddress>10.0.0.5</IpAddress><Port>8000</Port></GATAccess>" +
             "<GATAccess><Id>2</Id><IpAddress>10.0.0.6</IpAddress><Port>8000</Port></GATAccess></Devices>");
@@ -141,7 +141,7 @@ public class AccessControlTests : IClassFixture<AccessControlTests.Site>
     [Fact]
     public void Pelnorex_refused_login_is_reported_and_goes_no_further()
     {
-        using var server = new AccessControlStandIn("pelnorex_server.py", "--password secret");
+        using var server = new ScriptStandIn("pelnorex_server.py", "--port 0 --password secret");
 
         // The Pelnorex client's controllers are static, so this client gets an application domain of its own.
         var domain = AppDomain.CreateDomain("pelnorex", null, AppDomain.CurrentDomain.SetupInformation);
@@ -176,7 +176,7 @@ public class AccessControlTests : IClassFixture<AccessControlTests.Site>
     [Fact]
     public async Task Paxton_watches_the_listed_doors_a_swipe_goes_through_access_control_and_OPENGATE_opens_the_door()
     {
-        using var net2 = new AccessControlStandIn("paxton_server.py", "--operator 1:Admin:secret --door 1001:777001 --door Lobby:777002");
+        using var net2 = new ScriptStandIn("paxton_server.py", "--port 0 --operator 1:Admin:secret --door 1001:777001 --door Lobby:777002");
         var refused = await Assert.ThrowsAsync<Exception>(() => _site.StartAsync<DriverPaxton>(
             $"<Paxton Id='12' Driver='Paxton'><Host>127.0.0.1</Host><Port>{net2.Port}</Port><LoginName>Admin</LoginName><Password>wrong</Password></Paxton>"));
         Assert.Contains("Authentication Failure", refused.Message);
@@ -218,8 +218,8 @@ public class AccessControlTests : IClassFixture<AccessControlTests.Site>
     [Fact]
     public async Task Legacy_integration_server_Paxton_and_Capita_calls_answer_as_its_callers_expect()
     {
-        using var net2 = new AccessControlStandIn("paxton_server.py", "--operator 1:Admin:secret --door 1001:777001");
-        using var gateway = new AccessControlStandIn("capita_gateway.py", "--site 1001");
+        using var net2 = new ScriptStandIn("paxton_server.py", "--port 0 --operator 1:Admin:secret --door 1001:777001");
+        using var gateway = new ScriptStandIn("capita_gateway.py", "--port 0 --site 1001");
         var server = new LegacyIntegrationServerImp();
         var swipes = new ConcurrentQueue<(int Card, int Gate)>();
         server.OnPaxtonCardSwipped += (card, gate) => swipes.Enqueue((card, gate));
@@ -257,7 +257,7 @@ public class AccessControlTests : IClassFixture<AccessControlTests.Site>
             $"<Devices><IevoFingerPrintReader Id='13' Driver='IevoFingerPrintReader'><IpAddress>127.0.0.1</IpAddress><IpPort>{ClosedPort()}</IpPort></IevoFingerPrintReader></Devices>",
             true, null!).OfType<IDriver>().Single().DeviceInitialize());
 
-        using var reader = new AccessControlStandIn("ievo_reader.py", "--enrol ann-thumb:M100");
+        using var reader = new ScriptStandIn("ievo_reader.py", "--port 0 --enrol ann-thumb:M100");
         var ievo = await _site.StartAsync<DriverIevoFingerPrintReader>(
             $"<IevoFingerPrintReader Id='13' Driver='IevoFingerPrintReader'><IpAddress>127.0.0.1</IpAddress><IpPort>{reader.Port}</IpPort><ScannerNumber1>1</ScannerNumber1><ScannerNumber2>2</ScannerNumber2></IevoFingerPrintReader>");
         try
@@ -292,7 +292,7 @@ public class AccessControlTests : IClassFixture<AccessControlTests.Site>
             "\"FORENAME\": \"Ann\", \"DATE OF BIRTH\": \"25/12/1980\", \"POSTCODE\": \"LS1 1AA\"}");
         var lockedCard = Path.GetTempFileName();
         File.WriteAllText(lockedCard, "{\"PIN\": \"9999\", \"SMARTCARDID\": \"6338009999\", \"SURNAME\": \"Jones\"}");
-        using var reader = new AccessControlStandIn("fujitsu_reader.py", $"--card \"{card}\"");
+        using var reader = new ScriptStandIn("fujitsu_reader.py", $"--port 0 --card \"{card}\"");
         Environment.SetEnvironmentVariable(FJSmartCard.CCDAReader.ReaderVariable, "127.0.0.1:" + reader.Port);
         var smartcard = await _site.StartAsync<DriverFujitsuSmartcard>(Smartcard);
         try

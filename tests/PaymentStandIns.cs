@@ -1,47 +1,8 @@
 using System.Collections.Concurrent;
-using System.Diagnostics;
 using Microsoft.AspNetCore.SignalR.Client;
 using Torrador.DeviceManager.Devices;
 
 namespace Torrador.DeviceManager.Tests;
-
-/// <summary>
-/// Runs a terminal stand-in from stubs/ (a python script); its first output line (LISTENING port,
-/// or CONNECTED) is kept, and what it logs to standard error is queued.
-/// </summary>
-public sealed class TerminalStandIn : IDisposable
-{
-    private readonly Process _process;
-
-    public TerminalStandIn(string script, string arguments)
-    {
-        var path = Path.Combine(DevicesApiStandIn.RepositoryRoot, "stubs", script);
-        _process = Process.Start(new ProcessStartInfo("python3", $"\"{path}\" {arguments}")
-        {
-            UseShellExecute = false,
-            RedirectStandardOutput = true,
-            RedirectStandardError = true,
-        })!;
-        _process.ErrorDataReceived += (s, e) => { if (e.Data != null) Log.Enqueue(e.Data); };
-        _process.BeginErrorReadLine();
-        FirstLine = _process.StandardOutput.ReadLine() ?? throw new InvalidOperationException(script + " did not start");
-    }
-
-    public string FirstLine { get; }
-
-    public int Port => int.Parse(FirstLine.Split(' ')[1]);
-
-    public ConcurrentQueue<string> Log { get; } = new();
-
-    public void Dispose()
-    {
-        if (!_process.HasExited)
-        {
-            _process.Kill();
-        }
-        _process.Dispose();
-    }
-}
 
 /// <summary>
 /// The point-of-sale client on the hub, as the till program connects: what it receives is queued

@@ -24,7 +24,7 @@ public class PaymentTests : IClassFixture<PaymentTests.Till>, IAsyncLifetime
     {
         public readonly HubProgram Hub = new();
         public DevicesApiStandIn Api = null!;
-        public TerminalStandIn OciusServer = null!, PaywareServer = null!, ChaseTerminal = null!, CapitaGateway = null!, GlobalPaymentsTerminal = null!;
+        public ScriptStandIn OciusServer = null!, PaywareServer = null!, ChaseTerminal = null!, CapitaGateway = null!, GlobalPaymentsTerminal = null!;
         public readonly UiThread Ui = new();
         public readonly RecordingReceiptPrinter Printer = new() { DeviceId = 19 };
         public DeviceCollection Devices = null!;
@@ -33,10 +33,10 @@ public class PaymentTests : IClassFixture<PaymentTests.Till>, IAsyncLifetime
         public async Task InitializeAsync()
         {
             Api = new DevicesApiStandIn("--setup-token SETUP-PAY", "--workstation " + Environment.MachineName, "--ws-port " + Hub.Port);
-            OciusServer = new TerminalStandIn("ocius_server.py", "--port 0 --user 1234 --pin 5678 --decline-amount 5.00 --silent-amount 7.77 --decline-reference NOCARD --card-delay 0.1");
-            PaywareServer = new TerminalStandIn("ocius_payware_server.py", "--txn-port 0 --status-port 0 --user U1 --password P1 --decline-amount 5.00 --card-delay 0.1 --step-delay 0.01");
-            ChaseTerminal = new TerminalStandIn("chase_terminal.py", "--port 0 --decline-amount 5.00 --cancel-amount 6.66 --card-delay 0.1");
-            CapitaGateway = new TerminalStandIn("capita_gateway.py", "--port 0 --site 1001 --decline-amount 5.00 --cancel-amount 6.66");
+            OciusServer = new ScriptStandIn("ocius_server.py", "--port 0 --user 1234 --pin 5678 --decline-amount 5.00 --silent-amount 7.77 --decline-reference NOCARD --card-delay 0.1");
+            PaywareServer = new ScriptStandIn("ocius_payware_server.py", "--txn-port 0 --status-port 0 --user U1 --password P1 --decline-amount 5.00 --card-delay 0.1 --step-delay 0.01");
+            ChaseTerminal = new ScriptStandIn("chase_terminal.py", "--port 0 --decline-amount 5.00 --cancel-amount 6.66 --card-delay 0.1");
+            CapitaGateway = new ScriptStandIn("capita_gateway.py", "--port 0 --site 1001 --decline-amount 5.00 --cancel-amount 6.66");
             var lanAddress = new GlobalPaymentsUKServiceHost("", 0).GetLocalIpAddress();
             // The pinpad host listens on the LAN address: these tests run in the till's test network.
             if (!IPAddress.Parse("10.77.0.1").Equals(lanAddress))
@@ -69,7 +69,7 @@ public class PaymentTests : IClassFixture<PaymentTests.Till>, IAsyncLifetime
                 }
                 return devices;
             });
-            GlobalPaymentsTerminal = new TerminalStandIn("gpuk_terminal.py", $"--host {lanAddress} --port {globalPaymentsPort} --decline-amount 5.00 --signature-amount 7.00 --card-delay 0.1");
+            GlobalPaymentsTerminal = new ScriptStandIn("gpuk_terminal.py", $"--host {lanAddress} --port {globalPaymentsPort} --decline-amount 5.00 --signature-amount 7.00 --card-delay 0.1");
             await Ui.StartProgramAsync(Devices, service);
 
             Pos = new PosPeer(Hub.Url);
@@ -188,7 +188,7 @@ public class PaymentTests : IClassFixture<PaymentTests.Till>, IAsyncLifetime
         await _pos.SendAsync(Ocius, "REQUESTCUSTOMCOMMANDONPAYMENTDEVICE", ("COMMAND", "X,REPORT\r\n"));
         var callback = await _pos.NextAsync(Ocius);
         Assert.Equal(("CUSTOMCOMMANDONPAYMENTDEVICECALLBACK", "False"), (callback.Subject, callback.GetParameterValueOrNull("ISERROR")));
-        await Waiting.UntilAsync(() => _till.OciusServer.Log.Any(l => l.Contains("command < X,REPORT")));
+        await Waiting.UntilAsync(() => _till.OciusServer.Lines.Any(l => l.Contains("command < X,REPORT")));
     }
 
     [Fact]
@@ -208,7 +208,7 @@ public class PaymentTests : IClassFixture<PaymentTests.Till>, IAsyncLifetime
 
         await _pos.SendAsync(Payware, "REQUESTCUSTOMCOMMANDONPAYMENTDEVICE", ("COMMAND", "REP,2"));
         Assert.Equal("CUSTOMCOMMANDONPAYMENTDEVICECALLBACK", (await _pos.NextAsync(Payware)).Subject);
-        await Waiting.UntilAsync(() => _till.PaywareServer.Log.Any(l => l.EndsWith("txn < REP,2")));
+        await Waiting.UntilAsync(() => _till.PaywareServer.Lines.Any(l => l.EndsWith("txn < REP,2")));
 
         // The configuration screen (the tray's Configure) asks for reports through the same command.
         var driver = (DriverOciusPayware)_till.Devices.GetDeviceById(Payware);
@@ -216,7 +216,7 @@ public class PaymentTests : IClassFixture<PaymentTests.Till>, IAsyncLifetime
         var configuration = await OpenFormAsync<frmOciusPaywareConfiguration>();
         _ = _till.Ui.RunAsync(() => Field<Button>(configuration, "btnReportsZ").PerformClick());
         Assert.Equal("CUSTOMCOMMANDONPAYMENTDEVICECALLBACK", (await _pos.NextAsync(Payware)).Subject);
-        await Waiting.UntilAsync(() => _till.PaywareServer.Log.Any(l => l.EndsWith("txn < REP,1")));
+        await Waiting.UntilAsync(() => _till.PaywareServer.Lines.Any(l => l.EndsWith("txn < REP,1")));
         await _till.Ui.RunAsync(() => configuration.Close());
     }
 
@@ -240,7 +240,7 @@ public class PaymentTests : IClassFixture<PaymentTests.Till>, IAsyncLifetime
         var saved = await SavedPaymentAsync(reference);
         var tranNo = (string)saved["TranNo"]!;
         Assert.Equal(("GlobalPaymentsUK", true), ((string?)saved["DeviceType"], (bool)saved["Approved"]!));
-        await Waiting.UntilAsync(() => _till.GlobalPaymentsTerminal.Log.Any(l => l.StartsWith("gpuk: < 07") && l.Contains("TICKET")));
+        await Waiting.UntilAsync(() => _till.GlobalPaymentsTerminal.Lines.Any(l => l.StartsWith("gpuk: < 07") && l.Contains("TICKET")));
         await _pos.SendAsync(GlobalPayments, "PRINTPAYMENTDATA", ("PAYMENTDATA", (string)saved["TranContents"]!));
         await Waiting.UntilAsync(() => _till.Printer.Printed.Count == 3 && _till.Printer.Printed.Last() == receipts[1]);
 
@@ -281,7 +281,7 @@ public class PaymentTests : IClassFixture<PaymentTests.Till>, IAsyncLifetime
     public async Task Chase_sale_refund_decline_and_cancel_come_back_from_the_terminal()
     {
         Assert.Equal(1234.50m, Value(await PayAsync(Chase, 1234.50m, "PAYMENTRECEIVED")));
-        await Waiting.UntilAsync(() => _till.ChaseTerminal.Log.Any(l => l.Contains("request < 00|001123450|010")));
+        await Waiting.UntilAsync(() => _till.ChaseTerminal.Lines.Any(l => l.Contains("request < 00|001123450|010")));
         await PayAsync(Chase, 2.00m, "PAYMENTRECEIVED", refund: true);
         Assert.Equal("05: DECLINED", (await PayAsync(Chase, 5.00m, "PAYMENTREFUSED")).GetParameterValueOrNull("ErrorString"));
         await PayAsync(Chase, 6.66m, "PAYMENTCANCELLED");

@@ -3,27 +3,26 @@ using System.Diagnostics;
 namespace Torrador.DeviceManager.Tests;
 
 /// <summary>
-/// Runs a device stand-in from stubs/ (a python script) on a free loopback port. Its first output
-/// line (LISTENING port) gives the port; every later line it prints, on standard output or
+/// Runs a device or terminal stand-in from stubs/ (a python script). Its first output line
+/// (LISTENING port, or CONNECTED) is kept apart; every later line it prints, on standard output or
 /// standard error, is kept, and commands go to it on standard input.
 /// </summary>
-public sealed class AccessControlStandIn : IDisposable
+public sealed class ScriptStandIn : IDisposable
 {
     private readonly Process _process;
     private readonly List<string> _lines = new();
 
-    public AccessControlStandIn(string script, string arguments)
+    public ScriptStandIn(string script, string arguments)
     {
         var path = Path.Combine(DevicesApiStandIn.RepositoryRoot, "stubs", script);
-        _process = Process.Start(new ProcessStartInfo("python3", $"\"{path}\" --port 0 {arguments}")
+        _process = Process.Start(new ProcessStartInfo("python3", $"\"{path}\" {arguments}")
         {
             UseShellExecute = false,
             RedirectStandardInput = true,
             RedirectStandardOutput = true,
             RedirectStandardError = true,
         })!;
-        var first = _process.StandardOutput.ReadLine() ?? throw new InvalidOperationException(script + " did not start");
-        Port = int.Parse(first.Split(' ')[1]);
+        FirstLine = _process.StandardOutput.ReadLine() ?? throw new InvalidOperationException(script + " did not start");
         var output = _process.StandardOutput;
         new Thread(() =>
         {
@@ -37,7 +36,9 @@ public sealed class AccessControlStandIn : IDisposable
         _process.BeginErrorReadLine();
     }
 
-    public int Port { get; }
+    public string FirstLine { get; }
+
+    public int Port => int.Parse(FirstLine.Split(' ')[1]);
 
     public void Send(string command)
     {
