@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using Torrador.DeviceManager.Shared.TorradorDevice;
 
 namespace Torrador.DeviceManager.Tests;
@@ -8,20 +7,12 @@ namespace Torrador.DeviceManager.Tests;
 /// </summary>
 public class DevicesApiStandIn : IDisposable
 {
-    private readonly Process _process;
+    private readonly ScriptStandIn _script;
 
     public DevicesApiStandIn(params string[] arguments)
     {
-        var script = Path.Combine(RepositoryRoot, "stubs", "devices_api.py");
-        var info = new ProcessStartInfo("python3", $"\"{script}\" --port 0 " + string.Join(" ", arguments))
-        {
-            UseShellExecute = false,
-            RedirectStandardOutput = true,
-        };
-
-        _process = Process.Start(info)!;
-        var line = _process.StandardOutput.ReadLine() ?? throw new InvalidOperationException("The Devices API stand-in did not start");
-        Url = "http://127.0.0.1:" + line.Split(' ')[1] + "/";
+        _script = new ScriptStandIn("devices_api.py", "--port 0 " + string.Join(" ", arguments));
+        Url = "http://127.0.0.1:" + _script.Port + "/";
     }
 
     public string Url { get; }
@@ -56,12 +47,5 @@ public class DevicesApiStandIn : IDisposable
         return await client.GetStringAsync(Url + path);
     }
 
-    public void Dispose()
-    {
-        if (!_process.HasExited)
-        {
-            _process.Kill();
-        }
-        _process.Dispose();
-    }
+    public void Dispose() => _script.Dispose();
 }

@@ -1,5 +1,4 @@
 using System.Collections.Concurrent;
-using System.Diagnostics;
 using Torrador.DeviceManager.Configuration;
 using Torrador.DeviceManager.Devices;
 using Torrador.DeviceManager.Shared.TorradorDevice;
@@ -93,18 +92,12 @@ public sealed class PhotoAndScanRig : IAsyncLifetime
 /// </summary>
 public sealed class UploadStandIn : IDisposable
 {
-    private readonly Process _process;
+    private readonly ScriptStandIn _script;
 
     public UploadStandIn(string arguments = "")
     {
-        var script = Path.Combine(DevicesApiStandIn.RepositoryRoot, "stubs", "upload_server.py");
-        _process = Process.Start(new ProcessStartInfo("python3", $"\"{script}\" --port 0 {arguments}")
-        {
-            UseShellExecute = false,
-            RedirectStandardOutput = true,
-        })!;
-        var line = _process.StandardOutput.ReadLine() ?? throw new InvalidOperationException("The upload stand-in did not start");
-        Url = "http://127.0.0.1:" + line.Split(' ')[1] + "/";
+        _script = new ScriptStandIn("upload_server.py", "--port 0 " + arguments);
+        Url = "http://127.0.0.1:" + _script.Port + "/";
     }
 
     public string Url { get; }
@@ -122,12 +115,5 @@ public sealed class UploadStandIn : IDisposable
         return await client.GetByteArrayAsync(Url + "uploads/" + id);
     }
 
-    public void Dispose()
-    {
-        if (!_process.HasExited)
-        {
-            _process.Kill();
-        }
-        _process.Dispose();
-    }
+    public void Dispose() => _script.Dispose();
 }
