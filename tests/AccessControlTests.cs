@@ -97,6 +97,13 @@ public class AccessControlTests : IClassFixture<AccessControlTests.Site>
         try
         {
             await server.SeenAsync("LOGIN", "OK");
+
+            // The start-up: the client name, then the configured devices added and started (the
+            // controller knows a device's cards only once it is added).
+            await server.SeenAsync("RECV DC_SetClientNameRequest", "\"name\":\"" + Environment.MachineName + "\"");
+            await server.SeenAsync("RECV DC_AddFunlineDeviceRequest", "\"remoteLocation\":\"10.0.0.6\"", "\"UniqueDeviceId\":\"2\"");
+            await server.SeenAsync("RECV FL_StartRequest", "\"UniqueDeviceId\":\"1\"");
+            await server.SeenAsync("RECV FL_StartRequest", "\"UniqueDeviceId\":\"2\"");
             await _pos.SendAsync(11, "SENDGATELIST", ("1", "false"), ("2", "true"));
 
             // An allowed card: checked with the API for the device's gate, the gate opened.
@@ -117,12 +124,6 @@ public class AccessControlTests : IClassFixture<AccessControlTests.Site>
             await server.SeenAsync("CARDRESPONSE", " 2 555 AUTHORIZED ReleaseImmediately=true Texts=\"Exit Allowed\"");
             await server.SeenAsync("CARDRESPONSE", " 2 556 DENIED ReleaseImmediately=false Texts=\"Locker In Use\"");
             Assert.DoesNotContain(_pos.History, m => m.GetParameterValueOrNull("BARCODENUMBER") is "22B" or "22C");
-
-            // The start-up: the client name, then the configured devices added and started.
-            await server.SeenAsync("RECV DC_SetClientNameRequest", "\"name\":\"" + Environment.MachineName + "\"");
-            await server.SeenAsync("RECV DC_AddFunlineDeviceRequest", "\"remoteLocation\":\"10.0.0.6\"", "\"UniqueDeviceId\":\"2\"");
-            await server.SeenAsync("RECV FL_StartRequest", "\"UniqueDeviceId\":\"1\"");
-            await server.SeenAsync("RECV FL_StartRequest", "\"UniqueDeviceId\":\"2\"");
         }
         finally
         {
@@ -139,7 +140,7 @@ public class AccessControlTests : IClassFixture<AccessControlTests.Site>
     }
 
     [Fact]
-    public void Pelnorex_refused_login_is_reported_and_goes_no_further()
+    public async Task Pelnorex_refused_login_is_reported_and_goes_no_further()
     {
         using var server = new ScriptStandIn("pelnorex_server.py", "--port 0 --password secret");
 
@@ -156,7 +157,7 @@ public class AccessControlTests : IClassFixture<AccessControlTests.Site>
             AppDomain.Unload(domain);
         }
 
-        Assert.Contains(server.Lines, l => l.StartsWith("RECV AuthenticationRequestA"));
+        await server.SeenAsync("RECV AuthenticationRequestA");
         Assert.DoesNotContain(server.Lines, l => l.StartsWith("LOGIN") || l.StartsWith("RECV AuthenticationRequestB") || l.StartsWith("RECV DC_"));
     }
 
