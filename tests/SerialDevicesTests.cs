@@ -270,6 +270,15 @@ public class SerialDevicesTests : IClassFixture<SerialDevicesTests.Till>, IAsync
         nortech.Port.Send("\\r");
         Assert.Equal("8@4", await nortech.Raised.TakeAsync());
 
+        // Two whole reports in one read are raised one by one; another terminator is stripped too.
+        nortech.Port.Send("R5:1\\rR6:2\\r");
+        Assert.Equal("1@5", await nortech.Raised.TakeAsync());
+        Assert.Equal("2@6", await nortech.Raised.TakeAsync());
+        nortech.Driver.TerminatingCharacter = "#";
+        nortech.Port.Send("R7:3#");
+        Assert.Equal("3@7", await nortech.Raised.TakeAsync());
+        nortech.Driver.TerminatingCharacter = "\r";
+
         foreach (var (sent, error) in new[] { ("X1:9\\r", "does not start with 'R'"), ("Rx:9\\r", "gate number not numeric"), ("R1\\r", "too short"), ("R1234\\r", "does not include colon") })
         {
             nortech.Port.Send(sent);

@@ -164,8 +164,9 @@ namespace Torrador.DeviceManager.Drivers
         private void _port_DataReceived(object sender, SerialDataReceivedEventArgs e)
         {
             // This runs on a serial-port worker thread. ReadExisting returns whatever has arrived,
-            // which can be part of a message or more than one.
-            string strLine = _port.ReadExisting();
+            // which can be part of a message or more than one. A nested run (below) finds its
+            // messages in _buffer and reads nothing.
+            string strLine = _buffer.Contains(TerminatingCharacter) ? string.Empty : _port.ReadExisting();
             String strMessage = _buffer + strLine;
             _buffer = string.Empty;
 
@@ -188,12 +189,20 @@ namespace Torrador.DeviceManager.Drivers
                 _buffer = strMessage;
                 return;
             }
-            else if (!strMessage.EndsWith(TerminatingCharacter))
+            else
             {
-                // Only the first message is handled here. For example, with terminator "\r",
-                // "R1:12\rR2:3" handles "R1:12" and keeps "R2:3".
-                _buffer = strMessage.Substring(strMessage.IndexOf(TerminatingCharacter) + 1);
-                strMessage = strMessage.Substring(0, strMessage.IndexOf(TerminatingCharacter));
+                // The text after the last terminator is kept. Messages before the last one are
+                // handled first by a nested run. For example, with terminator "\r",
+                // "R1:12\rR2:3\rR3" handles "R1:12", then "R2:3", and keeps "R3".
+                string strRest = strMessage.Substring(strMessage.LastIndexOf(TerminatingCharacter) + 1);
+                strMessage = strMessage.Substring(0, strMessage.LastIndexOf(TerminatingCharacter));
+                if (strMessage.Contains(TerminatingCharacter))
+                {
+                    _buffer = strMessage.Substring(0, strMessage.LastIndexOf(TerminatingCharacter) + 1);
+                    _port_DataReceived(sender, e);
+                    strMessage = strMessage.Substring(strMessage.LastIndexOf(TerminatingCharacter) + 1);
+                }
+                _buffer = strRest;
             }
 
 
