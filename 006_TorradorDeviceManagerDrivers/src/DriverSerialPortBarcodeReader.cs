@@ -144,11 +144,16 @@ namespace Torrador.DeviceManager.Drivers
         /// <summary>
         /// SerialPort raises this on its own thread, and one scan can arrive over several events.
         /// Reading repeats until a wait of MaxTimeBetweenChars yields nothing, so the barcode
-        /// reaches Receive as one string.
+        /// reaches Receive as one string. An event for bytes an earlier run already read finds
+        /// nothing and raises nothing.
         /// </summary>
         private void _port_DataReceived(object? sender, SerialDataReceivedEventArgs e)
         {
             string existing = _port!.ReadExisting();
+            if (existing == string.Empty)
+            {
+                return;
+            }
             string new_existing = existing;
             // A device that keeps sending without a pause holds this handler in the loop.
             while (existing != string.Empty)

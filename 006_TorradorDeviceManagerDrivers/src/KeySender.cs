@@ -104,7 +104,7 @@ namespace Torrador.DeviceManager.Drivers
             }
             else
             {
-                inputs[0].KeyboardInputStruct.ScanCode = (ushort)(scanCode);
+                inputs[0].KeyboardInputStruct.ScanCode = (ushort)(scanCode & 0xFF);
                 inputs[0].KeyboardInputStruct.Flags |= KEY_UP;
 
             }
@@ -134,7 +134,7 @@ namespace Torrador.DeviceManager.Drivers
             }
             else
             {
-                inputs[0].KeyboardInputStruct.ScanCode = (ushort)(scanCode);
+                inputs[0].KeyboardInputStruct.ScanCode = (ushort)(scanCode & 0xFF);
                 inputs[0].KeyboardInputStruct.Flags |= KEY_UP;
 
             }
