@@ -97,9 +97,9 @@ namespace Torrador.DeviceManager.Drivers
 
         public override void OpenGate(string gateNumber)
         {
-            // Before DeviceInitialize succeeds there is no port, and the request is silently
-            // dropped.
-            if (_port != null)
+            // Until DeviceInitialize succeeds, and after DeviceTerminate, no port is open, and the
+            // request is silently dropped.
+            if (_port != null && _port.IsOpen)
             {                
                 // Each gate is opened by sending "g" followed by its number and CRLF, e.g. gate 3
                 // is sent as "g3\r\n".
@@ -184,7 +184,7 @@ namespace Torrador.DeviceManager.Drivers
         /// </summary>
         public override void OpenGate(string gateNumber)
         {
-            if (_port != null)
+            if (_port != null && _port.IsOpen)
             {                
                 string opn = $"o";
                 _port.Write(opn);

@@ -266,8 +266,8 @@ namespace Torrador.DeviceManager.Drivers
 
         public override void OpenGate(string gateNumber)
         {
-            // Does nothing until DeviceInitialize has created the port.
-            if (_port != null)
+            // Does nothing until DeviceInitialize has opened the port, or after DeviceTerminate.
+            if (_port != null && _port.IsOpen)
             {
                 string strCommand = string.Empty;
 

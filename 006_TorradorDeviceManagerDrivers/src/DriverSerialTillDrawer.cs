@@ -57,7 +57,7 @@ namespace Torrador.DeviceManager.Drivers
         /// </summary>
         public override void OpenDrawer()
         {
-            SerialPort port = new()
+            using SerialPort port = new()
             {
                 PortName = PortName,
                 // One byte per character, so codes above 127 (e.g. 250) go out as they are.
