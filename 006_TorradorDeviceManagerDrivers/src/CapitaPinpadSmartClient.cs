@@ -191,9 +191,9 @@ namespace Torrador.DeviceManager.Drivers
             if (string.IsNullOrEmpty(url))
                 return "";
 
-            // A URL already ending in .asmx or ?wsdl is used as is; otherwise
+            // A URL already ending in .asmx or ?wsdl (in any case) is used as is; otherwise
             // CardPayments.asmx?WSDL is appended, adding a slash if needed.
-            if (!url.EndsWith(".asmx") && !url.EndsWith("?wsdl"))
+            if (!url.EndsWith(".asmx", StringComparison.OrdinalIgnoreCase) && !url.EndsWith("?wsdl", StringComparison.OrdinalIgnoreCase))
             {
                 if (!url.EndsWith("/"))
                     url = url + "/";

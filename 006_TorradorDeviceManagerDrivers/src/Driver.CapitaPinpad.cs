@@ -99,8 +99,11 @@ namespace Torrador.DeviceManager.Drivers
                 _fundingCode = Convert.ToString(parts.GetValue(1));
 
                 // Created only after options parse, so _smartClient is never left half configured
-                // by a bad options string.
-                _smartClient = new CapitaPinpadSmartClient(SmartGatewayServiceUrl, SmartClientAddress, SmartClientPort, _siteId, _machineCode, _userCode, _fundingCode, Timeout, Logfile);
+                // by a bad options string; a client of an earlier login is shut down once the new
+                // one is made.
+                var smartClient = new CapitaPinpadSmartClient(SmartGatewayServiceUrl, SmartClientAddress, SmartClientPort, _siteId, _machineCode, _userCode, _fundingCode, Timeout, Logfile);
+                _smartClient?.ShutDown();
+                _smartClient = smartClient;
             }
             catch (Exception e)
             {
@@ -182,7 +185,7 @@ namespace Torrador.DeviceManager.Drivers
                 // including a bad status code, counts as refused.
                 if (response.IsApproved())
                     RaisePaymentApprovedEvent(responseAmount, tranDate, "", response.CardType, response.AuthCode,
-                        response.CardNo, "", "", response.MerchantNumber, "", "");
+                        response.CardNo, "", "", response.MerchantNumber, "", captureMethod);
 
                 else if (response.IsCancelled())
                     RaisePaymentCancelledEvent(response.StatusCode + ":" + response.ResponseCode + ":" + response.GetUserMessage());
