@@ -207,8 +207,12 @@ public class PaymentTests : IClassFixture<PaymentTests.Till>, IAsyncLifetime
         Assert.False(string.IsNullOrEmpty(token.GetParameterValueOrNull("GENERATEDTOKEN")));
 
         await _pos.SendAsync(Payware, "REQUESTCUSTOMCOMMANDONPAYMENTDEVICE", ("COMMAND", "REP,2"));
+        // A command the configuration screen asks for while this one runs is not sent.
+        await OpenFormAsync<frmOciusPaywareReports>();
+        await _till.Ui.RunAsync(() => ((DriverOciusPayware)_till.Devices.GetDeviceById(Payware)).RequestCustomCommand("REP,3", true));
         Assert.Equal("CUSTOMCOMMANDONPAYMENTDEVICECALLBACK", (await _pos.NextAsync(Payware)).Subject);
         await Waiting.UntilAsync(() => _till.PaywareServer.Lines.Any(l => l.EndsWith("txn < REP,2")));
+        Assert.DoesNotContain(_till.PaywareServer.Lines, l => l.EndsWith("txn < REP,3"));
 
         // The configuration screen (the tray's Configure) asks for reports through the same command.
         var driver = (DriverOciusPayware)_till.Devices.GetDeviceById(Payware);

@@ -280,12 +280,13 @@ namespace Torrador.DeviceManager.Drivers
                 }
                 return;
             }
-            // Unlike the other entry points, a busy terminal here only notifies the user and the
-            // command still goes ahead.
+            // Unlike the other entry points, a busy terminal here only notifies the user; the
+            // command is not sent.
             string msg = ValidatePinpadRequest();
             if (msg.ContainsData())
             {
                 DisplayMessageToUser(msg);                
+                return;
             }
 
             _frmOciusPaywareReports = new frmOciusPaywareReports();

@@ -86,6 +86,7 @@ public class frmOciusPaywareLogin : Form
         if (e.StatusCode == StatusCodes.LoginRequired && !_loginReqeustSent)
         {
             // Start login process.
+            _loginReqeustSent = true;
             BackgroundWorker loginWorker = new BackgroundWorker();
             loginWorker.DoWork += LoginWorker_DoWork;
             loginWorker.RunWorkerAsync(e);
@@ -103,6 +104,7 @@ public class frmOciusPaywareLogin : Form
         else if (e.StatusCode == StatusCodes.Ready && !_loginReqeustSent)
         {
             // Continue with task now.
+            _loginReqeustSent = true;
             BackgroundWorker loginWorker = new BackgroundWorker();
             loginWorker.DoWork += LoginWorker_DoWork;
             loginWorker.RunWorkerAsync(e);
@@ -149,9 +151,9 @@ public class frmOciusPaywareLogin : Form
     private void LoginWorker_DoWork(object sender, DoWorkEventArgs e)
     {
         DisplayMessage("Connected. Please wait...");
-        // The flag is set before Login so a later LoginRequired reads as a failed login and a
-        // later Ready reads as success, rather than starting another login.
-        _loginReqeustSent = true;  
+        // The flag was set by the status handler before this worker started, so a later
+        // LoginRequired reads as a failed login and a later Ready reads as success, rather than
+        // starting another login.
 
         _ociusPaywareCommunicator.Login(_userId, _password, "");
 

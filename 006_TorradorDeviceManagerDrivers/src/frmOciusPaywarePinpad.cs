@@ -105,7 +105,7 @@ namespace Torrador.DeviceManager.Drivers
             else if (e.StatusCode == StatusCodes.UnsuccesfullPayment)
             {
                 if (e.TRecord != null)
-                    Result.ErrorMessage = e.TRecord.CustomerVerificationMethod;
+                    Result.ErrorMessage = e.StatusDescription;
                 Result.SuccessfullPayment = false;
             }            
             else if(e.StatusCode == StatusCodes.ConfirmAuthCode)
