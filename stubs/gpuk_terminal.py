@@ -3,14 +3,17 @@
 GlobalPaymentsUKServiceHost (006 GlobalPaymentsUK/, started by DriverGlobalPaymentsUKPinpad).
 
   python3 stubs/gpuk_terminal.py --host 192.0.2.2 --port 25300 [--decline-amount 5.00 ...] \
-      [--cancel-amount 6.66 ...] [--signature-amount 7.00 ...] [--contactless-amount 3.00 ...] [--card-delay 0.3]
+      [--cancel-amount 6.66 ...] [--signature-amount 7.00 ...] [--contactless-amount 3.00 ...] [--card-delay 0.3] \
+      [--split-amount 2.22 ...]
 
 The host listens on this machine's LAN address (it skips loopback), so --host is that address
 (default: the address of the interface holding the default route); the connection stays on this
 machine. Prints "CONNECTED" once connected (it retries until the host listens) and reconnects when
 the host closes; what it receives and answers goes to standard error.
 
-Frames both ways: a 2-byte big-endian length, then ISO-8859-1 text; one message per write.
+Frames both ways: a 2-byte big-endian length, then ISO-8859-1 text; one message per write, except
+for a payment of a --split-amount: its progress message and the first 10 characters of its result
+go in one write, the rest of the result in two more, the last holding its final 2 characters.
 Requests (34 chars): EPOS(2) amount in pence(8) "1" mode(1: 0 present, 1 not present)
 type(1: 0 sale, 1 refund) currency(3) private data(10) "A010B010". Private data:
   0000000000  payment: a <BROADCAST> progress message, then after --card-delay the result
@@ -40,10 +43,12 @@ p.add_argument('--cancel-amount', action='append', default=[])
 p.add_argument('--signature-amount', action='append', default=[])
 p.add_argument('--contactless-amount', action='append', default=[])
 p.add_argument('--card-delay', type=float, default=0.3)
+p.add_argument('--split-amount', action='append', default=[])
 args = p.parse_args()
 
 DECLINE, CANCEL = {Decimal(a) for a in args.decline_amount}, {Decimal(a) for a in args.cancel_amount}
 SIGNATURE, CONTACTLESS = {Decimal(a) for a in args.signature_amount}, {Decimal(a) for a in args.contactless_amount}
+SPLIT = {Decimal(a) for a in args.split_amount}
 txns = []          # dicts: no, epos, amount, refund, cnp, status, reversed
 session = []
 
@@ -61,9 +66,13 @@ def lan_address():
         s.close()
 
 
-def send(sock, text):
+def frame(text):
     data = text.encode('iso-8859-1')
-    sock.sendall(struct.pack('>H', len(data)) + data)
+    return struct.pack('>H', len(data)) + data
+
+
+def send(sock, text):
+    sock.sendall(frame(text))
     log('>', text if len(text) < 120 else text[:117] + '...')
     time.sleep(0.1)  # one message per TCP segment
 
@@ -102,7 +111,9 @@ def handle(sock, text):
     epos, amount_pence, mode, kind, private = text[0:2], int(text[2:10] or 0), text[11:12], text[12:13], text[16:26]
     amount = Decimal(amount_pence) / 100
     if private == '0000000000':
-        send(sock, '<?xml version="1.0"?><BROADCAST><CODE>01</CODE><DESCRIPTION>PRESENT CARD</DESCRIPTION></BROADCAST>')
+        broadcast = '<?xml version="1.0"?><BROADCAST><CODE>01</CODE><DESCRIPTION>PRESENT CARD</DESCRIPTION></BROADCAST>'
+        if amount not in SPLIT:
+            send(sock, broadcast)
         time.sleep(args.card_delay)
         status = 7 if amount in DECLINE else 6 if amount in CANCEL else 0
         t = {'no': len(txns) + 1, 'epos': epos, 'amount': amount, 'refund': kind == '1', 'cnp': mode == '1',
@@ -111,7 +122,15 @@ def handle(sock, text):
         if status == 0:
             session.append(t)
         message = {0: 'AUTH CODE %06d' % (200000 + t['no']), 6: 'CANCELLED', 7: 'DECLINED'}[status]
-        send(sock, fixed(epos, status, amount_pence, mode, message, private))
+        result = fixed(epos, status, amount_pence, mode, message, private)
+        if amount in SPLIT:
+            data, cut = frame(broadcast) + frame(result), len(frame(broadcast)) + 12
+            for piece in (data[:cut], data[cut:-2], data[-2:]):
+                sock.sendall(piece)
+                time.sleep(0.1)
+            log('> split:', broadcast, result)
+        else:
+            send(sock, result)
     elif private == 'TICKET0000':
         if not txns:
             send(sock, '<?xml version="1.0"?><CREDIT_CARD_RECEIPT></CREDIT_CARD_RECEIPT>')

@@ -69,7 +69,7 @@ public class PaymentTests : IClassFixture<PaymentTests.Till>, IAsyncLifetime
                 }
                 return devices;
             });
-            GlobalPaymentsTerminal = new ScriptStandIn("gpuk_terminal.py", $"--host {lanAddress} --port {globalPaymentsPort} --decline-amount 5.00 --signature-amount 7.00 --card-delay 0.1");
+            GlobalPaymentsTerminal = new ScriptStandIn("gpuk_terminal.py", $"--host {lanAddress} --port {globalPaymentsPort} --decline-amount 5.00 --signature-amount 7.00 --split-amount 2.22 --card-delay 0.1");
             await Ui.StartProgramAsync(Devices, service);
 
             Pos = new PosPeer(Hub.Url);
@@ -256,6 +256,9 @@ public class PaymentTests : IClassFixture<PaymentTests.Till>, IAsyncLifetime
         }
 
         Assert.Equal("Decline", (await PayAsync(GlobalPayments, 5.00m, "PAYMENTREFUSED")).GetParameterValueOrNull("ErrorString"));
+        // The progress message and the start of the result come in one read, the rest of the result in two more.
+        Assert.Equal("VISA", (await PayAsync(GlobalPayments, 2.22m, "PAYMENTRECEIVED")).GetParameterValueOrNull("SCHEMENAME"));
+        Assert.Equal("Decline", new GlobalPaymentsUKPaymentMetaData().GetDeclineMessage());
     }
 
     [Fact]
@@ -267,7 +270,12 @@ public class PaymentTests : IClassFixture<PaymentTests.Till>, IAsyncLifetime
         await _pos.RequestPaymentAsync(GlobalPayments, 7.00m, Reference());
         var pinpad = await OpenFormAsync<frmGlobalPaymentsUKPinpad>();
         await Waiting.UntilAsync(() => _till.Ui.RunAsync(() => Field<Button>(pinpad, "btnNo").Visible).Result);
-        _ = _till.Ui.RunAsync(() => Field<Button>(pinpad, "btnNo").PerformClick());
+        // After No, waiting for the reversal, neither a button nor the signature timer can send a second one.
+        Assert.False(await _till.Ui.RunAsync(() =>
+        {
+            Field<Button>(pinpad, "btnNo").PerformClick();
+            return Field<Button>(pinpad, "btnYes").Enabled || Field<Button>(pinpad, "btnNo").Enabled || Field<System.Windows.Forms.Timer>(pinpad, "_timerSignatureVerifications").Enabled;
+        }));
         Assert.Equal("PAYMENTREFUSED", (await _pos.NextAsync(GlobalPayments)).Subject);
         Assert.Contains("SIGNATURE INVALID", _till.Printer.Printed.Last());
 

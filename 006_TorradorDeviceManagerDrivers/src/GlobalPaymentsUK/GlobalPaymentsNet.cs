@@ -177,8 +177,8 @@ namespace Torrador.DeviceManager.Drivers.GlobalPaymentsUK
             else if (!SuccessInitial)
             {
                 // FinalizationResponse is only set when a PaymentResult arrives. If SuccessInitial
-                // is false for any other reason, this is null.
-                return FinalizationResponse.GetUserMessage();
+                // is false for any other reason, this is null and the message is "Decline".
+                return FinalizationResponse != null ? FinalizationResponse.GetUserMessage() : "Decline";
             }
             else if (ReversalResponse != null)
             {

@@ -246,8 +246,9 @@ namespace Torrador.DeviceManager.Drivers.GlobalPaymentsUK
                     packet.ResetBuffer();
                 }
 
-                // Start listening to the data asynchronously...
-                soc.BeginReceive(packet.dataBuffer, 0, packet.dataBuffer.Length, SocketFlags.None, _pfnWorkerCallBack, packet);
+                // Start listening to the data asynchronously: the 2 header bytes of a message first,
+                // then what is left of its payload, so a read never runs into the next message.
+                soc.BeginReceive(packet.dataBuffer, 0, packet.FirstBlockRecieved ? packet.MessageSizeHeader - packet.MessageLength : 2, SocketFlags.None, _pfnWorkerCallBack, packet);
                 AddLog("WaitForData>>End");
             }
             catch (SocketException se)
@@ -302,9 +303,9 @@ namespace Torrador.DeviceManager.Drivers.GlobalPaymentsUK
 
                 AddLog("OnDataReceived>>iRX:" + iRx.ToString());
                 AddLog("theSockId.MessageSizeHeader>>" + theSockId.MessageSizeHeader.ToString());
-                // MessageLength counts the header bytes as well, so the end test on later blocks
-                // compares the total including the 2 header bytes.
-                theSockId.MessageLength += iRx;
+                // MessageLength counts the payload bytes only (not the 2 header bytes), so the end
+                // test on later blocks compares it with the payload length from the header.
+                theSockId.MessageLength += iRx - theSockId.HeaderBytesLength;
                 AddLog("OnDataReceived>>MessageLength:" + theSockId.MessageLength.ToString());
                 // If 1st block then extract Message size header
                 if (!theSockId.FirstBlockRecieved)
@@ -314,8 +315,8 @@ namespace Torrador.DeviceManager.Drivers.GlobalPaymentsUK
                     // Big-endian length from the first two bytes, for example 0x01 0x2C gives 300.
                     theSockId.MessageSizeHeader = theSockId.dataBuffer[1] | theSockId.dataBuffer[0] << 8;
                     AddLog("OnDataReceived>>theSockId.MessageSizeHeader>>" + theSockId.MessageSizeHeader.ToString());
-                    // A message is complete on its first read only if exactly header+payload
-                    // arrived; more or fewer leave messageFinished false.
+                    // The first read holds the header only, so a message is complete on it only
+                    // when its payload is empty.
                     if (theSockId.MessageSizeHeader == (iRx - 2))
                     {
                         messageFinished = true;

@@ -338,7 +338,16 @@ namespace Torrador.DeviceManager.Drivers.GlobalPaymentsUK
         void requestReceiptWorker_DoWork(object sender, System.ComponentModel.DoWorkEventArgs e)
         {
             var receiptReq = new GlobalPaymentsUKReceiptRequest { EPosNumber = _loginInfo.EPosNumber };
-            _host.SendMessage(receiptReq.GetString());
+            try
+            {
+                _host.SendMessage(receiptReq.GetString());
+            }
+            catch (Exception ex)
+            {
+                // The worker has no completion handler, so a failed send ends the form here.
+                ErrorMessage = "Error sending message to Pinpad. If pinpad is still processing payment, please handle it manually. Details: " + ex.Message;
+                CloseMe();
+            }
         }
 
         private void btn1_Click(object sender, EventArgs e)
@@ -432,9 +441,13 @@ namespace Torrador.DeviceManager.Drivers.GlobalPaymentsUK
             {
                 PaymentMetaData.SignatureVerified = false;
                 // On No during the signature step, the form stays open. It closes when the
-                // Reversal response is handled in _host_MessageRecieved.
+                // Reversal response is handled in _host_MessageRecieved; as on the timeout, the
+                // timer and both buttons are disabled so no second reversal or early close follows.
                 var reversal = new GlobalPaymentsUKReversalRequest(PaymentMetaData.Receipt.MetaData.TransactionNumber, _loginInfo.EPosNumber);
                 _host.SendMessage(reversal.GetString());
+                _timerSignatureVerifications.Enabled = false;
+                btnNo.Enabled = false;
+                btnYes.Enabled = false;
             }
             else if (PaymentMetaData.CurrentStep == GlobalPaymentsUKPaymentStep.CardHolderCopyPrompt)
             {
