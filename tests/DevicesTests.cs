@@ -19,6 +19,13 @@ public class DevicesTests
         Assert.Same(scanner, devices.GetDeviceById(5));
         Assert.Same(devices, scanner.DeviceCollection);
         Assert.Null(devices.GetDeviceById(6));
+
+        var documents = new Drivers.DriverDocumentScanner { DeviceId = 8 };
+        devices.Add(documents);
+        object? scanErrorSender = null;
+        devices.OnDocumentScanError += (s, e) => scanErrorSender = s;
+        documents.ScanDocument("1", "http://127.0.0.1:9/", "a.zip", "application/zip", false, 0, 1000, "");
+        Assert.Same(documents, scanErrorSender);
     }
 
     [Fact]
@@ -33,6 +40,27 @@ public class DevicesTests
 
         Assert.Same(replacement, Assert.Single(devices));
         Assert.Null(removed.DeviceCollection);
+    }
+
+    [Fact]
+    public void Collection_forwards_once_from_a_device_added_twice_and_not_from_a_replaced_one()
+    {
+        var devices = new DeviceCollection();
+        var first = new MockBarcodeDevice { DeviceId = 5 };
+        var second = new MockBarcodeDevice { DeviceId = 5 };
+        var received = new List<object>();
+        devices.OnBarcodeReceived += (s, e) => received.Add(s);
+        devices.Add(first);
+        devices.Add(first);
+        first.RequestBarcodeScan();
+
+        devices.Add(second);
+        first.RequestBarcodeScan();
+        second.RequestBarcodeScan();
+
+        Assert.Equal(new object[] { first, second }, received);
+        Assert.Same(devices, second.DeviceCollection);
+        Assert.Null(first.DeviceCollection);
     }
 
     [Fact]

@@ -45,6 +45,9 @@ namespace Torrador.DeviceManager.Devices
         /// </summary>
         protected override void InsertItem(int index, Device item)
         {
+            // A device added again is unhooked first, so its events are forwarded once.
+            DetachItem(item);
+
             // A device may implement several capability interfaces, so each check is independent
             // and a device can be wired to several event groups.
             if (item as IProvidesBarcodes != null)
@@ -103,10 +106,15 @@ namespace Torrador.DeviceManager.Devices
             {
                 if (this[i].DeviceId == item.DeviceId)
                 {
-                    // The indexer goes through SetItem, not InsertItem, so the replacement is not
-                    // given this collection as its DeviceCollection. The replaced device keeps its
-                    // handlers and its back-reference.
+                    // The indexer goes through SetItem, not InsertItem, so the replaced device is
+                    // unhooked and the replacement given this collection here.
+                    if (this[i] != item)
+                    {
+                        DetachItem(this[i]);
+                        this[i].DeviceCollection = null;
+                    }
                     this[i] = item;
+                    item.DeviceCollection = this;
                     deviceExists = true;
                 }
             }
@@ -164,10 +172,62 @@ namespace Torrador.DeviceManager.Devices
         protected override void RemoveItem(int index)
         {
             ((Device)Items[index]).DeviceCollection = null;
+            DetachItem((Device)Items[index]);
 
-            // The back-reference is cleared first, while Items[index] still refers to the device
-            // being removed. Event handlers attached on insert are not detached here.
+            // The back-reference is cleared and the handlers attached on insert are detached
+            // first, while Items[index] still refers to the device being removed.
             base.RemoveItem(index);
+        }
+
+        /// <summary>
+        /// Detaches the handlers InsertItem attaches; a handler that is not attached is ignored.
+        /// </summary>
+        private void DetachItem(Device item)
+        {
+            if (item as IProvidesBarcodes != null)
+            {
+                ((IProvidesBarcodes)item).OnBarcodeReceived -= Collection_OnBarcodeScan;
+                ((IProvidesBarcodes)item).OnBarcodeError -= Collection_OnBarcodeError;
+            }
+
+            if (item as IProvidesSmartcards != null)
+            {
+                ((IProvidesSmartcards)item).OnSmartcardReceived -= Collection_OnSmartcardReceived;
+                ((IProvidesSmartcards)item).OnSmartcardError -= Collection_OnSmartcardError;
+            }
+
+            if (item as IProvidesPhotos != null)
+            {
+                ((IProvidesPhotos)item).OnPhotoReceived -= Collection_OnPhotoReceived;
+                ((IProvidesPhotos)item).OnPhotoCancelled -= Collection_OnPhotoCancelled;
+                ((IProvidesPhotos)item).OnPhotoError -= Collection_OnPhotoError;
+            }
+
+            if (item as ISupportsPayment != null)
+            {
+                ((ISupportsPayment)item).OnPaymentProcessed -= Collection_OnPaymentProcessed;
+                ((ISupportsPayment)item).OnPaymentRefused -= Collection_OnPaymentRefused;
+                ((ISupportsPayment)item).OnPaymentError -= Collection_OnPaymentError;
+                ((ISupportsPayment)item).OnPaymentCancelled -= supportsPayment_OnPaymentCancelled;
+                ((ISupportsPayment)item).OnTokenGenerated -= supportsPayment_OnTokenGenerated;
+                ((ISupportsPayment)item).OnTokenGeneratedPartially -= SupportsPayment_OnTokenGeneratedPartially;
+                ((ISupportsPayment)item).OnTokenRefused -= supportsPayment_OnTokenRefused;
+                ((ISupportsPayment)item).OnPaymentVoidProcessed -= SupportsPayment_OnPaymentVoidProcessed;
+                ((ISupportsPayment)item).OnPaymentProgress -= SupportsPayment_OnPaymentProgress;
+                ((ISupportsPayment)item).OnCustomCommandCallBack -= SupportsPayment_OnCustomCommandCallBack;
+            }
+
+            if (item as IStoresPaymentData != null)
+            {
+                ((IStoresPaymentData)item).OnSavePaymentData -= PrintPreviousCardPayment_OnSavePaymentData;
+            }
+
+            if (item as IScansDocument != null)
+            {
+                ((IScansDocument)item).OnDocumentScanCancelled -= m_DeviceCollection_OnDocumentScanCancelled;
+                ((IScansDocument)item).OnDocumentScanError -= m_DeviceCollection_OnDocumentScanError;
+                ((IScansDocument)item).OnDocumentScanned -= m_DeviceCollection_OnDocumentScanned;
+            }
         }
         #endregion
         /// <summary>
@@ -302,19 +362,19 @@ namespace Torrador.DeviceManager.Devices
         private void m_DeviceCollection_OnDocumentScanError(object sender, DocumentScanErrorEventArgs e)
         {
             if (OnDocumentScanError != null)
-                OnDocumentScanError(this, e);
+                OnDocumentScanError(sender, e);
         }
 
         private void m_DeviceCollection_OnDocumentScanCancelled(object sender, DocumentScanCancelledEventArgs e)
         {
             if (OnDocumentScanCancelled != null)
-                OnDocumentScanCancelled(this, e);
+                OnDocumentScanCancelled(sender, e);
         }
 
         private void m_DeviceCollection_OnDocumentScanned(object sender, DocumentScannedEventArgs e)
         {
             if (OnDocumentScanned != null)
-                OnDocumentScanned(this, e);
+                OnDocumentScanned(sender, e);
         }
 
         /// <summary>
