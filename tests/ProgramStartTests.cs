@@ -118,6 +118,26 @@ public class ProgramStartTests : IClassFixture<ProgramStartTests.StandIn>
     }
 
     [Fact]
+    public async Task The_communication_log_disposes_the_items_it_drops()
+    {
+        using var ui = new UiThread();
+        var (oldestDisposed, kept) = await ui.RunAsync(() =>
+        {
+            using var log = new ctlCommunicationLog();
+            var items = Field<Panel>(log, "pnlLogItems").Controls;
+            log.AddMessage(new Message(1, "BARCODE"), false);
+            var oldest = items[0];
+            for (var i = 0; i < 100; i++)
+            {
+                log.AddMessage(new Message(1, "BARCODE"), true);
+            }
+            return (oldest.IsDisposed, items.Count);
+        });
+
+        Assert.Equal((true, 100), (oldestDisposed, kept));
+    }
+
+    [Fact]
     public void Edited_devices_are_saved_to_the_devices_file_once_a_refused_duplicate_Id_is_corrected()
     {
         File.Delete(Shared.SharedUtilities.GetDevicesFileName());
@@ -129,8 +149,28 @@ public class ProgramStartTests : IClassFixture<ProgramStartTests.StandIn>
 
         var reloaded = ConfigurationController.GetConfiguredDevices(File.ReadAllText(Shared.SharedUtilities.GetDevicesFileName()), true, null!);
         Assert.Equal(new[] { 3, 5, 7 }, reloaded.Select(d => d.DeviceId).OrderBy(i => i));
-        Assert.Equal("/tmp/labels", ((Devices.BarTender)reloaded.GetDeviceById(7)).Directory);
+        Assert.Equal("/tmp/R&D labels", ((Devices.BarTender)reloaded.GetDeviceById(7)).Directory);
         Assert.Equal(3, ((Devices.Nortech)reloaded.GetDeviceById(5)).GateOpenTime);
+    }
+
+    [Fact]
+    public async Task The_devices_text_editor_stays_open_with_its_text_when_the_XML_is_invalid()
+    {
+        File.WriteAllText(Shared.SharedUtilities.GetDevicesFileName(), DevicesXml);
+        using var ui = new UiThread();
+        var editor = await ui.RunAsync(() => { var f = new frmEditDevicesText(); f.Configure(); return f; });
+        var shown = ui.RunAsync(() => editor.ShowDialog());
+        await Waiting.UntilAsync(() => ui.RunAsync(() => editor.Visible).Result);
+
+        _ = ui.RunAsync(() => { Field<RichTextBox>(editor, "txtDevicesXML").Text = "<Devices>"; Field<Button>(editor, "btnOK").PerformClick(); });
+        var invalid = await UntilOpenAsync<Form>(ui, f => f.Text == "Invalid XML");
+        await ui.RunAsync(() => invalid.Close());
+        await Task.Delay(1000);
+
+        Assert.False(shown.IsCompleted);
+        Assert.Equal("<Devices>", await ui.RunAsync(() => Field<RichTextBox>(editor, "txtDevicesXML").Text));
+        await ui.RunAsync(() => editor.Close());
+        Assert.Equal(DialogResult.Cancel, await shown);
     }
 
     private static void SaveEditedDevices()
@@ -138,7 +178,7 @@ public class ProgramStartTests : IClassFixture<ProgramStartTests.StandIn>
         var devices = ConfigurationController.GetConfiguredDevices(DevicesXml, true, null!);
         using var ui = new UiThread();
         var editor = ui.RunAsync(() => { var f = new frmEditDevices(); f.Configure(devices); f.Show(); return f; }).Result;
-        ((Devices.BarTender)devices.GetDeviceById(7)).Directory = "/tmp/labels";
+        ((Devices.BarTender)devices.GetDeviceById(7)).Directory = "/tmp/R&D labels";
 
         // Nortech's Id typed as the drawer's is refused; typed back, the next Save writes.
         var list = Field<ListBox>(editor, "listBox1");

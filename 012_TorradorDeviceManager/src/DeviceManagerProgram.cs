@@ -1878,18 +1878,24 @@ namespace Torrador.DeviceManager
         {
             _paymentRetryTimer.Enabled = false;
 
-            if (_paymentMessagePrevious != null)
+            var resent = _paymentMessagePrevious;
+            if (resent != null)
             {
                 // Marking the copy as a retry makes SetPaymentMessageForRetry return early when
                 // this resend passes back through Communicator_OnMessageSentAsync. Without it,
                 // every resend would re-arm the timer and loop forever.
-                _paymentMessagePrevious.IsRetry = true;
+                resent.IsRetry = true;
 
-                await SendMessageAsync(_paymentMessagePrevious);
+                await SendMessageAsync(resent);
 
                 // Cleared after the resend, so only one retry happens per original message even if
-                // no acknowledgement ever arrives.
-                _paymentMessagePrevious = null;
+                // no acknowledgement ever arrives. A newer message stored meanwhile is kept for its
+                // own retry.
+                lock (_paymentMessagePreviousLock)
+                {
+                    if (_paymentMessagePrevious == resent)
+                        _paymentMessagePrevious = null;
+                }
 
                 SharedUtilities.AddToLogFile(DateTime.Now.ToString() + " Retrying payment message");
 

@@ -46,6 +46,7 @@ internal class StartupBackgroundService : BackgroundService
     catch (VcComNotInstalledException e)
     {
       await OnError.InvokeAsync(this, e.Message);
+      return;
     }
 
     if (_torradorDeviceService.BrowserConnectionEnabled)

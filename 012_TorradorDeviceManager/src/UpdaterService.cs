@@ -45,7 +45,7 @@ namespace Torrador.DeviceManager
           // Updater not in place, skip.
           return false;
         }
-        var proc = Process.Start(exePath, "/justcheck -url " + url);
+        using var proc = Process.Start(exePath, "/justcheck -url " + url);
         proc.WaitForExit(5000); // 5 second max.
         var exitCode = proc.ExitCode;
         proc.Close();

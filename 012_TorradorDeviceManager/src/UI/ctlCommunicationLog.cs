@@ -23,7 +23,9 @@ namespace Torrador.DeviceManager.UI
         pnlLogItems.Controls.Add(item);
         if (pnlLogItems.Controls.Count > MAX_ITEMS)
           {
+          var oldest = pnlLogItems.Controls[0];
           pnlLogItems.Controls.RemoveAt(0);
+          oldest.Dispose();
           }
         pnlLogItems.ResumeLayout();
         pnlLogItems.ScrollControlIntoView(item);

@@ -16,6 +16,8 @@ namespace Torrador.DeviceManager.UI
     private System.Windows.Forms.Panel panel1;
     private System.Windows.Forms.Panel panel2;
     private string[] _ignoreParameters = { "ACCESSCONTROLCHECKRESULT" };
+    private static readonly System.Drawing.Font OutgoingFont = new System.Drawing.Font("Tahoma", 8F, System.Drawing.FontStyle.Bold);
+    private static readonly System.Drawing.Font IncomingFont = new System.Drawing.Font("Tahoma", 8F);
 
     public ctlCommunicationLogItem()
         {
@@ -80,12 +82,12 @@ namespace Torrador.DeviceManager.UI
             if (value)
                 {
                 lblDirection.Text = ">>";
-                Font = new System.Drawing.Font("Tahoma", 8F, System.Drawing.FontStyle.Bold);
+                Font = OutgoingFont;
                 }
             else
                 {
                 lblDirection.Text = "<<";
-                Font = new System.Drawing.Font("Tahoma", 8F);
+                Font = IncomingFont;
                 }
             }
         }

@@ -18,8 +18,11 @@ namespace Torrador.DeviceManager.UI
         #region public methods
         public void LoadDevices(DeviceCollection devices)
         {
-            // Removing the old rows first stops a reload from showing each device twice.
+            // Removing the old rows first stops a reload from showing each device twice; they are
+            // disposed, as nothing shows them again.
+            var oldRows = flowLayoutPanel1.Controls.OfType<Control>().ToList();
             flowLayoutPanel1.Controls.Clear();
+            oldRows.ForEach(row => row.Dispose());
             _installedDevices = devices;
             // Sorting a copy leaves the order of the given collection untouched.
             List<Device> sortedDevices = new List<Device>(devices);

@@ -418,7 +418,7 @@ namespace Torrador.DeviceManager.UI
                         // value "a\r\nb" is stored on one line as a\r\nb.
                         propVal = propVal.Replace("\r", "\\r");
 
-                        detailString = detailString + "<" + property.Name + ">" + propVal + "</" + property.Name + ">";
+                        detailString = detailString + "<" + property.Name + ">" + System.Security.SecurityElement.Escape(propVal) + "</" + property.Name + ">";
                     }
 
                     deviceDataStr += detailString;

@@ -31,10 +31,13 @@ public class ConnectionMapping<T>
 
   public IEnumerable<string> GetConnections(T key)
   {
-    HashSet<string>? connections;
-    if (_connections.TryGetValue(key, out connections))
+    lock (_connections)
     {
-      return connections;
+      HashSet<string>? connections;
+      if (_connections.TryGetValue(key, out connections))
+      {
+        return connections.ToList();
+      }
     }
 
     return Enumerable.Empty<string>();

@@ -21,12 +21,15 @@ public class DeviceManagerHub : Hub
       throw new HubException(((int)HubExceptionCodes.InvalidUser).ToString());
     }
 
-    if (_connections.GetConnections(user).Any())
+    lock (_connections)
     {
-      throw new HubException(((int)HubExceptionCodes.AlreadyConnected).ToString());
-    }
+      if (_connections.GetConnections(user).Any())
+      {
+        throw new HubException(((int)HubExceptionCodes.AlreadyConnected).ToString());
+      }
 
-    _connections.Add(user, Context.ConnectionId);
+      _connections.Add(user, Context.ConnectionId);
+    }
 
     await base.OnConnectedAsync();
   }
