@@ -467,10 +467,20 @@ namespace Torrador.DeviceManager.ExternalFrameworks.Pelnorex {
 
 
     /// <summary>
-    /// This only closes the connection; the timer and the controller event subscriptions are left
-    /// in place.
+    /// Stops the startup timer and detaches from the static controllers before closing the
+    /// connection, so a disposed client handles no further events.
     /// </summary>
     public void Dispose() {
+      timePostInitializationSteps.Dispose();
+      MainController.CommunicationController.CommandReceived -= CommunicationController_CommandReceived;
+      MainController.CommunicationController.CommandSent -= CommunicationController_CommandSent;
+      MainController.CommunicationController.LoginCompleted -= CommunicationController_LoginCompleted;
+      MainController.CommunicationController.CommunicationInitialized -= CommunicationController_CommunicationInitialized;
+      MainController.DeviceController.DevicesChanged -= DeviceController_DevicesChanged;
+      MainController.JsonInterfaceController.ClientError -= JsonInterfaceController_ClientError;
+      MainController.CommunicationController.Error -= CommunicationController_Error;
+      MainController.CommunicationController.NotificationReceived -= CommunicationController_NotificationReceived;
+      MainController.JsonInterfaceController.ClientDisconnected -= JsonInterfaceController_ClientDisconnected;
       MainController.JsonInterfaceController.Close();
     }
   }

@@ -91,11 +91,13 @@ namespace Torrador.DeviceManager.Drivers
             }
             catch (DriverInitialisationFailure)
             {
+                DeviceTerminate();
                 // Rethrown as is so the catch below does not wrap its own failure a second time.
                 throw;
             }
             catch (Exception ex)
             {
+                DeviceTerminate();
                 throw new DriverInitialisationFailure(string.Format(Strings.PELNOREX_CONNECTIONFAILURE_GENERIC, IpAddress, Port, ex.Message));
             }
         }
@@ -207,7 +209,8 @@ namespace Torrador.DeviceManager.Drivers
 
         public void DeviceTerminate()
         {
-            
+            _timerCleanup?.Dispose();
+            _pelnorexClient?.Dispose();
         }
 
         public override string ToFriendlyName()
