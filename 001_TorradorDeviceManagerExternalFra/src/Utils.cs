@@ -52,13 +52,12 @@ namespace Torrador.DeviceManager.ExternalFrameworks.Pelnorex
             return totalBytes;
         }
         /// <summary>
-        /// Copying starts at index num - 1: for 5 items and num 2 it returns the last 4. A num of 0
-        /// reads index -1 and throws.
+        /// Returns the items after the first num: for 5 items and num 2 it returns the last 3.
         /// </summary>
         public static List<byte> Skip(List<byte> bytes, int num)
         {
             List<byte> newBytes = new List<byte>();
-            for (int i = num - 1; i < bytes.Count; i++)
+            for (int i = num; i < bytes.Count; i++)
             {
                 newBytes.Add(bytes[i]);
             }

@@ -187,14 +187,14 @@ namespace Torrador.DeviceManager.ExternalFrameworks.Pelnorex.Controllers
                 _datagramReceived.AddRange(receivedData);
 
                 while ((_datagramReceived.Contains(EndOfFrame) && _datagramReceived.Contains(StartOfFrame)) ||
-                       (EndOfFrame == 0 && StartOfFrame == 0))
+                       (EndOfFrame == 0 && StartOfFrame == 0 && _datagramReceived.Count > 0))
                 {
-                    String message = Encoding.UTF8.GetString(_datagramReceived.ToArray());
+                    byte[] datagram = _datagramReceived.ToArray();
 
-                    int startOfCommand = StartOfFrame == 0 ? 0 : message.IndexOf((char)StartOfFrame) + 1;
-                    int endOfCommand = (EndOfFrame == 0) ? message.Length : message.IndexOf((char)EndOfFrame, startOfCommand);
+                    int startOfCommand = StartOfFrame == 0 ? 0 : Array.IndexOf(datagram, StartOfFrame) + 1;
+                    int endOfCommand = (EndOfFrame == 0) ? datagram.Length : Array.IndexOf(datagram, EndOfFrame, startOfCommand);
 
-                    message = message.Substring(startOfCommand, endOfCommand - startOfCommand);
+                    String message = Encoding.UTF8.GetString(datagram, startOfCommand, endOfCommand - startOfCommand);
 
                     // Decompress if the message is gziped
                     if (message.StartsWith("*ziped*")) message = DecompressString(message.Substring(7));
