@@ -101,12 +101,14 @@ namespace Torrador.DeviceManager.ExternalFrameworks.Pelnorex.TcpIp
         private void InternalDataReceived(IAsyncResult ar)
         {
             int numBytesRead = 0;
+            // The connection this receive was started on; Close or a new Open replaces _client.
+            TcpClient client = (TcpClient)ar.AsyncState;
             try
             {
                 // socket can be close by Disconnect() method
-                if ((_client != null) && (_client.Client != null) && (_client.Connected == true))
+                if ((client.Client != null) && (client.Connected == true))
                 {
-                    numBytesRead = _client.Client.EndReceive(ar);
+                    numBytesRead = client.Client.EndReceive(ar);
                 }
 
                 // Zero bytes, from a remote close or an already closed client, ends the loop
@@ -131,17 +133,22 @@ namespace Torrador.DeviceManager.ExternalFrameworks.Pelnorex.TcpIp
                     }
 
                     // Re-armed only after the handler returns, so DataReceived calls for one
-                    // connection never overlap.
-                    _client.Client.BeginReceive(_inBuffer, 0, _inBuffer.Length, SocketFlags.None, new AsyncCallback(InternalDataReceived), null);
+                    // connection never overlap, and only while that connection is still the open one.
+                    if (client == _client)
+                        client.Client.BeginReceive(_inBuffer, 0, _inBuffer.Length, SocketFlags.None, new AsyncCallback(InternalDataReceived), client);
 
                 }
             }
             catch (Exception ex)
             {
                 // Any failure, including one thrown by a DataReceived handler, closes the
-                // connection and is reported through Error.
-                Disconnect();
-                raiseError(ex);
+                // connection and is reported through Error, unless the connection was closed
+                // meanwhile.
+                if (client == _client)
+                {
+                    Disconnect();
+                    raiseError(ex);
+                }
             }
         }
 
@@ -190,7 +197,7 @@ namespace Torrador.DeviceManager.ExternalFrameworks.Pelnorex.TcpIp
                 {
                     // Connected fires before the first receive is started.
                     OnConnect();
-                    _client.Client.BeginReceive(_inBuffer, 0, _inBuffer.Length, SocketFlags.None, new AsyncCallback(InternalDataReceived), null);
+                    _client.Client.BeginReceive(_inBuffer, 0, _inBuffer.Length, SocketFlags.None, new AsyncCallback(InternalDataReceived), _client);
                 }
                 return timedOut;
 
