@@ -258,7 +258,7 @@ namespace Torrador.DeviceManager.ExternalFrameworks.Pelnorex.Controllers
 
             if (containsDeviceId == true)
             {
-                var deviceId = managedDevice["UniqueDeviceId"].ToString();
+                var deviceId = managedDevice.GetValue("UniqueDeviceId", StringComparison.InvariantCultureIgnoreCase).ToString();
                 DeviceEntity device = Utils.GetDeviceById(_deviceController.Devices, deviceId);
 
                 if (device != null)

@@ -84,7 +84,7 @@ namespace Torrador.DeviceManager.ExternalFrameworks.Pelnorex.Controllers
 
                 byte[] key_iv = new byte[32];
                 byte[] pwd_iv = new byte[16];
-                Array.Copy(Encoding.Unicode.GetBytes(password), key_iv, Encoding.Unicode.GetBytes(password).Length);
+                Array.Copy(Encoding.Unicode.GetBytes(password), key_iv, Math.Min(Encoding.Unicode.GetBytes(password).Length, key_iv.Length));
                 Array.Copy(key_iv, pwd_iv, 16);
 
                 using (Rijndael rijn = Rijndael.Create())
@@ -96,9 +96,9 @@ namespace Torrador.DeviceManager.ExternalFrameworks.Pelnorex.Controllers
                     clearBytes = decryptor.TransformFinalBlock(inputBytes, 0, inputBytes.Length);
                 }
             }
-            catch
+            catch (Exception ex)
             {
-
+                throw new CryptographicException("The authentication string could not be decrypted: " + ex.Message, ex);
             }
 
             return Encoding.Unicode.GetString(clearBytes);
