@@ -67,9 +67,10 @@ namespace Torrador.DeviceManager.ExternalFrameworks.Pelnorex
          var deviceType = (ManagedDeviceType)cmbDeviceType.SelectedItem;
          var serial = txtUniqueId.Text;
          var ipAddress = txtIPAddress.Text;
-         // Port text is parsed for every type, including the writer whose port box is disabled. It
-         // relies on that box still holding a number such as the default "8000".
-         var port = int.Parse(txtPort.Text);
+         // The port box is validated only for types that need a port; for the writer, whose box is
+         // disabled, a number left there (such as the default "8000") is sent, otherwise 0.
+         int port;
+         int.TryParse(txtPort.Text, out port);
          _requestId = Guid.NewGuid();
          // Stays disabled until the response closes the form, so only one request goes out per
          // dialog.
