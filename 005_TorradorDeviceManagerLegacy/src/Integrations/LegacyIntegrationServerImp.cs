@@ -52,6 +52,8 @@ namespace Torrador.DeviceManager.Legacy.Integrations
         {
             try
             {
+                // A client from an earlier call is released first.
+                PaxtonCleanUp();
                 // The new client is assigned before Connect runs. If Connect throws, the field
                 // still holds this half-connected client.
                 _paxtonClient = new PaxtonClient();
