@@ -5,18 +5,21 @@ Device Manager's Pelnorex client (001 PelnorexClient, used by 006 DriverPelnorex
 Start it with
 
   python3 stubs/pelnorex_server.py [--port 0] [--password P] [--device ID:TYPE[:IP[:PORT]] ...]
+                                   [--utf8] [--split N]
 
 It listens on 127.0.0.1 (--port 0, the default, picks a free port) and prints "LISTENING <port>" on
 stdout before anything else. Point the Pelnorex device's IpAddress/Port at it.
 
 Wire format (both ways): 0x02 + UTF-8 JSON + 0x03, one command per frame; an incoming payload may
 also be "*ziped*" + base64(gzip(JSON)). Commands are recognised by "Caption". What is sent is plain
-ASCII JSON (non-ASCII characters are \\u-escaped).
+ASCII JSON (non-ASCII characters are \\u-escaped), or with --utf8 UTF-8 JSON as it is. With --split N
+each frame is written in two parts: its first N bytes go out in one write with the rest of the frame
+before it, and its rest waits for the next frame (or 0.2 s), so a read can end inside a frame.
 
 Login: the client sends AuthenticationRequestA. With an empty --password (the default) the answer is
 AuthenticationResponseA {"LoggedIn": true} and the connection is logged in at once. Otherwise the
 answer carries AuthenticationString = Base64(AES-256-CBC-PKCS7(UTF-16LE(challenge))) with the key
-UTF-16LE(password) zero-padded to 32 bytes and the IV the first 16 bytes of the key (AES is done in
+UTF-16LE(password) zero-padded or cut to 32 bytes and the IV the first 16 bytes of the key (AES is done in
 pure Python here); the client must send the decrypted challenge back in AuthenticationRequestB, and
 gets AuthenticationResponseB {"LoggedIn": true} or {"LoggedIn": false}. "LOGIN <peer> OK" or
 "LOGIN <peer> FAILED" is printed. Requests on a connection that is not logged in are answered with a
@@ -129,7 +132,7 @@ def aes256_cbc_pkcs7_encrypt(key, iv, data):
 
 
 def encrypt_challenge(challenge, password):
-    """Base64(AES-256-CBC-PKCS7(UTF-16LE(challenge))), key = UTF-16LE(password) zero-padded to 32 bytes,
+    """Base64(AES-256-CBC-PKCS7(UTF-16LE(challenge))), key = UTF-16LE(password) zero-padded or cut to 32 bytes,
     IV = first 16 bytes of the key (what the client's DecryptString undoes)."""
     key = (password.encode('utf-16-le') + bytes(32))[:32]
     return base64.b64encode(aes256_cbc_pkcs7_encrypt(key, key[:16], challenge.encode('utf-16-le'))).decode('ascii')
@@ -150,6 +153,8 @@ p = argparse.ArgumentParser(description='Stand-in for the Pelnorex/GAT controlle
 p.add_argument('--port', type=int, default=0)
 p.add_argument('--password', default='')
 p.add_argument('--device', type=device_arg, action='append', default=[], metavar='ID:TYPE[:IP[:PORT]]')
+p.add_argument('--utf8', action='store_true')
+p.add_argument('--split', type=int, default=0, metavar='N')
 args = p.parse_args()
 
 state_lock = threading.Lock()
@@ -177,15 +182,31 @@ class Client:
         self.logged_in = False
         self.challenge = None
         self.client_name = ''
+        self.held = b''              # --split: the rest of the last frame, not yet written
+        self.flush_timer = None
 
     def send(self, command):
-        data = bytes([STX]) + json.dumps(command).encode('utf-8') + bytes([ETX])
+        data = bytes([STX]) + json.dumps(command, ensure_ascii=not args.utf8).encode('utf-8') + bytes([ETX])
         try:
             with self.write_lock:
+                if args.split:
+                    data, self.held = self.held + data[:args.split], data[args.split:]
+                    if self.flush_timer is not None:
+                        self.flush_timer.cancel()
+                    self.flush_timer = threading.Timer(0.2, self.flush)
+                    self.flush_timer.start()
                 self.sock.sendall(data)
             return True
         except OSError:
             return False
+
+    def flush(self):
+        try:
+            with self.write_lock:
+                data, self.held = self.held, b''
+                self.sock.sendall(data)
+        except OSError:
+            pass
 
     def respond(self, request, ok=True, text='', parameters=None, device_id=None, caption=None):
         name = request.get('Caption') or ''
@@ -414,8 +435,6 @@ def accept(sock, peer):
 
 
 def main():
-    if len(args.password) > 16:
-        log('warning: the client cannot decrypt with a password longer than 16 characters')
     serve_forever(args.port, read_stdin, accept)
 
 

@@ -6,6 +6,7 @@ using Torrador.DeviceManager.Devices;
 using Torrador.DeviceManager.Drivers;
 using Torrador.DeviceManager.Drivers.Exceptions;
 using Torrador.DeviceManager.Drivers.Interfaces;
+using Torrador.DeviceManager.ExternalFrameworks.Pelnorex.Controllers;
 using Torrador.DeviceManager.Legacy.Integrations;
 using Torrador.DeviceManager.Shared;
 using Torrador.DeviceManager.Shared.TorradorDevice;
@@ -88,12 +89,26 @@ public class AccessControlTests : IClassFixture<AccessControlTests.Site>
     [Fact]
     public async Task Pelnorex_logs_in_adds_and_starts_its_devices_and_card_reads_are_answered_from_access_control()
     {
-        using var server = new ScriptStandIn("pelnorex_server.py", "--port 0 --password secret");
+        // A password of more than 16 characters, and the controller's frames sent as UTF-8 and
+        // written so that a read can end inside a frame.
+        using var server = new ScriptStandIn("pelnorex_server.py", "--port 0 --password secret-of-twenty-chars --utf8 --split 16");
         File.WriteAllText(SharedUtilities.GetPelnorexConfiguredDevicesFileFullName(),
             "<Devices><GATAccess><Id>1</Id><IpAddress>10.0.0.5</IpAddress><Port>8000</Port></GATAccess>" +
-            "<GATAccess><Id>2</Id><IpAddress>10.0.0.6</IpAddress><Port>8000</Port></GATAccess></Devices>");
+            "<GATAccess><Id>2</Id><IpAddress>10.0.0.6</IpAddress><Port>8000</Port></GATAccess>" +
+            "<GATAccess><Id>Süd</Id><IpAddress>10.0.0.7</IpAddress><Port>8000</Port></GATAccess></Devices>");
+
+        // A controller that cannot be reached fails the start, and leaves nothing behind to answer
+        // the next start's controller as well.
+        await Assert.ThrowsAsync<DriverInitialisationFailure>(() => _site.StartAsync<DriverPelnorex>(
+            $"<Pelnorex Id='11' Driver='Pelnorex'><IpAddress>127.0.0.1</IpAddress><Port>{ClosedPort()}</Port></Pelnorex>"));
+
+        var errors = new ConcurrentQueue<string>();
+        JsonInterfaceController.ErrorEventHandler keepError = errors.Enqueue;
+        MainController.JsonInterfaceController.ClientError += keepError;
         var pelnorex = await _site.StartAsync<DriverPelnorex>(
-            $"<Pelnorex Id='11' Driver='Pelnorex'><IpAddress>127.0.0.1</IpAddress><Port>{server.Port}</Port><Password>secret</Password></Pelnorex>");
+            $"<Pelnorex Id='11' Driver='Pelnorex'><IpAddress>127.0.0.1</IpAddress><Port>{server.Port}</Port><Password>secret-of-twenty-chars</Password></Pelnorex>");
+        object Private(string name) => typeof(DriverPelnorex).GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!.GetValue(pelnorex)!;
+        bool AddOfDevice1(string line) => line.StartsWith("RECV DC_AddFunlineDeviceRequest") && line.Contains("\"UniqueDeviceId\":\"1\"");
         try
         {
             await server.SeenAsync("LOGIN", "OK");
@@ -104,6 +119,7 @@ public class AccessControlTests : IClassFixture<AccessControlTests.Site>
             await server.SeenAsync("RECV DC_AddFunlineDeviceRequest", "\"remoteLocation\":\"10.0.0.6\"", "\"UniqueDeviceId\":\"2\"");
             await server.SeenAsync("RECV FL_StartRequest", "\"UniqueDeviceId\":\"1\"");
             await server.SeenAsync("RECV FL_StartRequest", "\"UniqueDeviceId\":\"2\"");
+            Assert.Single(server.Lines, AddOfDevice1);
             await _pos.SendAsync(11, "SENDGATELIST", ("1", "false"), ("2", "true"));
 
             // An allowed card: checked with the API for the device's gate, the gate opened.
@@ -124,18 +140,22 @@ public class AccessControlTests : IClassFixture<AccessControlTests.Site>
             await server.SeenAsync("CARDRESPONSE", " 2 555 AUTHORIZED ReleaseImmediately=true Texts=\"Exit Allowed\"");
             await server.SeenAsync("CARDRESPONSE", " 2 556 DENIED ReleaseImmediately=false Texts=\"Locker In Use\"");
             Assert.DoesNotContain(_pos.History, m => m.GetParameterValueOrNull("BARCODENUMBER") is "22B" or "22C");
+            Assert.Empty(errors);
+
+            // Stopped, the driver stops its expiry sweep and lets the controller go; started again,
+            // it adds each device once.
+            await _site.StopAsync(pelnorex);
+            Assert.False(((System.Windows.Forms.Timer)Private("_timerCleanup")).Enabled);
+            await server.SeenAsync("disconnected");
+            var restart = server.Lines.Count;
+            await _site.Ui.RunAsync(() => pelnorex.DeviceInitialize());
+            await Waiting.UntilAsync(() => server.Lines.Skip(restart).Any(l => l.StartsWith("RECV DC_GetDevicesRequest")));
+            Assert.Single(server.Lines.Skip(restart), AddOfDevice1);
         }
         finally
         {
-            // DeviceTerminate leaves the expiry sweep running and the controller connected, so the
-            // rig stops both.
+            MainController.JsonInterfaceController.ClientError -= keepError;
             await _site.StopAsync(pelnorex);
-            object Private(string name) => typeof(DriverPelnorex).GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!.GetValue(pelnorex)!;
-            await _site.Ui.RunAsync(() =>
-            {
-                ((System.Windows.Forms.Timer)Private("_timerCleanup")).Enabled = false;
-                ((IDisposable)Private("_pelnorexClient")).Dispose();
-            });
         }
     }
 
@@ -172,6 +192,65 @@ public class AccessControlTests : IClassFixture<AccessControlTests.Site>
         ui.RunAsync(() => pelnorex.DeviceInitialize()).Wait();
         AppDomain.CurrentDomain.SetData("notice", notices.TakeAsync().Result);
         ui.RunAsync(() => pelnorex.DeviceTerminate()).Wait();
+    }
+
+    [Fact]
+    public async Task Pelnorex_json_interface_without_frame_bytes_passes_on_each_read_and_a_handler_may_close_it()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var json = new JsonInterfaceController();
+        var received = new ConcurrentQueue<string>();
+        var events = new ConcurrentQueue<string>();
+        json.DataReceived += text => { received.Enqueue(text); if (text.Contains("bye")) json.Close(); };
+        json.ClientDisconnected += (s, e) => events.Enqueue("disconnected");
+        json.ClientError += message => events.Enqueue("error " + message);
+        try
+        {
+            Assert.True(json.Open("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port, 0, 0, "", ""));
+            using var peer = await listener.AcceptTcpClientAsync();
+            foreach (var text in new[] { "{\"Caption\":\"hello\"}", "{\"Caption\":\"bye\"}" })
+            {
+                var bytes = System.Text.Encoding.UTF8.GetBytes(text);
+                peer.GetStream().Write(bytes, 0, bytes.Length);
+                Assert.Equal(text, await received.TakeAsync());
+            }
+            await Task.Delay(500);
+            Assert.Equal(new[] { "disconnected" }, events);
+        }
+        finally
+        {
+            listener.Stop();
+        }
+    }
+
+    [Fact]
+    public async Task Pelnorex_add_device_dialog_sends_a_writer_whatever_its_disabled_port_box_holds()
+    {
+        var client = new ExternalFrameworks.Pelnorex.PelnorexClient("127.0.0.1", ClosedPort(), "", "", null);
+        var sent = new ConcurrentQueue<ExternalFrameworks.Pelnorex.Commands.CommandBase>();
+        CommunicationController.CommandSentTextEventHandler keepSent = (command, deviceId) => sent.Enqueue(command);
+        MainController.CommunicationController.CommandSent += keepSent;
+        try
+        {
+            await _site.Ui.RunAsync(() =>
+            {
+                using var form = new ExternalFrameworks.Pelnorex.frmAddDevice();
+                form.Initialize(client);
+                form.Controls.Find("txtUniqueId", true)[0].Text = "W1";
+                form.Controls.Find("txtPort", true)[0].Text = "";
+                ((ComboBox)form.Controls.Find("cmbDeviceType", true)[0]).SelectedItem = ExternalFrameworks.Pelnorex.Enums.ManagedDeviceType.GATWriter6000F;
+                typeof(ExternalFrameworks.Pelnorex.frmAddDevice).GetMethod("btnAddDevice_Click", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!
+                    .Invoke(form, new object?[] { null, EventArgs.Empty });
+            });
+            var request = (ExternalFrameworks.Pelnorex.Commands.GenericRequest)Assert.Single(sent);
+            Assert.Equal(("DC_AddCardReaderDeviceRequest", "W1"), (request.Caption, request.UniqueDeviceId));
+        }
+        finally
+        {
+            MainController.CommunicationController.CommandSent -= keepSent;
+            client.Dispose();
+        }
     }
 
     [Fact]
@@ -228,6 +307,7 @@ public class AccessControlTests : IClassFixture<AccessControlTests.Site>
         Assert.StartsWith("Object reference not set", server.PaxtonMonitorGate(1001));
         Assert.Contains("Authentication Failure", server.PaxtonConnect("127.0.0.1", net2.Port, "Admin", "wrong", ""));
         Assert.Equal("", server.PaxtonConnect("127.0.0.1", net2.Port, "Admin", "secret", ""));
+        await net2.SeenAsync("disconnected"); // the refused connection is let go
         Assert.Equal("Failed to monitor Door 5", server.PaxtonMonitorGate(5));
         Assert.Equal("", server.PaxtonMonitorGate(1001));
         net2.Send("SWIPE 777001 4321");
