@@ -46,14 +46,17 @@ public class HubLinkTests : IClassFixture<HubProgram>
         public ValueTask DisposeAsync() => Connection.DisposeAsync();
     }
 
-    private WebSocketCommunicator NewDeviceManagerLink()
+    private WebSocketCommunicator NewDeviceManagerLink(string? url = null, TorradorDeviceConfigurationService? store = null)
     {
-        var store = new TorradorDeviceConfigurationService();
-        store.Initialize(Path.GetTempFileName() + ".json");
         var workstation = Guid.NewGuid();
-        store.SaveRegisterationInfo(Guid.NewGuid(), "Centre", "jwt", Guid.NewGuid(), workstation, Environment.MachineName, "DM", DateTime.Now);
+        if (store == null)
+        {
+            store = new TorradorDeviceConfigurationService();
+            store.Initialize(Path.GetTempFileName() + ".json");
+            store.SaveRegisterationInfo(Guid.NewGuid(), "Centre", "jwt", Guid.NewGuid(), workstation, Environment.MachineName, "DM", DateTime.Now);
+        }
         var service = new TorradorDeviceService(store, "http://127.0.0.1:9/", Path.GetTempFileName());
-        return new WebSocketCommunicator("dm", _hub.Url, "till-user", "till-pc", workstation, service, "1.2.3");
+        return new WebSocketCommunicator("dm", url ?? _hub.Url, "till-user", "till-pc", workstation, service, "1.2.3");
     }
 
     [Fact]
@@ -66,6 +69,8 @@ public class HubLinkTests : IClassFixture<HubProgram>
         link.OnMessageReceived += (s, m) => { received.Enqueue(m); return Task.CompletedTask; };
 
         await link.InitLinkAsync();
+        var envelopes = new ConcurrentQueue<DeviceHubMessage>();
+        link.OnHubMessageRecieved += (s, e) => { envelopes.Enqueue(e.Message!); return Task.CompletedTask; };
         Assert.Equal("dm", (await pos.NextAsync("CONNECT")).GetParameterValueOrNull("PROGRAMNAME"));
         Assert.Equal(HubConnectionStatus.Connected, link.CommunicatorStatus.ConnectionStatus);
 
@@ -79,6 +84,7 @@ public class HubLinkTests : IClassFixture<HubProgram>
         Assert.Equal("CONNECT", (await received.TakeAsync()).Subject);
         var drawer = await received.TakeAsync();
         Assert.Equal((3, "OPENDRAWER"), (drawer.DeviceId, drawer.Subject));
+        Assert.Equal("pos", (await envelopes.TakeAsync(e => e.Message!.Contains("OPENDRAWER"))).SenderUser);
 
         var barcode = new Message(5, "BARCODE");
         barcode.AddParameter("BARCODENUMBER", "M100");
@@ -87,6 +93,45 @@ public class HubLinkTests : IClassFixture<HubProgram>
 
         await pos.Connection.StopAsync();
         await Waiting.UntilAsync(() => !link.ConnectTo.Contains("pos"));
+        await link.ShutDownAsync();
+    }
+
+    [Fact]
+    public async Task A_send_while_the_hub_is_away_fails_and_is_not_reported_as_sent()
+    {
+        var hub = new HubProgram();
+        var link = NewDeviceManagerLink(hub.Url);
+        var sent = new ConcurrentQueue<Message>();
+        var errors = new ConcurrentQueue<ErrorOccurredEventArgs>();
+        link.OnMessageSent += (s, m) => { sent.Enqueue(m); return Task.CompletedTask; };
+        link.OnErrorOccurred += (s, e) => { errors.Enqueue(e); return Task.CompletedTask; };
+        await link.InitLinkAsync();
+        Assert.Equal("CONNECT", (await sent.TakeAsync()).Subject);
+
+        hub.Dispose();
+        await Waiting.UntilAsync(() => link.CommunicatorStatus.ConnectionStatus == HubConnectionStatus.Reconnecting);
+        await Assert.ThrowsAnyAsync<Exception>(() => link.SendMessageAsync(new Message(3, "DRAWEROPENED"), "pos"));
+
+        Assert.Empty(sent);
+        Assert.Contains("DRAWEROPENED", Assert.Single(errors).Data);
+        await link.ShutDownAsync();
+    }
+
+    [Fact]
+    public async Task A_link_refused_for_want_of_a_registration_links_once_the_device_is_registered()
+    {
+        await using var pos = new Peer(_hub.Url, "pos");
+        await pos.Connection.StartAsync();
+        var store = new TorradorDeviceConfigurationService();
+        store.Initialize(Path.GetTempFileName() + ".json");
+        var link = NewDeviceManagerLink(store: store);
+
+        var refused = await Assert.ThrowsAsync<Exception>(() => link.InitLinkAsync());
+        Assert.Contains("not registered", refused.Message);
+        store.SaveRegisterationInfo(Guid.NewGuid(), "Centre", "jwt", Guid.NewGuid(), Guid.NewGuid(), Environment.MachineName, "DM", DateTime.Now);
+        await link.InitLinkAsync();
+
+        Assert.Equal("dm", (await pos.NextAsync("CONNECT")).GetParameterValueOrNull("PROGRAMNAME"));
         await link.ShutDownAsync();
     }
 

@@ -7,7 +7,7 @@ namespace Torrador.DeviceManager.Comms.WebSockets;
 
 /// <summary>
 /// Wraps one SignalR hub connection and turns its callbacks into async events; ConnectAsync must
-/// run before any send or EndAsync, since both use the connection without a null check.
+/// run before any send, since it uses the connection without a null check.
 /// </summary>
 internal class WebSocketClient
 {
@@ -140,7 +140,7 @@ internal class WebSocketClient
 
     public async Task SendMessageAsync(string message, string? targetUser)
     {
-        // Sends while not connected are dropped silently, with no error event.
+        // Sends while not connected throw, so the caller does not count the message as sent.
         if (_client.State == HubConnectionState.Connected)
         {
             try
@@ -153,14 +153,19 @@ internal class WebSocketClient
                     TargetUser = targetUser
                 };
 
-                // A send failure is reported through OnHubMessageSendError and not thrown, so the
-                // caller cannot see it.
+                // A send failure is reported through OnHubMessageSendError and then rethrown, so
+                // the caller sees it.
                 await _client.SendAsync("DeviceMessage", deviceMessage);
             }
             catch (Exception ex)
             {
                 await OnHubMessageSendError.InvokeAsync(this, new DeviceHubMessageSendErrorEventArgs(ex.Message));
+                throw;
             }
+        }
+        else
+        {
+            throw new InvalidOperationException("Hub connection is " + _client.State);
         }
 
 
@@ -168,7 +173,11 @@ internal class WebSocketClient
 
     public async Task EndAsync()
     {
-        await _client.DisposeAsync();
+        // A first connect that failed before the connection was built leaves nothing to dispose.
+        if (_client != null)
+        {
+            await _client.DisposeAsync();
+        }
     }
 
     #region Local Variables

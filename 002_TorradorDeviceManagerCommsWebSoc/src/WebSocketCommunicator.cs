@@ -95,7 +95,7 @@ public class WebSocketCommunicator : CommunicatorBase
         await _client.EndAsync();
         await _communicatorStatus.RemoveClientsAsync();
 
-        _client.OnHubMessageRecieved -= OnHubMessageRecieved;
+        _client.OnHubMessageRecieved -= _client_OnHubMessageRecievedAsync;
         _client.OnHubConnectionDisconnected -= OnHubConnectionClosedAsync;
         _client.OnHubConnectionConnected -= OnHubConnectionConnectedAsync;
         _client.OnHubConnectionReconnecting -= OnHubConnectionReconnectingAsync;
@@ -221,7 +221,7 @@ public class WebSocketCommunicator : CommunicatorBase
         {
             // The program name doubles as the hub user name, which is how targeted sends reach it.
             _client = new WebSocketClient(_torradorDeviceService, _communicatorStatus.ClientProgram);
-            _client.OnHubMessageRecieved += OnHubMessageRecieved;
+            _client.OnHubMessageRecieved += _client_OnHubMessageRecievedAsync;
             _client.OnHubConnectionDisconnected += OnHubConnectionClosedAsync;
             _client.OnHubConnectionConnected += OnHubConnectionConnectedAsync;
             _client.OnHubConnectionReconnecting += OnHubConnectionReconnectingAsync;
@@ -243,6 +243,12 @@ public class WebSocketCommunicator : CommunicatorBase
         // The raw-message handler is attached only after a successful connect.
         _client.OnMessageRecieved += _client_OnMessageRecievedAsync;
 
+    }
+
+    private async Task _client_OnHubMessageRecievedAsync(object? sender, DeviceHubMessageRecievedEventArgs args)
+    {
+        // Raised through the event itself, so subscribers added after the link are reached too.
+        await OnHubMessageRecieved.InvokeAsync(sender, args);
     }
 
     private async Task _client_OnHubConnectionReconnectedAsync(object? sender, EventArgs args)
