@@ -2,6 +2,7 @@ using System.Collections.Concurrent;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using Torrador.DeviceManager.Comms;
 using Torrador.DeviceManager.Comms.Models;
 using Torrador.DeviceManager.Comms.VcCom;
 
@@ -72,6 +73,80 @@ public class VcComLinkTests
         var joined = await received.TakeAsync();
         Assert.Equal(receipt.GetParameterValueOrNull("RECEIPTTEXT"), joined.GetParameterValueOrNull("RECEIPTTEXT"));
         Assert.Equal(receipt.MsgId, joined.MsgId);
+        await link.ShutDownAsync();
+    }
+
+    /// <summary>
+    /// The context of the thread that opened the session, standing for a UI thread's: the session's
+    /// events run on it, and what is posted to it and throws is kept instead of ending the program.
+    /// </summary>
+    private class RecordingContext : SynchronizationContext
+    {
+        public readonly ConcurrentQueue<Exception> Thrown = new();
+
+        public override void Send(SendOrPostCallback d, object? state)
+        {
+            var previous = Current;
+            SetSynchronizationContext(this);
+            try
+            {
+                d(state);
+            }
+            finally
+            {
+                SetSynchronizationContext(previous);
+            }
+        }
+
+        public override void Post(SendOrPostCallback d, object? state)
+        {
+            try
+            {
+                Send(d, state);
+            }
+            catch (Exception ex)
+            {
+                Thrown.Enqueue(ex);
+            }
+        }
+    }
+
+    [Fact]
+    public async Task Received_text_that_is_no_message_is_reported_and_the_link_goes_on()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        Environment.SetEnvironmentVariable(VCCOMLib.VcComSessionClass.PeerVariable, "127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port);
+        var link = new VcComSessionCommunicator("dm", "", null!, MaxMessageSize, "citrix1", "user1", "pc1", false);
+        var errors = new ConcurrentQueue<ErrorOccurredEventArgs>();
+        var received = new ConcurrentQueue<Message>();
+        link.OnErrorOccurred += (s, e) => { errors.Enqueue(e); return Task.CompletedTask; };
+        link.OnMessageReceived += (s, m) => { received.Enqueue(m); return Task.CompletedTask; };
+        var context = new RecordingContext();
+        await Task.Run(() =>
+        {
+            SynchronizationContext.SetSynchronizationContext(context);
+            try
+            {
+                return link.InitLinkAsync();
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(null);
+            }
+        });
+        using var peer = await listener.AcceptTcpClientAsync();
+        listener.Stop();
+        var writer = new StreamWriter(peer.GetStream()) { AutoFlush = true, NewLine = "\n" };
+
+        // A message cut short by the POS, then a whole one.
+        var connect = Message.Serialize(new Message(-1, "CONNECT"));
+        await writer.WriteLineAsync("RECV POSCLIENT 7 " + Frame(connect.Substring(0, connect.Length / 2)));
+        await writer.WriteLineAsync("RECV POSCLIENT 7 " + Frame(connect));
+
+        Assert.Equal("CONNECT", (await received.TakeAsync()).Subject);
+        Assert.Equal("VCCOM_RECIEVE", Assert.Single(errors).ErrorType);
+        Assert.Empty(context.Thrown);
         await link.ShutDownAsync();
     }
 

@@ -230,9 +230,9 @@ public class VcComSessionCommunicator : CommunicatorBase
         }
         catch (Exception ex)
         {
-
+            // Reported, not rethrown: thrown from this async void handler it would reach the UI
+            // thread unhandled.
             await OnErrorOccurred.InvokeAsync(this, ErrorOccurredEventArgs.Create("VCCOM_RECIEVE", data, ex));
-            throw;
         }
 
     }
