@@ -130,6 +130,8 @@ public class TorradorDeviceServiceTests : IClassFixture<TorradorDeviceServiceTes
         var ex = await Assert.ThrowsAsync<Exception>(() => service.InitializeSettingsAsync());
 
         Assert.Contains("not registered", ex.Message);
+        Assert.False(service.IsRegistered());
+        await service.RefreshTokenAsyncIfNeededAsync();
     }
 
     [Fact]

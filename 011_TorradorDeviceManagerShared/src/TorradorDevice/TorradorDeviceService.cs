@@ -214,9 +214,9 @@ namespace Torrador.DeviceManager.Shared.TorradorDevice
         {
             var current = _torradorDeviceConfigurationService.GetRegisterationInfo();
 
-            // A null record throws here. RefreshTokenDateTime must have a value whenever
+            // A null record needs no refresh. RefreshTokenDateTime must have a value whenever
             // IsRegistered is true, or .Value throws.
-            if (current.IsRegistered)
+            if (current != null && current.IsRegistered)
             {
                 double refreshMins = SharedConstants.GetRefreshTokenMins();
 
@@ -233,7 +233,7 @@ namespace Torrador.DeviceManager.Shared.TorradorDevice
 
         public bool IsRegistered()
         {
-            return _torradorDeviceConfigurationService.GetRegisterationInfo().IsRegistered;
+            return _torradorDeviceConfigurationService.GetRegisterationInfo()?.IsRegistered == true;
         }
 
         /// <summary>
