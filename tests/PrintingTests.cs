@@ -212,6 +212,9 @@ public class PrintingTests : IClassFixture<PrinterQueues>, IDisposable
             photo = Convert.ToBase64String(stream.ToArray());
         }
 
+        var temp = Path.GetTempPath();
+        string[] TempFiles() => Directory.GetFiles(temp, "tmp*.tmp").Concat(Directory.GetFiles(temp, "*.tmp.pdf")).ToArray();
+        var kept = TempFiles();
         await till.SendAsync(5, "PRINTCARD", "CARDDATA", $"<member title=\"Mrs\" firstname=\"Jane\" lastname=\"Smith\" memberno=\"M000123\" barcode=\"0123456789\" photo=\"{photo}\" />");
 
         var job = await printer.Jobs.TakeAsync();
@@ -222,6 +225,15 @@ public class PrintingTests : IClassFixture<PrinterQueues>, IDisposable
         var (_, images) = PrinterQueues.Run("pdfimages", $"-list \"{pdf}\"");
         Assert.Contains(images.Split('\n'), l => l.Contains(" 60    80 "));
         Assert.Empty(till.Notices);
+        // The print's temporary files (an empty one and the PDF beside it) are deleted.
+        await Waiting.UntilAsync(() => !TempFiles().Except(kept).Any());
+
+        // Card data without a photo attribute is reported, and the card still prints, without a photo.
+        await till.SendAsync(5, "PRINTCARD", "CARDDATA", "<member title=\"Mr\" firstname=\"John\" lastname=\"Doe\" memberno=\"M000124\" barcode=\"0123456790\" />");
+        job = await printer.Jobs.TakeAsync();
+        (_, text) = PrinterQueues.Run("pdftotext", $"\"{SaveJob(job, ".pdf")}\" -");
+        Assert.Equal(new[] { "Mr", "John", "Doe", "M000124", "0123456790" }, text.Split('\n').Select(l => l.Trim()).Where(l => l.Length > 0));
+        Assert.StartsWith("Error parsing card data xml.", Assert.Single(till.Notices));
     }
 
     /// <summary>

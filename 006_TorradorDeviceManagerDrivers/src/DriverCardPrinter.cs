@@ -89,12 +89,12 @@ namespace Torrador.DeviceManager.Drivers
             string lastName = "";
             string memberNo = "";
             string barcode = "";
-            string photo = "";
+            string photo = No_Image;
             try
             {
                 // A missing attribute makes GetNamedItem return null, so the InnerText read throws
                 // and is caught below. Fields read before it keep their values; later fields stay
-                // empty.
+                // empty, and the photo stays the built-in No_Image.
                 card.LoadXml(cardData);
                 title = card.DocumentElement.Attributes.GetNamedItem("title").InnerText;
                 firstName = card.DocumentElement.Attributes.GetNamedItem("firstname").InnerText;
@@ -115,7 +115,7 @@ namespace Torrador.DeviceManager.Drivers
             }
 
             // This runs even after a parse error, so the card is built from whatever fields were
-            // read before the failure, and the rest stay empty.
+            // read before the failure, and the rest stay empty (the photo No_Image).
             PrintUseWord(title, firstName, lastName, memberNo, barcode, photo);
         }
 
@@ -163,8 +163,9 @@ namespace Torrador.DeviceManager.Drivers
         private void PrintUseWord(string title, string firstName, string lastName, string memberno, string barcode, string photo)
         {
             // GetTempFileName creates an empty temp file. Adding ".pdf" gives a second, new path,
-            // and the PDF is written there.
-            var PdfFile = Path.GetTempFileName() + ".pdf";
+            // and the PDF is written there. Both are deleted once the card is printed.
+            var TempFile = Path.GetTempFileName();
+            var PdfFile = TempFile + ".pdf";
 
             using var document = new Document(TemplateFile);
 
@@ -231,6 +232,8 @@ namespace Torrador.DeviceManager.Drivers
                 document1.Close();
             }
             document.Close(); 
+            File.Delete(PdfFile);
+            File.Delete(TempFile);
         }
         
         /// <summary>
@@ -239,7 +242,7 @@ namespace Torrador.DeviceManager.Drivers
         public static Stream GenerateStreamFromString(string s)
         {
             var bytes = Convert.FromBase64String(s);     
-            var stream = new MemoryStream(bytes);
+            var stream = new MemoryStream();
             TextWriter tw = new StreamWriter(stream);
             tw.Write(s);
             tw.Flush();
