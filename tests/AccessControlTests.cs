@@ -372,7 +372,7 @@ public class AccessControlTests : IClassFixture<AccessControlTests.Site>
         File.WriteAllText(card, "{\"PIN\": \"1234\", \"SMARTCARDID\": \"6338001234\", \"CARDNO\": \"0042\", \"SURNAME\": \"Smith\", " +
             "\"FORENAME\": \"Ann\", \"DATE OF BIRTH\": \"25/12/1980\", \"POSTCODE\": \"LS1 1AA\"}");
         var lockedCard = Path.GetTempFileName();
-        File.WriteAllText(lockedCard, "{\"PIN\": \"9999\", \"SMARTCARDID\": \"6338009999\", \"SURNAME\": \"Jones\"}");
+        File.WriteAllText(lockedCard, "{\"PIN\": \"9999\", \"SMARTCARDID\": \"6338009999\", \"SURNAME\": \"Jones\", \"DATE OF BIRTH\": \"03/07/1975\"}");
         using var reader = new ScriptStandIn("fujitsu_reader.py", $"--port 0 --card \"{card}\"");
         Environment.SetEnvironmentVariable(FJSmartCard.CCDAReader.ReaderVariable, "127.0.0.1:" + reader.Port);
         var smartcard = await _site.StartAsync<DriverFujitsuSmartcard>(Smartcard);
@@ -399,6 +399,27 @@ public class AccessControlTests : IClassFixture<AccessControlTests.Site>
             await _pos.SendAsync(14, "REQUESTBARCODE");
             await _pos.ReceivedAsync(14, "BARCODEERROR");
             Assert.DoesNotContain(_pos.History, m => m.GetParameterValueOrNull("BARCODENUMBER") == "6338009999");
+
+            // A reader set up with that card's PIN reads it; its dates are the card's (Gregorian)
+            // dates whatever the calendar of the till's culture (Thai, whose calendar is Buddhist).
+            var pinned = await _site.StartAsync<DriverFujitsuSmartcard>("<SmartcardReader Id='15' Driver='FujitsuSmartcard'><Pin>9999</Pin></SmartcardReader>");
+            try
+            {
+                reader.Send("INSERT " + lockedCard);
+                await reader.SeenAsync("INSERTED 6338009999");
+                var thai = new System.Globalization.CultureInfo("th-TH");
+                await _site.Ui.RunAsync(() =>
+                {
+                    Thread.CurrentThread.CurrentCulture = thai;
+                    pinned.RequestSmartcardScan();
+                });
+                read = await _pos.ReceivedAsync(15, "SMARTCARDRECEIVED");
+                Assert.Equal(("Jones", new DateTime(1975, 7, 3).ToString(thai)), (read.GetParameterValueOrNull("SURNAME"), read.GetParameterValueOrNull("DOB")));
+            }
+            finally
+            {
+                await _site.StopAsync(pinned);
+            }
         }
         finally
         {

@@ -6,11 +6,18 @@ namespace Torrador.DeviceManager.Devices
 	/// </summary>
 	public class FujitsuSmartcard : Device, IProvidesBarcodes, IProvidesSmartcards
 	{
+		private string m_Pin = "1234";
+
 		public FujitsuSmartcard()
 		{
 			this.DeviceName = "SmartcardReader";
 			this.DeviceDriver = "FujitsuSmartcard";
 		}
+
+		/// <summary>
+		/// The PIN presented to the card for a full read; 1234 unless set.
+		/// </summary>
+		public string Pin { get { return m_Pin; } set { m_Pin = value; } }
 
 		#region IProvidesBarcodes Members
 

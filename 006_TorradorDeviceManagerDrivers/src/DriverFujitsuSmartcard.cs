@@ -30,7 +30,6 @@ namespace Torrador.DeviceManager.Drivers
 		/// </summary>
 		private const string METHOD_GETDATAITEM		= "GetDataItem";
 		private const string METHOD_PRESENTPIN		= "PresentPin";
-		private const string HARDCODED_PIN			= "1234";
 		/// <summary>
 		/// Progress maximum: 1 step for connecting, 1 for the PIN and 1 for each of the 50 fields
 		/// read, 1 + 1 + 50 = 52.
@@ -263,8 +262,8 @@ namespace Torrador.DeviceManager.Drivers
         AddProgress(Strings.FUJITSU_PROGRESS_CONNECTING);
         objectType = Type.GetType(PROG_ID);
         obj = Activator.CreateInstance(objectType);
-        // The PIN is presented before the first field is read.
-        PresentPin(HARDCODED_PIN, objectType, obj);
+        // The PIN setting is presented before the first field is read.
+        PresentPin(Pin, objectType, obj);
         smartcardId			= GetField(FIELD_SMARTCARDID, objectType, obj);
         cardNumber			= GetField(FIELD_CARDNO, objectType, obj);
         surname				= GetField(FIELD_SURNAME, objectType, obj);
@@ -443,9 +442,9 @@ namespace Torrador.DeviceManager.Drivers
 			{ }
 
 			// A zero year, month or day makes this constructor throw, so an unparsable date still
-			// aborts the card read. Values are taken in the current culture's calendar.
+			// aborts the card read. Values are taken in the Gregorian calendar, as the card holds them.
 			var date = new DateTime(year, month, day, 
-				Thread.CurrentThread.CurrentCulture.Calendar);
+				new GregorianCalendar());
 
 			return date;
 		}

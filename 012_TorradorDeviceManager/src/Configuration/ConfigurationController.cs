@@ -127,6 +127,7 @@ public static class ConfigurationController
     private const String SETTING_LOGFILE = "Logfile";
     private const String SETTING_MAXTIMEBETWEENCHARS = "MaxTimeBetweenChars";
     private const String SETTING_PASSWORD = "Password";
+    private const String SETTING_PIN = "Pin";
 
     private const String SETTING_TEXTLOCKERINUSE = "TextLockerInUse";
     private const String SETTING_TEXTACCESSDENIED = "TextAccessDenied";
@@ -379,14 +380,17 @@ public static class ConfigurationController
     }
 
     /// <summary>
-    /// No settings are read for this driver, and the element name is not checked against a device
-    /// type.
+    /// Only the Pin setting is read for this driver (the default PIN stays when it is absent), and
+    /// the element name is not checked against a device type.
     /// </summary>
     private static FujitsuSmartcard LoadFujitsuSmartcard(
         XmlNode deviceNode,
         Boolean validate)
     {
-        return new DriverFujitsuSmartcard();
+        var smartcard = new DriverFujitsuSmartcard();
+        if (deviceNode.SelectSingleNode(SETTING_PIN) != null)
+            smartcard.Pin = deviceNode.SelectSingleNode(SETTING_PIN).InnerText;
+        return smartcard;
     }
 
     /// <summary>
