@@ -40,6 +40,40 @@ public class PhotoAndScanTests : IClassFixture<PhotoAndScanRig>
         Assert.Equal("PHOTOCANCELLED", (await _rig.NextAsync("PHOTO", "PHOTOERROR", "PHOTOCANCELLED")).Subject);
     }
 
+    /// <summary>Clicks a button; a message box it shows is closed and its failure reported.</summary>
+    private async Task ClickShowingNoMessageAsync(Form form, string button)
+    {
+        var click = _rig.ClickAsync(form, button);
+        Form? box = null;
+        await Waiting.UntilAsync(() => click.IsCompleted || (box = _rig.Ui.RunAsync(() => Application.OpenForms.OfType<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm")).Result) != null);
+        if (box != null)
+        {
+            await _rig.Ui.RunAsync(() => box.Close());
+        }
+        await click;
+        Assert.Null(box);
+    }
+
+    [Fact]
+    public async Task Vfw_camera_with_no_one_listening_takes_and_cancels_and_frees_each_frame_it_replaces()
+    {
+        var camera = new DriverVfw { FrameRate = 25, ResolutionWidth = 640, ResolutionHeight = 480, ViewFinderWidth = 240, ViewFinderHeight = 300, DisplayViewFinder = true };
+        await _rig.Ui.RunAsync(() => camera.RequestPhoto(100, 100));
+        var form = await _rig.FormAsync<frmVfw>();
+        var viewFinder = PhotoAndScanRig.Find<PictureBox>(form, "pictureBox1");
+        Image? first = null;
+        await Waiting.UntilAsync(() => (first = _rig.Ui.RunAsync(() => viewFinder.Image).Result) != null);
+        await Waiting.UntilAsync(() => _rig.Ui.RunAsync(() => viewFinder.Image != first).Result);
+        await _rig.Ui.RunAsync(() => Assert.ThrowsAny<ArgumentException>(() => first!.Width));
+        await ClickShowingNoMessageAsync(form, "cmdTakePicture");
+        Assert.True(form.IsDisposed);
+
+        await _rig.Ui.RunAsync(() => camera.DeviceTest());
+        form = await _rig.FormAsync<frmVfw>();
+        await _rig.ClickAsync(form, "cmdCancel");
+        Assert.True(form.IsDisposed);
+    }
+
     [Fact]
     public async Task DirectShow_camera_sends_the_frame_upright_at_the_requested_size_a_cancel_once_and_a_missing_camera_as_an_error()
     {
@@ -70,6 +104,19 @@ public class PhotoAndScanTests : IClassFixture<PhotoAndScanRig>
         var error = await _rig.NextAsync("PHOTO", "PHOTOERROR", "PHOTOCANCELLED");
         Assert.Equal(("PHOTOERROR", PhotoAndScanRig.MissingCamera), (error.Subject, error.DeviceId));
         Assert.Contains("no video input device 1", error.GetParameterValueOrNull("ERRORMSG"));
+    }
+
+    [Fact]
+    public async Task DirectShow_camera_with_no_one_listening_takes_and_cancels()
+    {
+        var camera = new DriverDirectShow { ResolutionWidth = 640, ResolutionHeight = 480, VideoBitsPerPixel = 24 };
+        var request = _rig.Ui.RunAsync(() => camera.RequestPhoto(200, 150));
+        await ClickShowingNoMessageAsync(await _rig.FormAsync<frmDirectShowCapture>(), "cmdTakePicture");
+        await request;
+
+        request = _rig.Ui.RunAsync(() => camera.DeviceTest());
+        await ClickShowingNoMessageAsync(await _rig.FormAsync<frmDirectShowCapture>(), "cmdCancel");
+        await request;
     }
 
     [Fact]

@@ -147,7 +147,7 @@ namespace Torrador.DeviceManager.Drivers
 
         private void vfwform_OnPictureCancelled(object sender)
         {
-            OnPhotoCancelled(this, new PhotoCancelledEventArgs(this));
+            OnPhotoCancelled?.Invoke(this, new PhotoCancelledEventArgs(this));
         }
 
         private void vfwform_OnPictureTaken(object sender, Image picture)
@@ -170,7 +170,7 @@ namespace Torrador.DeviceManager.Drivers
 
                 byte[] photo = stream.ToArray();
 
-                OnPhotoReceived(this, new PhotoReceivedEventArgs(this, photo));
+                OnPhotoReceived?.Invoke(this, new PhotoReceivedEventArgs(this, photo));
             }
         }
     }

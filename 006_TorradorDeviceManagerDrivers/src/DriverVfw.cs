@@ -149,7 +149,7 @@ namespace Torrador.DeviceManager.Drivers
                 _vfwform = null;
             }
 
-            OnPhotoCancelled.Invoke(this, new PhotoCancelledEventArgs(this));
+            OnPhotoCancelled?.Invoke(this, new PhotoCancelledEventArgs(this));
         }
 
         private void vfwform_OnPictureTaken(object sender, Image picture)
@@ -172,7 +172,7 @@ namespace Torrador.DeviceManager.Drivers
 
             g.Dispose();
 
-            OnPhotoReceived.Invoke(this, new PhotoReceivedEventArgs(this, DriverUtilities.ImageToBytes(resized)));
+            OnPhotoReceived?.Invoke(this, new PhotoReceivedEventArgs(this, DriverUtilities.ImageToBytes(resized)));
         }
         #endregion
     }

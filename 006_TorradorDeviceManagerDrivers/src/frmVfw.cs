@@ -92,7 +92,7 @@ namespace Torrador.DeviceManager.Drivers
         #region Methods
         /// <summary>
         /// Runs once per captured frame and keeps pictureBox1.Image current, because Take reads
-        /// whatever image is there.
+        /// whatever image is there. The image it replaces is disposed.
         /// </summary>
         private void FrameCallbackHandler(IntPtr handleCapture, IntPtr videoHeader)
         {
@@ -100,7 +100,9 @@ namespace Torrador.DeviceManager.Drivers
             {
                 // Without a viewfinder the whole frame is kept in the hidden picture box, so a
                 // paused or taken picture is the full frame.
+                Image shown = pictureBox1.Image;
                 pictureBox1.Image = aviCapture1.GetBitmapFromUnmanagedPtr(videoHeader);
+                shown?.Dispose();
             }
             else
             {
@@ -109,7 +111,9 @@ namespace Torrador.DeviceManager.Drivers
                 if (_dragging)
                 {
                     //When the user is moving the camera blank the image
+                    Image blanked = pictureBox1.Image;
                     pictureBox1.Image = new Bitmap(MARGIN_X, MARGIN_Y);
+                    blanked?.Dispose();
                     return;
                 }
 
@@ -127,12 +131,16 @@ namespace Torrador.DeviceManager.Drivers
                 else
                 {
                     g.Clear(Color.White);
-                    g.DrawString("Cannot connect to camera", new Font("MS Sans Serif", 8), Brushes.Red, new PointF(0, 0));
+                    using (Font font = new Font("MS Sans Serif", 8))
+                        g.DrawString("Cannot connect to camera", font, Brushes.Red, new PointF(0, 0));
                 }
 
                 g.Dispose();
                 g = null;
+                aviImage?.Dispose();
+                Image replaced = pictureBox1.Image;
                 pictureBox1.Image = newImage;
+                replaced?.Dispose();
 
             }
 
