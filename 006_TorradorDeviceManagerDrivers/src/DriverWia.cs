@@ -71,6 +71,7 @@ namespace Torrador.DeviceManager.Drivers
             {
                 if (OnPhotoReceived != null)
                     OnPhotoReceived(this, new PhotoReceivedEventArgs(this, DriverUtilities.ImageToBytes(img)));
+                img.Dispose();
             }
         }
         #endregion

@@ -53,6 +53,7 @@ namespace Torrador.DeviceManager.Drivers
                         g.InterpolationMode = InterpolationMode.HighQualityBicubic;
                         g.DrawImage(img, 0, 0, width, height);
                         g.Dispose();
+                        img.Dispose();
                         img = bmp;
                     }
                 }
