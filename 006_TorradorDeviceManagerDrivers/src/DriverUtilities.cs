@@ -43,11 +43,12 @@ public static class DriverUtilities
   }
 
   /// <summary>
-  /// Converts a byte array to an Image object
+  /// Converts a byte array to an Image object. The stream is left open, as GDI+ reads from it for
+  /// the image's lifetime.
   /// </summary>
   public static System.Drawing.Image BytesToImage(byte[] bytes)
   {
-    using var stream = new MemoryStream(bytes);
+    var stream = new MemoryStream(bytes);
     return System.Drawing.Image.FromStream(stream);
   }
 
