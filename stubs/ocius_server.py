@@ -3,7 +3,8 @@
 (006 DriverOcius) talks to: one TCP connection per request on loopback.
 
   python3 stubs/ocius_server.py --port 25100 --user 1234 --pin 5678 [--logged-in] \
-      [--decline-amount 5.00 ...] [--silent-amount 7.77 ...] [--decline-reference REF ...] [--card-delay 0.3]
+      [--decline-amount 5.00 ...] [--silent-amount 7.77 ...] [--no-ack-amount 4.44 ...] [--decline-reference REF ...] \
+      [--card-delay 0.3] [--split-delay 0]
 
 Prints "LISTENING <port>" once it listens (--port 0 picks a free port); what it receives and
 answers goes to standard error.
@@ -24,7 +25,9 @@ Records are ASCII, comma-separated, ending in CRLF (the layouts DriverOcius writ
   anything else               a custom command: read and logged, nothing answered.
 Results follow the request: no login -> -85; an amount given with --decline-amount -> 5; a
 reference given with --decline-reference -> 5 (a token request gets result 3); an amount given
-with --silent-amount gets the 0x06 and then nothing (the till cancels or times out).
+with --silent-amount gets the 0x06 and then nothing (the till cancels or times out); one given
+with --no-ack-amount gets no 0x06 either. With --split-delay above 0 each result record is sent
+in two writes, that many seconds apart (a reply in two TCP segments).
 """
 import argparse, itertools, socket, socketserver, sys, threading, time
 from datetime import datetime
@@ -37,12 +40,15 @@ p.add_argument('--pin', default='5678')
 p.add_argument('--logged-in', action='store_true')
 p.add_argument('--decline-amount', action='append', default=[])
 p.add_argument('--silent-amount', action='append', default=[])
+p.add_argument('--no-ack-amount', action='append', default=[])
 p.add_argument('--decline-reference', action='append', default=[])
 p.add_argument('--card-delay', type=float, default=0.3)
+p.add_argument('--split-delay', type=float, default=0.0)
 args = p.parse_args()
 
 DECLINE = {Decimal(a) for a in args.decline_amount}
 SILENT = {Decimal(a) for a in args.silent_amount}
+NO_ACK = {Decimal(a) for a in args.no_ack_amount}
 state = {'user': args.user if args.logged_in else None}
 lock = threading.Lock()
 sequence = itertools.count(1)
@@ -107,8 +113,10 @@ class Handler(socketserver.BaseRequestHandler):
             self.request.sendall(b'\x06')
         elif kind == 'T':
             log('transaction <', line)
-            self.request.sendall(b'\x06')
-            if Decimal(field(fields, 11) or '0') in SILENT:
+            amount = Decimal(field(fields, 11) or '0')
+            if amount not in NO_ACK:
+                self.request.sendall(b'\x06')
+            if amount in SILENT or amount in NO_ACK:
                 log('silent: waiting for the till to hang up')
                 while self.request.recv(4096):
                     pass
@@ -117,7 +125,12 @@ class Handler(socketserver.BaseRequestHandler):
             time.sleep(args.card_delay)
             record = result_record(fields)
             log('result >', record.strip())
-            self.request.sendall(record.encode('ascii'))
+            data = record.encode('ascii')
+            if args.split_delay > 0:
+                self.request.sendall(data[:len(data) // 2])
+                time.sleep(args.split_delay)
+                data = data[len(data) // 2:]
+            self.request.sendall(data)
         else:
             while True:
                 chunk = self.request.recv(4096)

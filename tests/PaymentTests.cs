@@ -192,6 +192,34 @@ public class PaymentTests : IClassFixture<PaymentTests.Till>, IAsyncLifetime
     }
 
     [Fact]
+    public async Task Ocius_reply_in_two_segments_under_a_decimal_comma_and_an_acknowledgement_that_never_comes()
+    {
+        using var server = new ScriptStandIn("ocius_server.py", "--port 0 --logged-in --no-ack-amount 4.44 --card-delay 0.1 --split-delay 0.7");
+        var results = new System.Collections.Concurrent.ConcurrentQueue<string>();
+        var ocius = new DriverOcius { IpAddress = "127.0.0.1", IpPort = server.Port, Timeout = 2, Logfile = "" };
+        ocius.OnPaymentProcessed += (s, e) => results.Enqueue("processed " + e.TransactionValue.ToString(System.Globalization.CultureInfo.InvariantCulture));
+        ocius.OnPaymentError += (s, e) => results.Enqueue("error " + e.Message);
+
+        // The till runs under a culture with a decimal comma.
+        System.Globalization.CultureInfo.DefaultThreadCurrentCulture = new System.Globalization.CultureInfo("de-DE");
+        try
+        {
+            await _till.Ui.RunAsync(() => ocius.RequestPayment("001", Reference(), 12.50m, 0m, false));
+            Assert.Equal("processed 12.50", await results.TakeAsync());
+            await server.SeenAsync("transaction <", ",12.50,");
+        }
+        finally
+        {
+            System.Globalization.CultureInfo.DefaultThreadCurrentCulture = null;
+        }
+
+        // The server takes the record and never acknowledges it: the 2 s timeout ends the wait.
+        var request = _till.Ui.RunAsync(() => ocius.RequestPayment("001", Reference(), 4.44m, 0m, false));
+        Assert.Same(request, await Task.WhenAny(request, Task.Delay(10000)));
+        Assert.StartsWith("error ", await results.TakeAsync());
+    }
+
+    [Fact]
     public async Task OciusPayware_login_sale_decline_token_and_report()
     {
         await _pos.SendAsync(Payware, "PAYMENTLOGIN", ("USERID", "U1"), ("PASSWORD", "wrong"), ("OPTIONS", ""));

@@ -154,6 +154,7 @@ namespace Torrador.DeviceManager.Drivers
             {
                 this._socket = new Socket(System.Net.Sockets.AddressFamily.InterNetwork, System.Net.Sockets.SocketType.Stream, System.Net.Sockets.ProtocolType.Tcp);
                 this._socket.Connect(this.IpAddress, this.IpPort);
+                this._socket.ReceiveTimeout = this.Timeout * 1000;
 
                 String loginRecord = createLoginRecord(userId, password, options);
 
@@ -168,8 +169,9 @@ namespace Torrador.DeviceManager.Drivers
 
                 // Wait for answer (pass or not pass). We don't care what we receive.
                 Byte[] dataReceivedAsBytes = new Byte[1];
-                // This blocks until at least one byte arrives or the connection fails. The content
-                // of that byte is ignored; only its arrival is waited for.
+                // This blocks until at least one byte arrives, the connection fails or Timeout
+                // seconds pass (0 waits without limit). The content of that byte is ignored; only
+                // its arrival is waited for.
                 this._socket.Receive(dataReceivedAsBytes, 1, SocketFlags.None);
 
                 this._socket.Shutdown(SocketShutdown.Both);
@@ -212,6 +214,7 @@ namespace Torrador.DeviceManager.Drivers
             {
                 this._socket = new Socket(System.Net.Sockets.AddressFamily.InterNetwork, System.Net.Sockets.SocketType.Stream, System.Net.Sockets.ProtocolType.Tcp);
                 this._socket.Connect(this.IpAddress, this.IpPort);
+                this._socket.ReceiveTimeout = this.Timeout * 1000;
 
                 String logoutRecord = createLogoutRecord();
 
@@ -325,6 +328,7 @@ namespace Torrador.DeviceManager.Drivers
             {
                 this._socket = new Socket(System.Net.Sockets.AddressFamily.InterNetwork, System.Net.Sockets.SocketType.Stream, System.Net.Sockets.ProtocolType.Tcp);
                 this._socket.Connect(this.IpAddress, this.IpPort);
+                this._socket.ReceiveTimeout = this.Timeout * 1000;
 
                 // The refund flag and the reference are kept here because the reply's own fields
                 // are not used to decide the transaction type when the payment data is saved.
@@ -462,10 +466,15 @@ namespace Torrador.DeviceManager.Drivers
                     this._timer.Stop();
 
                     Byte[] dataReceivedAsBytes = new Byte[DriverOcius.BUFFER_SIZE];
-                    // A single Receive reads at most one buffer's worth. A reply longer than 16384
-                    // bytes, or one that arrives in several TCP segments, is only partly parsed
-                    // here.
-                    this._socket.Receive(dataReceivedAsBytes, DriverOcius.BUFFER_SIZE, SocketFlags.None);
+                    // A reply that arrives in several TCP segments is read on until its closing line
+                    // feed. A reply longer than 16384 bytes is only partly parsed here.
+                    Int32 bytesReceived = this._socket.Receive(dataReceivedAsBytes, DriverOcius.BUFFER_SIZE, SocketFlags.None);
+                    Int32 moreBytes = bytesReceived;
+                    while (moreBytes > 0 && bytesReceived < DriverOcius.BUFFER_SIZE && dataReceivedAsBytes[bytesReceived - 1] != 10)
+                    {
+                        moreBytes = this._socket.Receive(dataReceivedAsBytes, bytesReceived, DriverOcius.BUFFER_SIZE - bytesReceived, SocketFlags.None);
+                        bytesReceived += moreBytes;
+                    }
 
 
                     this._currentTime = DateTime.Now;
@@ -690,8 +699,8 @@ namespace Torrador.DeviceManager.Drivers
             transactionResult += SEPERATOR;
             transactionResult += SEPERATOR;
             transactionResult += SEPERATOR;
-            // The amount is formatted with the current culture. On a culture that uses a decimal
-            // comma, this adds an extra field separator to the record.
+            // The amount is formatted with the invariant culture, so a decimal comma never adds a
+            // field separator to the record.
             transactionResult += this.GetFieldValue(amount);
             transactionResult += SEPERATOR;
             transactionResult += String.Empty;
@@ -787,7 +796,7 @@ namespace Torrador.DeviceManager.Drivers
 
         private String GetFieldValue(Decimal amount)
         {
-            return amount.ToString();
+            return amount.ToString(System.Globalization.CultureInfo.InvariantCulture);
         }
 
         /// <summary>
@@ -821,14 +830,14 @@ namespace Torrador.DeviceManager.Drivers
         }
 
         /// <summary>
-        /// An empty field becomes 0; any other text is parsed with the current culture.
+        /// An empty field becomes 0; any other text is parsed with the invariant culture (decimal point).
         /// </summary>
         private Decimal GetTransactionOutputField_Decimal(String transactionOutputRecord, Int32 fieldNumber)
         {
             String transactionOutputField = this.GetTransactionOutputField(transactionOutputRecord, fieldNumber);
             if (transactionOutputField == String.Empty)
                 return 0.0m;
-            return Convert.ToDecimal(transactionOutputField);
+            return Convert.ToDecimal(transactionOutputField, System.Globalization.CultureInfo.InvariantCulture);
         }
 
         /// <summary>
