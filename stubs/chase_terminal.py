@@ -3,7 +3,7 @@
 DriverChasePinpad / ChasePinpadClientIP) keeps one TCP connection open to, on loopback.
 
   python3 stubs/chase_terminal.py --port 25200 [--decline-amount 5.00 ...] [--cancel-amount 6.66 ...] \
-      [--heartbeat 5] [--card-delay 0.3]
+      [--silent-amount 4.44 ...] [--heartbeat 5] [--heartbeat-first] [--card-delay 0.3]
 
 Prints "LISTENING <port>" once it listens (--port 0 picks a free port); what it receives and
 answers goes to standard error.
@@ -16,7 +16,9 @@ FS "104"<card scheme> FS "105"<terminal id>; result "00" approved, "05" declined
 on the terminal. The terminal sends a heartbeat byte 0x11 every --heartbeat seconds while idle.
 Results follow the request: an amount given with --decline-amount is declined, one given with
 --cancel-amount is cancelled by the cardholder, anything else is approved; an unknown txn code
-or a missing amount is answered with result "30" (format error).
+or a missing amount is answered with result "30" (format error). An amount given with
+--silent-amount is not answered at all (no reply, no heartbeat until the next request). With
+--heartbeat-first each reply goes out in the same write as a heartbeat byte just before it.
 """
 import argparse, itertools, socket, socketserver, sys, threading, time
 from decimal import Decimal
@@ -25,18 +27,27 @@ p = argparse.ArgumentParser(description='Chase terminal stand-in')
 p.add_argument('--port', type=int, default=25200)
 p.add_argument('--decline-amount', action='append', default=[])
 p.add_argument('--cancel-amount', action='append', default=[])
+p.add_argument('--silent-amount', action='append', default=[])
 p.add_argument('--heartbeat', type=float, default=5.0)
+p.add_argument('--heartbeat-first', action='store_true')
 p.add_argument('--card-delay', type=float, default=0.3)
 args = p.parse_args()
 
 FS = b'\x1c'
 DECLINE = {Decimal(a) for a in args.decline_amount}
 CANCEL = {Decimal(a) for a in args.cancel_amount}
+SILENT = {Decimal(a) for a in args.silent_amount}
 sequence = itertools.count(1)
 
 
 def log(*a):
     print('chase:', *a, file=sys.stderr, flush=True)
+
+
+def silent(request):
+    tags = {x[:3]: x[3:] for x in request.split(FS)[1:] if len(x) >= 3}
+    amount_text = tags.get(b'001', b'').decode('ascii', 'replace')
+    return amount_text.isdigit() and Decimal(amount_text) / 100 in SILENT
 
 
 def answer(request):
@@ -65,12 +76,14 @@ class Handler(socketserver.BaseRequestHandler):
     def handle(self):
         log('till connected')
         sock = self.request
+        quiet = False
         while True:
             sock.settimeout(args.heartbeat)
             try:
                 data = sock.recv(4096)
             except socket.timeout:
-                sock.sendall(b'\x11')
+                if not quiet:
+                    sock.sendall(b'\x11')
                 continue
             if not data:
                 log('till disconnected')
@@ -85,10 +98,14 @@ class Handler(socketserver.BaseRequestHandler):
             except socket.timeout:
                 pass
             log('request <', data.replace(FS, b'|').decode('ascii', 'replace'))
+            quiet = silent(data)
+            if quiet:
+                log('silent: no reply, no heartbeat')
+                continue
             time.sleep(args.card_delay)
             reply = answer(data)
             log('reply >', reply.replace(FS, b'|').decode('ascii', 'replace'))
-            sock.sendall(reply)
+            sock.sendall((b'\x11' if args.heartbeat_first else b'') + reply)
 
 
 class Server(socketserver.ThreadingTCPServer):

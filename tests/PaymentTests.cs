@@ -328,6 +328,40 @@ public class PaymentTests : IClassFixture<PaymentTests.Till>, IAsyncLifetime
     }
 
     [Fact]
+    public async Task Chase_reply_read_with_a_heartbeat_and_a_terminal_whose_heartbeat_stops()
+    {
+        using var terminal = new ScriptStandIn("chase_terminal.py", "--port 0 --heartbeat 60 --heartbeat-first --silent-amount 4.44 --card-delay 0.1");
+        var results = new System.Collections.Concurrent.ConcurrentQueue<string>();
+        var chase = await _till.Ui.RunAsync(() =>
+        {
+            var driver = new DriverChasePinpad { IpAddress = "127.0.0.1", IpPort = terminal.Port };
+            driver.OnPaymentProcessed += (s, e) => results.Enqueue("processed " + e.TransactionValue.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture));
+            driver.OnPaymentError += (s, e) => results.Enqueue("error " + e.Message);
+            driver.DeviceInitialize();
+            // The terminal's heartbeat is awaited 2 s here instead of 15 s.
+            Field<System.Windows.Forms.Timer>(Field<ChasePinpadClientIP>(driver, "_pinpadClient"), "_timerHeartBeat").Interval = 2000;
+            return driver;
+        });
+        Task Pay(decimal amount) => _till.Ui.RunAsync(() => chase.RequestPayment("", Reference(), amount, 0m, false, false, false, false, false, false, false, false, false, false, false, "", default));
+        try
+        {
+            // The reply comes in one read with the heartbeat before it; once it is in, no heartbeat is awaited.
+            await Pay(12.50m);
+            Assert.Equal("processed 12.50", await results.TakeAsync());
+            await Task.Delay(3000);
+            Assert.Empty(results);
+
+            // 4.44: the terminal neither answers nor sends its heartbeat.
+            await Pay(4.44m);
+            Assert.Equal("error No heartbeat from the terminal", await results.TakeAsync());
+        }
+        finally
+        {
+            await _till.Ui.RunAsync(() => chase.DeviceTerminate());
+        }
+    }
+
+    [Fact]
     public async Task Capita_login_sale_refund_decline_and_cancel_through_the_legacy_integration_server()
     {
         await _pos.SendAsync(Capita, "PAYMENTLOGIN", ("USERID", "9999"), ("PASSWORD", "M1"), ("OPTIONS", "U1¬F1"));

@@ -22,7 +22,7 @@ namespace Torrador.DeviceManager.Drivers
         public event Action<byte[]> OnResponseReceived;
 
         /// <summary>
-        /// Reading the reply failed or the terminal closed the connection.
+        /// Reading the reply failed, the terminal closed the connection or its heartbeat stopped.
         /// </summary>
         public event Action<string> OnLinkError;
 
@@ -40,6 +40,7 @@ namespace Torrador.DeviceManager.Drivers
             _timer.Enabled = false;
 
             _timerHeartBeat = new Timer();
+            _timerHeartBeat.Tick += _timerHeartBeat_Tick;
             // The terminal's heartbeat is expected within 15000 ms, which is 15 seconds.
             _timerHeartBeat.Interval = 15000;
             _timerHeartBeat.Enabled = false;
@@ -88,6 +89,7 @@ namespace Torrador.DeviceManager.Drivers
                     }
                     else if (messageType == ChasePinpadMessageType.E_CORRECTFRAME)
                     {
+                        _timerHeartBeat.Stop();
                         OnResponseReceived?.Invoke(response);
                         return;
                     }
@@ -96,13 +98,26 @@ namespace Torrador.DeviceManager.Drivers
                 }
                 else
                 {
+                    _timerHeartBeat.Stop();
                     OnLinkError?.Invoke("The terminal closed the connection");
                 }
             }
             catch (Exception ex)
             {
+                _timerHeartBeat.Stop();
                 OnLinkError?.Invoke(ex.Message);
             }
+        }
+
+        /// <summary>
+        /// Neither a heartbeat nor the reply came within the interval: the terminal is taken as
+        /// gone, polling stops and the request ends with a link error.
+        /// </summary>
+        private void _timerHeartBeat_Tick(object sender, EventArgs e)
+        {
+            _timerHeartBeat.Stop();
+            _timer.Stop();
+            OnLinkError?.Invoke("No heartbeat from the terminal");
         }
 
         public void Connect()
@@ -129,25 +144,30 @@ namespace Torrador.DeviceManager.Drivers
         }
 
         /// <summary>
-        /// A first byte of 17 counts as a heartbeat at any length. Otherwise two or more bytes form
-        /// a frame, copied out at exactly size bytes. A single other byte is an error frame.
+        /// Bytes of 17 only count as a heartbeat. Heartbeats read together with what follows them
+        /// are passed over; two or more bytes after them form a frame, copied out to the end of
+        /// what was read. A single other byte is an error frame.
         /// </summary>
         private ChasePinpadMessageType ProcessMessage(byte[] message, int size, out byte[] response)
         {
             response = null;
 
+            int start = 0;
+            while (start < size && message[start] == 17)
+                start++;
+
             // Check for a heart beat
-            if (message[0] == 17)
+            if (start == size)
             {
                 return ChasePinpadMessageType.E_HEARTBEAT;
             }
 
             // Is it a message frame?
-            if (size >= 2)
+            if (size - start >= 2)
             {
-                response = new byte[size];
+                response = new byte[size - start];
 
-                Array.Copy(message, response, size);
+                Array.Copy(message, start, response, 0, size - start);
 
                 return ChasePinpadMessageType.E_CORRECTFRAME;
             }
