@@ -125,6 +125,16 @@ namespace Torrador.DeviceManager.Drivers
             _tcpClient.Connect(IpAddress, IpPort);
         }
 
+        /// <summary>
+        /// Stops polling and closes the connection.
+        /// </summary>
+        public void Close()
+        {
+            _timer.Stop();
+            _timerHeartBeat.Stop();
+            _tcpClient.Close();
+        }
+
         public void SendPaymentRequest(string dataString)
         {
             // Convert the data string to a byte array

@@ -54,8 +54,9 @@ namespace Torrador.DeviceManager.Drivers
 
         public void DeviceInitialize()
         {
-            // Each call makes a new client and connection. RequestPayment relies on this having
-            // run first.
+            // Each call closes the previous client and makes a new client and connection.
+            // RequestPayment relies on this having run first.
+            _pinpadClient?.Close();
             _pinpadClient = new ChasePinpadClientIP(IpAddress, IpPort);
             _pinpadClient.OnResponseReceived += PinpadClient_OnResponseReceived;
             _pinpadClient.OnLinkError += message => OnPaymentError?.Invoke(this, new PaymentErrorEventArgs(this, message));
@@ -64,6 +65,7 @@ namespace Torrador.DeviceManager.Drivers
 
         public void DeviceTerminate()
         {
+            _pinpadClient?.Close();
         }
 
         public override void RequestPayment(string merchantAccountNumber, string merchantReference, decimal amount, decimal cashbackAmount, bool refund, bool offline, bool forceOnline, bool cardholderNotPresent, bool authoriseOnly
