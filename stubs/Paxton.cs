@@ -1,6 +1,6 @@
 // Stand-in for the Paxton Net2 OEM client library (namespace Paxton.Net2.OemClientLibrary), which
 // cannot be had here, and for the Net2 server it talks to. It declares only what
-// 005_TorradorDeviceManagerLegacy/src/Integrations/PaxtonClient.cs uses. The server's part is played by
+// Legacy/Integrations/PaxtonClient.cs uses. The server's part is played by
 // stubs/paxton_server.py (python3 stubs/paxton_server.py --port 8025 --operator 1:Admin:secret
 // --door 1:1001); OemClient connects to it over TCP at the host and port it is given.
 //
