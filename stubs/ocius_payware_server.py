@@ -17,7 +17,7 @@ Prints "LISTENING <txn port> <status port>" once both listeners are up (a port o
 one). Progress goes to standard error.
 
 Wire format: the project's own, documented at the top of
-006_TorradorDeviceManagerDrivers/src/OciusPaywareCommunicator.cs. In short: CRLF text records,
+Drivers/OciusPaywareCommunicator.cs. In short: CRLF text records,
 comma-separated; inside a field \, is a comma, \\ a backslash, \n / \r a line feed / CR.
 Requests L2,user,pw,opts / O,0 / the DriverOcius T record (3 type 01|02,
 4 modifier hex, 11 amount, 23 reference, 24 account id, 27 registration 0|2) / REP,n / OLS, /
