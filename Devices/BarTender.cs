@@ -22,7 +22,6 @@ namespace Torrador.DeviceManager.Devices
         /// </summary>
         public BarTender()
         {
-            // Both names are set here, after the base constructor has left them as empty strings.
             DeviceName = "BarTender";
             DeviceDriver = "BarTender";
         }

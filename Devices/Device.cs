@@ -83,7 +83,7 @@ namespace Torrador.DeviceManager.Devices
 
         public virtual string ToFriendlyName()
         {
-            // Falls back to the runtime type name, for example "BarTender" unless overridden.
+            // Falls back to the runtime type name, for example "GateKicker", unless overridden.
             return GetType().Name;
         }
 
@@ -114,7 +114,7 @@ namespace Torrador.DeviceManager.Devices
 
                 // Spaces after commas are kept in the parts; Convert.ToByte tolerates surrounding
                 // whitespace, but a trailing comma leaves an empty part that throws.
-                var codes = asciiList.Split(Convert.ToChar(","));
+                var codes = asciiList.Split(',');
 
                 var bytes = new byte[codes.Length];
 
@@ -139,7 +139,7 @@ namespace Torrador.DeviceManager.Devices
                     return "";
                 }
 
-                var codes = unicodeList.Split(Convert.ToChar(","));
+                var codes = unicodeList.Split(',');
 
                 var bytes = new byte[codes.Length];
 
@@ -153,18 +153,18 @@ namespace Torrador.DeviceManager.Devices
         }
 
         /// <summary>
-        /// Encoding.Default on .NET 8 is UTF-8, so values above 127 must form valid UTF-8 sequences
-        /// or they decode as replacement characters.
+        /// Decodes with Encoding.Default, the system code page (UTF-8 under Mono on Linux, where values
+        /// above 127 must form valid UTF-8 sequences or they decode as replacement characters).
         /// </summary>
-        public string StringFromANSIList(string ANSIList)
+        public string StringFromANSIList(string ansiList)
         {
             {
-                if (ANSIList == "")
+                if (ansiList == "")
                 {
                     return "";
                 }
 
-                var codes = ANSIList.Split(Convert.ToChar(","));
+                var codes = ansiList.Split(',');
 
                 var bytes = new byte[codes.Length];
 

@@ -74,10 +74,10 @@ namespace Torrador.DeviceManager.Devices
                 ((ISupportsPayment)item).OnPaymentProcessed += Collection_OnPaymentProcessed;
                 ((ISupportsPayment)item).OnPaymentRefused += Collection_OnPaymentRefused;
                 ((ISupportsPayment)item).OnPaymentError += Collection_OnPaymentError;
-                ((ISupportsPayment)item).OnPaymentCancelled += supportsPayment_OnPaymentCancelled;
-                ((ISupportsPayment)item).OnTokenGenerated += supportsPayment_OnTokenGenerated;
+                ((ISupportsPayment)item).OnPaymentCancelled += SupportsPayment_OnPaymentCancelled;
+                ((ISupportsPayment)item).OnTokenGenerated += SupportsPayment_OnTokenGenerated;
                 ((ISupportsPayment)item).OnTokenGeneratedPartially += SupportsPayment_OnTokenGeneratedPartially;
-                ((ISupportsPayment)item).OnTokenRefused += supportsPayment_OnTokenRefused;
+                ((ISupportsPayment)item).OnTokenRefused += SupportsPayment_OnTokenRefused;
                 ((ISupportsPayment)item).OnPaymentVoidProcessed += SupportsPayment_OnPaymentVoidProcessed;
                 ((ISupportsPayment)item).OnPaymentProgress += SupportsPayment_OnPaymentProgress;
                 ((ISupportsPayment)item).OnCustomCommandCallBack += SupportsPayment_OnCustomCommandCallBack;
@@ -86,14 +86,14 @@ namespace Torrador.DeviceManager.Devices
 
             if (item as IStoresPaymentData != null)
             {
-                ((IStoresPaymentData)item).OnSavePaymentData += PrintPreviousCardPayment_OnSavePaymentData;
+                ((IStoresPaymentData)item).OnSavePaymentData += Collection_OnSavePaymentData;
             }
 
             if (item as IScansDocument != null)
             {
-                ((IScansDocument)item).OnDocumentScanCancelled += m_DeviceCollection_OnDocumentScanCancelled;
-                ((IScansDocument)item).OnDocumentScanError += m_DeviceCollection_OnDocumentScanError;
-                ((IScansDocument)item).OnDocumentScanned += m_DeviceCollection_OnDocumentScanned;
+                ((IScansDocument)item).OnDocumentScanCancelled += Collection_OnDocumentScanCancelled;
+                ((IScansDocument)item).OnDocumentScanError += Collection_OnDocumentScanError;
+                ((IScansDocument)item).OnDocumentScanned += Collection_OnDocumentScanned;
             }
 
             // Handlers are attached before this duplicate check, so a device whose id is already
@@ -171,8 +171,8 @@ namespace Torrador.DeviceManager.Devices
         /// </summary>
         protected override void RemoveItem(int index)
         {
-            ((Device)Items[index]).DeviceCollection = null;
-            DetachItem((Device)Items[index]);
+            Items[index].DeviceCollection = null;
+            DetachItem(Items[index]);
 
             // The back-reference is cleared and the handlers attached on insert are detached
             // first, while Items[index] still refers to the device being removed.
@@ -208,10 +208,10 @@ namespace Torrador.DeviceManager.Devices
                 ((ISupportsPayment)item).OnPaymentProcessed -= Collection_OnPaymentProcessed;
                 ((ISupportsPayment)item).OnPaymentRefused -= Collection_OnPaymentRefused;
                 ((ISupportsPayment)item).OnPaymentError -= Collection_OnPaymentError;
-                ((ISupportsPayment)item).OnPaymentCancelled -= supportsPayment_OnPaymentCancelled;
-                ((ISupportsPayment)item).OnTokenGenerated -= supportsPayment_OnTokenGenerated;
+                ((ISupportsPayment)item).OnPaymentCancelled -= SupportsPayment_OnPaymentCancelled;
+                ((ISupportsPayment)item).OnTokenGenerated -= SupportsPayment_OnTokenGenerated;
                 ((ISupportsPayment)item).OnTokenGeneratedPartially -= SupportsPayment_OnTokenGeneratedPartially;
-                ((ISupportsPayment)item).OnTokenRefused -= supportsPayment_OnTokenRefused;
+                ((ISupportsPayment)item).OnTokenRefused -= SupportsPayment_OnTokenRefused;
                 ((ISupportsPayment)item).OnPaymentVoidProcessed -= SupportsPayment_OnPaymentVoidProcessed;
                 ((ISupportsPayment)item).OnPaymentProgress -= SupportsPayment_OnPaymentProgress;
                 ((ISupportsPayment)item).OnCustomCommandCallBack -= SupportsPayment_OnCustomCommandCallBack;
@@ -219,14 +219,14 @@ namespace Torrador.DeviceManager.Devices
 
             if (item as IStoresPaymentData != null)
             {
-                ((IStoresPaymentData)item).OnSavePaymentData -= PrintPreviousCardPayment_OnSavePaymentData;
+                ((IStoresPaymentData)item).OnSavePaymentData -= Collection_OnSavePaymentData;
             }
 
             if (item as IScansDocument != null)
             {
-                ((IScansDocument)item).OnDocumentScanCancelled -= m_DeviceCollection_OnDocumentScanCancelled;
-                ((IScansDocument)item).OnDocumentScanError -= m_DeviceCollection_OnDocumentScanError;
-                ((IScansDocument)item).OnDocumentScanned -= m_DeviceCollection_OnDocumentScanned;
+                ((IScansDocument)item).OnDocumentScanCancelled -= Collection_OnDocumentScanCancelled;
+                ((IScansDocument)item).OnDocumentScanError -= Collection_OnDocumentScanError;
+                ((IScansDocument)item).OnDocumentScanned -= Collection_OnDocumentScanned;
             }
         }
         #endregion
@@ -327,7 +327,7 @@ namespace Torrador.DeviceManager.Devices
             }
         }
 
-        private void supportsPayment_OnPaymentCancelled(object sender, PaymentCancelledEventArgs e)
+        private void SupportsPayment_OnPaymentCancelled(object sender, PaymentCancelledEventArgs e)
         {
             if (OnPaymentCancelled != null)
             {
@@ -335,7 +335,7 @@ namespace Torrador.DeviceManager.Devices
             }
         }
 
-        private void supportsPayment_OnTokenGenerated(object sender, TokenGeneratedEventArgs e)
+        private void SupportsPayment_OnTokenGenerated(object sender, TokenGeneratedEventArgs e)
         {
             if (OnTokenGenerated != null)
             {
@@ -343,7 +343,7 @@ namespace Torrador.DeviceManager.Devices
             }
         }
 
-        private void supportsPayment_OnTokenRefused(object sender, TokenRefusedEventArgs e)
+        private void SupportsPayment_OnTokenRefused(object sender, TokenRefusedEventArgs e)
         {
             if (OnTokenRefused != null)
             {
@@ -351,7 +351,7 @@ namespace Torrador.DeviceManager.Devices
             }
         }
 
-        private void PrintPreviousCardPayment_OnSavePaymentData(object sender, SavePaymentDataEventArgs e)
+        private void Collection_OnSavePaymentData(object sender, SavePaymentDataEventArgs e)
         {
             if (OnSavePaymentData != null)
             {
@@ -359,19 +359,19 @@ namespace Torrador.DeviceManager.Devices
             }
         }
 
-        private void m_DeviceCollection_OnDocumentScanError(object sender, DocumentScanErrorEventArgs e)
+        private void Collection_OnDocumentScanError(object sender, DocumentScanErrorEventArgs e)
         {
             if (OnDocumentScanError != null)
                 OnDocumentScanError(sender, e);
         }
 
-        private void m_DeviceCollection_OnDocumentScanCancelled(object sender, DocumentScanCancelledEventArgs e)
+        private void Collection_OnDocumentScanCancelled(object sender, DocumentScanCancelledEventArgs e)
         {
             if (OnDocumentScanCancelled != null)
                 OnDocumentScanCancelled(sender, e);
         }
 
-        private void m_DeviceCollection_OnDocumentScanned(object sender, DocumentScannedEventArgs e)
+        private void Collection_OnDocumentScanned(object sender, DocumentScannedEventArgs e)
         {
             if (OnDocumentScanned != null)
                 OnDocumentScanned(sender, e);
@@ -405,7 +405,7 @@ namespace Torrador.DeviceManager.Devices
                 throw new NoDeviceFoundForThisOperationException($"Device with id {deviceId} does not exist");
             // The existence check comes first, so a missing id gives NoDeviceFound with a
             // generated message and ignores the caller's message.
-            if ((result is T) == false)
+            if (!(result is T))
                 throw new DeviceDoesNotSupportOperationException(message);
             return result;
         }

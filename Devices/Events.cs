@@ -19,9 +19,6 @@ namespace Torrador.DeviceManager.Devices
 	/// </summary>
 	public delegate void GateListRequestHandler(object sender, BarcodeReceivedEventArgs e);
 
-	/// <summary>
-	/// Spelled "Recieved"; rename only together with all its users.
-	/// </summary>
 	public delegate void GateListRecievedHandler(object sender, EventArgs args);
 
 	public delegate void CustomCommandCallBackHandler(object sender, CustomCommandCallBackEventArgs e);

@@ -64,7 +64,7 @@ namespace Torrador.DeviceManager.Devices
 	}
 
 	/// <summary>
-	/// Implementations here return true from HasGateNumber for any input.
+	/// A device that opens gates; HasGateNumber tells whether it serves the given gate number.
 	/// </summary>
 	public interface ISupportsGateOpening
 	{

@@ -60,7 +60,7 @@ namespace Torrador.DeviceManager.Devices
 			}
 		}
 		/// <summary>
-		/// The default of 50 is in whatever unit the reading code uses; nothing here converts it.
+		/// Longest gap in milliseconds between the keys of one scan; 50 unless set.
 		/// </summary>
 		public int MaxTimeBetweenKeys
 		{

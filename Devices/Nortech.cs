@@ -12,8 +12,7 @@ namespace Torrador.DeviceManager.Devices
 		private string m_PortName = string.Empty;
 		private string m_GateList = string.Empty;
 		/// <summary>
-		/// Gate open time defaults to 2, whereas Paxton defaults to 3000, so the two are not in the
-		/// same unit.
+		/// Gate open time sent to the controller as two digits (e.g. "05"); 2 unless set.
 		/// </summary>
 		private int m_GateOpenTime = 2;
 		private string m_TerminatingCharacter = "\r";
@@ -84,7 +83,7 @@ namespace Torrador.DeviceManager.Devices
 		/// </summary>
 		public string[] GetGates()
 		{
-			return m_GateList.Split(Convert.ToChar(","));
+			return m_GateList.Split(',');
 		}
 
 		public string PortName

@@ -1,4 +1,3 @@
-using Torrador.DeviceManager.Devices;
 
 namespace Torrador.DeviceManager.Devices
 {

@@ -16,8 +16,7 @@ namespace Torrador.DeviceManager.Devices
 		public virtual event BarcodeErrorHandler OnBarcodeError;
 
 		/// <summary>
-		/// Defaults to 3000, far larger than Nortech's default of 2, so the unit differs between
-		/// the two.
+		/// Open time passed to the Paxton client with each gate opening; 3000 unless set.
 		/// </summary>
 		int m_GateOpenTime = 3000;
 

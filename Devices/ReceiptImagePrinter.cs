@@ -15,7 +15,7 @@ namespace Torrador.DeviceManager.Devices
 		}
 
 		/// <summary>
-		/// The public name differs from the backing field; both hold the printer driver name.
+		/// Name of the printer the receipt images are sent to.
 		/// </summary>
 		public string WinRDriver
 		{

@@ -22,7 +22,6 @@ namespace Torrador.DeviceManager.Devices
 		private int m_CodePage;
 		private bool m_UseWindowsDriver;
 
-		private bool m_PrintQRCode;
 		private string m_QRCodeType;
 		private int m_marginLeft;
 		private int m_marginTop;

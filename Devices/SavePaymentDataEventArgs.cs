@@ -16,7 +16,6 @@ namespace Torrador.DeviceManager.Devices
         {
             Device = device;
             Contents = contents;
-            // The tranDate argument is stored in the DateTime property.
             DateTime = tranDate;
             TranNo = tranNo;
             OrderId = orderId;
@@ -35,8 +34,8 @@ namespace Torrador.DeviceManager.Devices
             bool approved, 
             decimal? total, 
             string authCode, 
-            string TranType, 
-            bool isReco, 
+            string transactionType, 
+            bool isRecovered, 
             string merchantRef,
             string terminalId
         )
@@ -49,9 +48,8 @@ namespace Torrador.DeviceManager.Devices
             Approved = approved;
             Total = total;
             AuthCode = authCode;
-            // The isReco argument sets IsRecovered; TranType sets TransactionType.
-            IsRecovered = isReco;
-            TransactionType = TranType;
+            IsRecovered = isRecovered;
+            TransactionType = transactionType;
             MerchantRef = merchantRef;
             TerminalId = terminalId;
         }

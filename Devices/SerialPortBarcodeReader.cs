@@ -8,7 +8,7 @@ namespace Torrador.DeviceManager.Devices
 		private bool m_IsMemberNo = false;
 		private string m_TerminatingCharacter = "\r";
 		/// <summary>
-		/// Default gap of 200 is four times the keyboard wedge default of 50.
+		/// Milliseconds to wait for more characters before a read ends; 200 unless set.
 		/// </summary>
 		private int m_MaxTimeBetweenChars = 200;
 		private string m_PortName = string.Empty;

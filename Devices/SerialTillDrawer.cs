@@ -6,13 +6,12 @@ namespace Torrador.DeviceManager.Devices
 	public class SerialTillDrawer : Device, ISupportsTillDrawerOpening
 	{
 		/// <summary>
-		/// The field below repeats this text instead of using the constant, so both must change
-		/// together.
+		/// Pop code used when none is configured.
 		/// </summary>
 		private const string DEFAULT_POPCODE = "80,80,80,80,80,80,80,80,80,80,80,80,80,80,80,80,80,80,13,10";
 
 		private string m_PortName = string.Empty;
-		private string m_PopCode = "80,80,80,80,80,80,80,80,80,80,80,80,80,80,80,80,80,80,13,10";
+		private string m_PopCode = DEFAULT_POPCODE;
 
 		public SerialTillDrawer()
 		{

@@ -38,10 +38,9 @@ namespace Torrador.DeviceManager.Devices
         #region "Constructors"
 
         /// <summary>
-        /// The last argument is named tokenId but is stored as GeneratedToken. Unlike the payment
-        /// args, there is no transaction, cashback or gratuity value.
+        /// Unlike the payment args, there is no transaction, cashback or gratuity value.
         /// </summary>
-        public TokenGeneratedEventArgs(Device device, string cardNumber, string cardExpiryDate, string cardIssueNumber, string cardStartDate, DateTime transactionDateTime, string merchantNumber, string terminalId, string cardSchemeName, decimal cardFloorLimit, string eftSequenceNumber, string authorisationCode, string customerVerificationMethod, string captureMethod, string tokenId)
+        public TokenGeneratedEventArgs(Device device, string cardNumber, string cardExpiryDate, string cardIssueNumber, string cardStartDate, DateTime transactionDateTime, string merchantNumber, string terminalId, string cardSchemeName, decimal cardFloorLimit, string eftSequenceNumber, string authorisationCode, string customerVerificationMethod, string captureMethod, string generatedToken)
         {
             m_Device = device;
             m_CardNumber = cardNumber;
@@ -57,7 +56,7 @@ namespace Torrador.DeviceManager.Devices
             m_AuthorisationCode = authorisationCode;
             m_CustomerVerificationMethod = customerVerificationMethod;
             m_CaptureMethod = captureMethod;
-            m_GeneratedToken = tokenId;
+            m_GeneratedToken = generatedToken;
         }
 
         #endregion
