@@ -11,17 +11,17 @@ namespace Torrador.DeviceManager.Legacy.Integrations
     /// the COM boundary.
     /// </summary>
     [ClassInterface(ClassInterfaceType.AutoDual)]
-    [Guid(Contracts.Guids.CLSID_LegacyIntegrationServer)]
+    [Guid(Guids.CLSID_LegacyIntegrationServer)]
     [ComVisible(true)]
-    [ComSourceInterfaces(typeof(Contracts.ILegacyIntegrationServerEvents))]
-    [ComDefaultInterface(typeof(Contracts.ILegacyIntegrationServer))]
+    [ComSourceInterfaces(typeof(ILegacyIntegrationServerEvents))]
+    [ComDefaultInterface(typeof(ILegacyIntegrationServer))]
     public class LegacyIntegrationServerImp : ILegacyIntegrationServer
     {
         /// <summary>
         /// Stays null until PaxtonConnect is called. Until then, PaxtonMonitorGate and
         /// PaxtonOpenGate end up in their catch blocks and return an error string.
         /// </summary>
-        private PaxtonClient _paxtonClient = null;
+        private PaxtonClient _paxtonClient;
         private Capita.CapitaClient _capitaClient;
         
         public event PaxtonCardSwippedDelegate OnPaxtonCardSwipped;

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 
 namespace Torrador.DeviceManager.Legacy.Integrations
 {
@@ -15,10 +14,10 @@ namespace Torrador.DeviceManager.Legacy.Integrations
     {
         public int CardNo { get; set; }
         public int GateNo { get; set; }
-        public PaxtonCardSwippedEventArgs(int cNo, int gNo)
+        public PaxtonCardSwippedEventArgs(int cardNumber, int gateNumber)
         {
-            CardNo = cNo;
-            GateNo = gNo;
+            CardNo = cardNumber;
+            GateNo = gateNumber;
         }
     }
 
@@ -32,7 +31,7 @@ namespace Torrador.DeviceManager.Legacy.Integrations
         private string _logFile;
         public event PaxtonCardSwippedHandler OnPaxtonCardSwipped;
 
-        private OemClient _net2Client = null;
+        private OemClient _net2Client;
         /// <summary>
         /// Net2 event type for access denied because the card is invalid. Only these events are
         /// forwarded.
@@ -97,11 +96,11 @@ namespace Torrador.DeviceManager.Legacy.Integrations
                 var gate = this.GetGateByPaxton(e.Address);
                 if (gate != null)
                 {
-                    int cNumber = e.CardNumber;
-                    int gNumber = gate.TorradorId;
+                    int cardNumber = e.CardNumber;
+                    int gateNumber = gate.TorradorId;
                     if (OnPaxtonCardSwipped != null)
                     {
-                        OnPaxtonCardSwipped(this, new PaxtonCardSwippedEventArgs(cNumber, gNumber));
+                        OnPaxtonCardSwipped(this, new PaxtonCardSwippedEventArgs(cardNumber, gateNumber));
                     }
                 }
                 else
@@ -202,8 +201,7 @@ namespace Torrador.DeviceManager.Legacy.Integrations
                 return "";
             }
 
-            return "" +
-                "AcuStatus:" + Convert.ToString(eventView.AcuStatus) + Environment.NewLine +
+            return "AcuStatus:" + Convert.ToString(eventView.AcuStatus) + Environment.NewLine +
                 "Address:" + Convert.ToString(eventView.Address) + Environment.NewLine +
                 "Card Number:" + Convert.ToString(eventView.CardNumber) + Environment.NewLine +
                 "Details:" + eventView.Details +
@@ -255,10 +253,10 @@ namespace Torrador.DeviceManager.Legacy.Integrations
 
     public class PaxtonGate
     {
-        public PaxtonGate(int lId, int tId)
+        public PaxtonGate(int torradorId, int paxtonId)
         {
-            this.TorradorId = lId;
-            this.PaxtonId = tId;
+            this.TorradorId = torradorId;
+            this.PaxtonId = paxtonId;
         }
 
         public int TorradorId { get; set; }
