@@ -23,7 +23,7 @@ internal class RefreshTokenBackgroundService : BackgroundService
     {
       try
       {
-        await _torradorDeviceService.RefreshTokenAsyncIfNeededAsync();
+        await _torradorDeviceService.RefreshTokenIfNeededAsync();
       }
       catch (Apis.Devices.Client.ApiException<Apis.Devices.Client.ApiErrorResponse> e) when (
           e.StatusCode == (int)System.Net.HttpStatusCode.Unauthorized ||

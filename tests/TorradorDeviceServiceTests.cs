@@ -96,12 +96,12 @@ public class TorradorDeviceServiceTests : IClassFixture<TorradorDeviceServiceTes
         var refreshedAt = new List<DateTime>();
         service.OnTokenRefresh += (s, t) => { refreshedAt.Add(t); return Task.CompletedTask; };
 
-        await service.RefreshTokenAsyncIfNeededAsync();
+        await service.RefreshTokenIfNeededAsync();
         Assert.Equal(fresh, store.GetRegisterationInfo()!.AccessJwt);
 
         var info = store.GetRegisterationInfo()!;
         store.UpdateRefreshToken(info.AccessJwt, info.RefreshToken!.Value, DateTime.Now.AddHours(-2));
-        await service.RefreshTokenAsyncIfNeededAsync();
+        await service.RefreshTokenIfNeededAsync();
 
         Assert.NotEqual(fresh, store.GetRegisterationInfo()!.AccessJwt);
         Assert.Single(refreshedAt);
@@ -131,7 +131,7 @@ public class TorradorDeviceServiceTests : IClassFixture<TorradorDeviceServiceTes
 
         Assert.Contains("not registered", ex.Message);
         Assert.False(service.IsRegistered());
-        await service.RefreshTokenAsyncIfNeededAsync();
+        await service.RefreshTokenIfNeededAsync();
     }
 
     [Fact]

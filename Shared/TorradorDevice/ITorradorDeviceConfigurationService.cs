@@ -4,7 +4,7 @@ namespace Torrador.DeviceManager.Shared.TorradorDevice
     {
         void Initialize(string configFileName);
         /// <summary>
-        /// Null means no record is stored. The service code above does not check this everywhere.
+        /// Null means no record is stored.
         /// </summary>
         TorradorDeviceConfigurationModel? GetRegisterationInfo();
         /// <summary>

@@ -13,7 +13,7 @@ namespace Torrador.DeviceManager.Shared.TorradorDevice
         TorradorDeviceConfigurationModel GetRegisterationInfoOrThrow();
         Task<bool> IsDeviceActiveAsync();
         Task RefreshTokenAsync();
-        Task RefreshTokenAsyncIfNeededAsync();
+        Task RefreshTokenIfNeededAsync();
         Task RegisterDeviceAsync(string currentMachineName, string setupToken);
         void UnRegisterDevice();
         bool IsRegistered();
@@ -34,7 +34,7 @@ namespace Torrador.DeviceManager.Shared.TorradorDevice
         Task<int> SaveCardPaymentAsync(CardPaymentModel cardPayment);
 		/// <summary>
 		/// Raised with the local time after a token refresh triggered by
-		/// RefreshTokenAsyncIfNeededAsync. A direct RefreshTokenAsync call does not raise it.
+		/// RefreshTokenIfNeededAsync. A direct RefreshTokenAsync call does not raise it.
 		/// </summary>
 		event AsyncEventHandler<DateTime> OnTokenRefresh;
     }

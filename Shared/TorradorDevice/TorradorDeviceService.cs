@@ -15,7 +15,7 @@ namespace Torrador.DeviceManager.Shared.TorradorDevice
         /// <summary>
         /// Used when the server's WebSocketPort setting is missing or is not a valid integer.
         /// </summary>
-        private const int DefaultWebSocketDefaultPort = 40789;
+        private const int DefaultWebSocketPort = 40789;
         private readonly ITorradorDeviceConfigurationService _torradorDeviceConfigurationService;
         private readonly IHttpClientFactory _httpClientFactory;
         private readonly IApiClient _apiClient;
@@ -44,7 +44,7 @@ namespace Torrador.DeviceManager.Shared.TorradorDevice
         {
             try
             {
-                var result = await _apiClient.GetLocaleSettingsAsync();
+                await _apiClient.GetLocaleSettingsAsync();
                 return true;
             }
             catch (ApiException<ApiErrorResponse> ex)
@@ -66,7 +66,7 @@ namespace Torrador.DeviceManager.Shared.TorradorDevice
 
         /// <summary>
         /// Swaps the stored refresh token for a new access/refresh pair and stamps the local time.
-        /// That timestamp drives RefreshTokenAsyncIfNeededAsync.
+        /// That timestamp drives RefreshTokenIfNeededAsync.
         /// </summary>
         public async Task RefreshTokenAsync()
         {
@@ -94,7 +94,7 @@ namespace Torrador.DeviceManager.Shared.TorradorDevice
             }
             catch(ApiException<ApiErrorResponse> ex)
             {
-                SharedUtilities.AddToLogFile(_logFile, $"Token refresh failure. Error: {(ex).GetErrorMessage()}");
+                SharedUtilities.AddToLogFile(_logFile, $"Token refresh failure. Error: {ex.GetErrorMessage()}");
                 throw;
             }
             catch (ApiException ex)
@@ -182,7 +182,7 @@ namespace Torrador.DeviceManager.Shared.TorradorDevice
             }
             catch (ApiException<ApiErrorResponse> ex)
             {
-                SharedUtilities.AddToLogFile(_logFile, $"Device registration failure. Error: {(ex).GetErrorMessage()} ");
+                SharedUtilities.AddToLogFile(_logFile, $"Device registration failure. Error: {ex.GetErrorMessage()} ");
                 throw;
             }
             catch (ApiException ex)
@@ -210,7 +210,7 @@ namespace Torrador.DeviceManager.Shared.TorradorDevice
         /// with 60 minutes and a last refresh at 09:00, a call at 10:01 refreshes and a call at
         /// 09:59 does not.
         /// </summary>
-        public async Task RefreshTokenAsyncIfNeededAsync()
+        public async Task RefreshTokenIfNeededAsync()
         {
             var current = _torradorDeviceConfigurationService.GetRegisterationInfo();
 
@@ -225,8 +225,7 @@ namespace Torrador.DeviceManager.Shared.TorradorDevice
                     return;
 
                 await RefreshTokenAsync();
-                // Listeners are notified only after the new tokens are saved. If no handler is
-                // attached, this line depends on how InvokeAsync treats a null event.
+                // Listeners are notified only after the new tokens are saved.
                 await OnTokenRefresh.InvokeAsync(this, DateTime.Now);
             }
         }
@@ -298,7 +297,7 @@ namespace Torrador.DeviceManager.Shared.TorradorDevice
 
                 // The port is reset to the default on every call, so a later invalid value does
                 // not keep an earlier custom port.
-                WebSocketPort = DefaultWebSocketDefaultPort;
+                WebSocketPort = DefaultWebSocketPort;
 
                 if (int.TryParse(configuration.WebSocketPort, out int convertedWebSocketPort))
                 {
