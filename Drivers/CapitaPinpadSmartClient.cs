@@ -116,11 +116,11 @@ namespace Torrador.DeviceManager.Drivers
         public static string GetNodeTextWithError(XmlNode node, string query)
         {
             // A missing node throws so required reply fields cannot silently read as empty.
-            var node2 = node.SelectSingleNode(query);
-            if (node2 == null)
+            var child = node.SelectSingleNode(query);
+            if (child == null)
                 throw new Exception("Error loading query." + query);
 
-            return node2.InnerText;
+            return child.InnerText;
         }
 
         /// <summary>
@@ -131,11 +131,11 @@ namespace Torrador.DeviceManager.Drivers
         /// <returns>The child text.</returns>
         public static string GetNodeTextNoError(XmlNode node, string query)
         {
-            var node2 = node.SelectSingleNode(query);
-            if (node2 == null)
+            var child = node.SelectSingleNode(query);
+            if (child == null)
                 return "";
 
-            return node2.InnerText;
+            return child.InnerText;
         }
 
         /// <summary>

@@ -66,18 +66,18 @@ namespace Torrador.DeviceManager.Drivers
             StatusCodeDescription = CapitaPinpadSmartClient.GetNodeTextNoError(node, "*[local-name() = 'statusCodeDescription']");
 
             //AUTH DETAILS (Optional)
-            var node2 = doc.SelectSingleNode("/*[local-name() = 'smartGatewayTranRes']/*[local-name() = 'payments']/*[local-name() = 'payment']/*[local-name() = 'authDetail']");
-            if (node2 == null)
+            var authDetailNode = doc.SelectSingleNode("/*[local-name() = 'smartGatewayTranRes']/*[local-name() = 'payments']/*[local-name() = 'payment']/*[local-name() = 'authDetail']");
+            if (authDetailNode == null)
                 return;
 
-            ResponseCode = CapitaPinpadSmartClient.GetNodeTextNoError(node2, "*[local-name() = 'responseCode']");
-            AuthCode = CapitaPinpadSmartClient.GetNodeTextNoError(node2, "*[local-name() = 'authCode']");
-            Amount = CapitaPinpadSmartClient.GetNodeTextNoError(node2, "*[local-name() = 'amountInMinorUnits']");
-            CardMnemonic = CapitaPinpadSmartClient.GetNodeTextNoError(node2, "*[local-name() = 'cardMnemonic']");
-            MerchantNumber = CapitaPinpadSmartClient.GetNodeTextNoError(node2, "*[local-name() = 'merchantNumber']");
-            CardType = CapitaPinpadSmartClient.GetNodeTextNoError(node2, "*[local-name() = 'cardType']");
-            Message = CapitaPinpadSmartClient.GetNodeTextNoError(node2, "*[local-name() = 'message']");
-            CardNo = CapitaPinpadSmartClient.GetNodeTextNoError(node2, "*[local-name() = 'cardLastFourDigits']");
+            ResponseCode = CapitaPinpadSmartClient.GetNodeTextNoError(authDetailNode, "*[local-name() = 'responseCode']");
+            AuthCode = CapitaPinpadSmartClient.GetNodeTextNoError(authDetailNode, "*[local-name() = 'authCode']");
+            Amount = CapitaPinpadSmartClient.GetNodeTextNoError(authDetailNode, "*[local-name() = 'amountInMinorUnits']");
+            CardMnemonic = CapitaPinpadSmartClient.GetNodeTextNoError(authDetailNode, "*[local-name() = 'cardMnemonic']");
+            MerchantNumber = CapitaPinpadSmartClient.GetNodeTextNoError(authDetailNode, "*[local-name() = 'merchantNumber']");
+            CardType = CapitaPinpadSmartClient.GetNodeTextNoError(authDetailNode, "*[local-name() = 'cardType']");
+            Message = CapitaPinpadSmartClient.GetNodeTextNoError(authDetailNode, "*[local-name() = 'message']");
+            CardNo = CapitaPinpadSmartClient.GetNodeTextNoError(authDetailNode, "*[local-name() = 'cardLastFourDigits']");
         }
 
         #region Properties

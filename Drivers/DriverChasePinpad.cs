@@ -172,7 +172,7 @@ namespace Torrador.DeviceManager.Drivers
         /// </summary>
         public string BuildPaymentRequest(string szTnxCode, string szAmount, string sCustRef)
         {
-            string hexRequestMessage = $"{SharedUtilities.ConvertToHex(szTnxCode)}";
+            string hexRequestMessage = SharedUtilities.ConvertToHex(szTnxCode);
             if (szAmount != "")
             {
                 string tag1 = FormatTagThreeDigit(1);

@@ -152,7 +152,7 @@ namespace Torrador.DeviceManager.Drivers
 
             try
             {
-                this._socket = new Socket(System.Net.Sockets.AddressFamily.InterNetwork, System.Net.Sockets.SocketType.Stream, System.Net.Sockets.ProtocolType.Tcp);
+                this._socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                 this._socket.Connect(this.IpAddress, this.IpPort);
                 this._socket.ReceiveTimeout = this.Timeout * 1000;
 
@@ -212,7 +212,7 @@ namespace Torrador.DeviceManager.Drivers
 
             try
             {
-                this._socket = new Socket(System.Net.Sockets.AddressFamily.InterNetwork, System.Net.Sockets.SocketType.Stream, System.Net.Sockets.ProtocolType.Tcp);
+                this._socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                 this._socket.Connect(this.IpAddress, this.IpPort);
                 this._socket.ReceiveTimeout = this.Timeout * 1000;
 
@@ -326,7 +326,7 @@ namespace Torrador.DeviceManager.Drivers
 
             try
             {
-                this._socket = new Socket(System.Net.Sockets.AddressFamily.InterNetwork, System.Net.Sockets.SocketType.Stream, System.Net.Sockets.ProtocolType.Tcp);
+                this._socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                 this._socket.Connect(this.IpAddress, this.IpPort);
                 this._socket.ReceiveTimeout = this.Timeout * 1000;
 
@@ -718,7 +718,7 @@ namespace Torrador.DeviceManager.Drivers
             // The merchant reference is cut to 25 characters; for example, a 30-character
             // reference keeps its first 25. A null reference throws here, inside RequestPayment's
             // try.
-            if (merchantReferenceNumber.Length > 25)
+            if (merchantReferenceNumber.Length > DriverOcius.MAXLENGTH_MERCHANT_REFERENCE_NUMBER)
             {
                 merchantReferenceNumber = merchantReferenceNumber.Substring(0, DriverOcius.MAXLENGTH_MERCHANT_REFERENCE_NUMBER);
             }
@@ -789,7 +789,7 @@ namespace Torrador.DeviceManager.Drivers
             String hexResult = modifierAsInt32.ToString("X");
             if (hexResult.Length < 4)
             {
-                hexResult = new String(System.Convert.ToChar("0"), 4 - hexResult.Length) + hexResult;
+                hexResult = new String('0', 4 - hexResult.Length) + hexResult;
             }
             return hexResult;
         }
@@ -807,7 +807,7 @@ namespace Torrador.DeviceManager.Drivers
         {
             transactionOutputRecord = transactionOutputRecord.Replace("\n", String.Empty);
             transactionOutputRecord = transactionOutputRecord.Replace("\r", String.Empty);
-            return transactionOutputRecord.Split(System.Convert.ToChar((Object)DriverOcius.SEPERATOR))[fieldNumber - 1];
+            return transactionOutputRecord.Split(System.Convert.ToChar(DriverOcius.SEPERATOR))[fieldNumber - 1];
         }
 
         /// <summary>
@@ -819,7 +819,7 @@ namespace Torrador.DeviceManager.Drivers
             transactionOutputRecord = transactionOutputRecord.Replace("\n", String.Empty);
             transactionOutputRecord = transactionOutputRecord.Replace("\r", String.Empty);
 
-            String[] result = transactionOutputRecord.Split(System.Convert.ToChar((Object)DriverOcius.SEPERATOR));
+            String[] result = transactionOutputRecord.Split(System.Convert.ToChar(DriverOcius.SEPERATOR));
 
             if (fieldNumber > result.Length)
             {

@@ -9,7 +9,7 @@ namespace Torrador.DeviceManager.Drivers
 {
     public class DriverOciusPayware : OciusPayware, IDriver, IHasExtraConfig, ISupportsNotifyMessage
     {
-        private OciusPaywareCommunicator _ocisuCommunicator;
+        private OciusPaywareCommunicator _ociusCommunicator;
         private frmOciusPaywarePinpad _frmOciusPaywarePinpad;
         private frmOciusPaywareReports _frmOciusPaywareReports;
         private frmOciusPaywareLogin _frmOciusLogin;
@@ -56,7 +56,7 @@ namespace Torrador.DeviceManager.Drivers
         {
             IPEndPoint txnHost = new IPEndPoint(IPAddress.Parse(IpAddress), TxnPort);
             IPEndPoint statusHost = new IPEndPoint(IPAddress.Parse(IpAddress), StatusPort);
-            _ocisuCommunicator = new OciusPaywareCommunicator(txnHost, statusHost,Logfile);            
+            _ociusCommunicator = new OciusPaywareCommunicator(txnHost, statusHost,Logfile);            
         }
 
         /// <summary>
@@ -64,9 +64,9 @@ namespace Torrador.DeviceManager.Drivers
         /// </summary>
         public void DeviceTerminate()
         {
-            if (_ocisuCommunicator != null)
+            if (_ociusCommunicator != null)
             {
-                _ocisuCommunicator.CloseCtrl();
+                _ociusCommunicator.CloseCtrl();
             }            
         }
 
@@ -89,7 +89,7 @@ namespace Torrador.DeviceManager.Drivers
             try
             {
                 _frmOciusLogin.TopMost = true;
-                _frmOciusLogin.Initialize(_ocisuCommunicator, userId, password);
+                _frmOciusLogin.Initialize(_ociusCommunicator, userId, password);
                 _frmOciusLogin.ShowDialog();
                 // A successful login raises no event. Only a failure reports back to the till,
                 // through the payment error event.
@@ -116,7 +116,7 @@ namespace Torrador.DeviceManager.Drivers
 
         public override void Logout()
         {
-            _ocisuCommunicator.Logout();
+            _ociusCommunicator.Logout();
         }
 
         public override void CancelPayment()
@@ -176,7 +176,7 @@ namespace Torrador.DeviceManager.Drivers
                 _frmOciusPaywarePinpad.TopMost = true;
                 // The pinpad form receives the shared communicator and the driver Timeout, and it
                 // decides the result through Result and ErrorMessage.
-                _frmOciusPaywarePinpad.Initialize(_ocisuCommunicator, amount, refund, merchantReference, cardholderNotPresent, registerOnlyRequest,Timeout);
+                _frmOciusPaywarePinpad.Initialize(_ociusCommunicator, amount, refund, merchantReference, cardholderNotPresent, registerOnlyRequest,Timeout);
                 _frmOciusPaywarePinpad.ShowDialog();
                 handleTransactionResponse(_frmOciusPaywarePinpad.Result, _frmOciusPaywarePinpad.ErrorMessage);                
             }
@@ -247,7 +247,7 @@ namespace Torrador.DeviceManager.Drivers
             try
             {
                 _frmOciusPaywareReports.TopMost = true;
-                _frmOciusPaywareReports.Initialize(_ocisuCommunicator, command);
+                _frmOciusPaywareReports.Initialize(_ociusCommunicator, command);
                 _frmOciusPaywareReports.ShowDialog();
                 // The callback reports only that the command form closed, not what the command
                 // returned.
@@ -293,7 +293,7 @@ namespace Torrador.DeviceManager.Drivers
             try
             {
                 _frmOciusPaywareReports.TopMost = true;
-                _frmOciusPaywareReports.Initialize(_ocisuCommunicator, command);
+                _frmOciusPaywareReports.Initialize(_ociusCommunicator, command);
                 _frmOciusPaywareReports.ShowDialog();
                 if (raiseCallBack)
                 {
@@ -325,11 +325,11 @@ namespace Torrador.DeviceManager.Drivers
         /// </summary>
         private string ValidatePinpadRequest()
         {
-            if (_ocisuCommunicator.IsStatusSocketConencted())
+            if (_ociusCommunicator.IsStatusSocketConencted())
             {
                 return "Status port already connected. Please wait. If error perists, please restart Device Manager and FOH in correct order.";
             }
-            if (_ocisuCommunicator.IsTxnSocketConencted())
+            if (_ociusCommunicator.IsTxnSocketConencted())
             {
                 return "There is a transaction already in progress. Please wait. If error perists, please restart Device Manager and FOH in correct order.";
             }
@@ -350,7 +350,7 @@ namespace Torrador.DeviceManager.Drivers
         {
             using (frmOciusPaywareConfiguration configForm = new frmOciusPaywareConfiguration())
             {
-                configForm.SetOciusPaywareCommunicator(_ocisuCommunicator,this);
+                configForm.SetOciusPaywareCommunicator(_ociusCommunicator,this);
                 configForm.ShowDialog();
             }
         }
@@ -503,7 +503,7 @@ namespace Torrador.DeviceManager.Drivers
             string txnType = response.TransactionType;
             string cardNo = response.Pan;
             bool txnStatus = response.SuccessfullPayment;
-            String transRef = Convert.ToString(response.TransactionNumber);
+            String transRef = response.TransactionNumber;
             string captureMethod = response.CaptureMethod;
             string errormsg = response.ErrorMessage;
             string torradorRef = response.TorradorReference;
@@ -588,7 +588,7 @@ namespace Torrador.DeviceManager.Drivers
 
         public void ConnectStatus()
         {
-            _ocisuCommunicator.StatusSocketConnect();
+            _ociusCommunicator.StatusSocketConnect();
         }
 
     }

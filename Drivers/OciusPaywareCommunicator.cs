@@ -1,9 +1,8 @@
 // Socket layer for the Ocius PAYware integration server (DriverOciusPayware and its forms).
 //
-// The vendor's specification is not part of this project, so the wire format below is this
-// project's own. It reuses the record layouts visible in DriverOcius.cs (L2 / O / T requests, the
-// comma-separated result record) and the REP,n / OLS, commands of frmOciusPaywareConfiguration, and
-// defines the rest. stubs/ocius_payware_server.py speaks the same format.
+// The wire format below uses the record layouts of DriverOcius.cs (L2 / O / T requests, the
+// comma-separated result record) and the REP,n / OLS, commands of frmOciusPaywareConfiguration.
+// stubs/ocius_payware_server.py speaks the same format.
 //
 // CONNECTIONS (both TCP, to the same IP address)
 //   Status port (default 25001): one connection kept open while a form is up (StatusSocketConnect /

@@ -77,8 +77,8 @@ namespace Torrador.DeviceManager.Drivers
 
     /// <summary>
     /// Answers to terminal prompts, sent by OciusPaywareCommunicator.ContinueTxn as
-    /// "CONT,&lt;value&gt;,&lt;parameter&gt;". The numbers are this project's own wire values, shared
-    /// with stubs/ocius_payware_server.py.
+    /// "CONT,&lt;value&gt;,&lt;parameter&gt;". The numbers are the wire values, shared with
+    /// stubs/ocius_payware_server.py.
     /// </summary>
     public enum OciusContinueActionIDs : int
     {

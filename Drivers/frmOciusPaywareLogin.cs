@@ -22,7 +22,7 @@ public class frmOciusPaywareLogin : Form
     private Label lblDL2;
     private Panel pnlUserInput;
     private TextBox txtInput;
-    private Label lblAuthCode;
+    private Label lblManagerPin;
     private Button btnCancel;
     private Button btnReplaceAccount;
 
@@ -177,7 +177,7 @@ public class frmOciusPaywareLogin : Form
 
         // Only a close the user starts is refused while _closeMe is false; closes from code or
         // Windows shutdown still go through.
-        if (e.CloseReason == CloseReason.UserClosing && _closeMe == false)
+        if (e.CloseReason == CloseReason.UserClosing && !_closeMe)
         {
             e.Cancel = true;
             return;
@@ -310,7 +310,7 @@ public class frmOciusPaywareLogin : Form
     {
         // Only digits and backspace (character 8) are let through; with MaxLength 15 the PIN is at
         // most 15 digits, though pasted text is not filtered here.
-        if (char.IsDigit(e.KeyChar) || e.KeyChar == 8)
+        if (char.IsDigit(e.KeyChar) || e.KeyChar == (char)Keys.Back)
         {
             e.Handled = false;
         }
@@ -346,7 +346,7 @@ public class frmOciusPaywareLogin : Form
         btnCancel = new Button();
         btnReplaceAccount = new Button();
         txtInput = new TextBox();
-        lblAuthCode = new Label();
+        lblManagerPin = new Label();
         pnlUserInput.SuspendLayout();
         SuspendLayout();
         // 
@@ -379,7 +379,7 @@ public class frmOciusPaywareLogin : Form
         pnlUserInput.Controls.Add(btnCancel);
         pnlUserInput.Controls.Add(btnReplaceAccount);
         pnlUserInput.Controls.Add(txtInput);
-        pnlUserInput.Controls.Add(lblAuthCode);
+        pnlUserInput.Controls.Add(lblManagerPin);
         pnlUserInput.Dock = DockStyle.Top;
         pnlUserInput.Location = new Point(6, 64);
         pnlUserInput.Margin = new Padding(4, 3, 4, 3);
@@ -420,15 +420,15 @@ public class frmOciusPaywareLogin : Form
         txtInput.TabIndex = 1;
         txtInput.KeyPress += txtInput_KeyPress;
         // 
-        // lblAuthCode
+        // lblManagerPin
         // 
-        lblAuthCode.AutoSize = true;
-        lblAuthCode.Location = new Point(226, 9);
-        lblAuthCode.Margin = new Padding(4, 0, 4, 0);
-        lblAuthCode.Name = "lblAuthCode";
-        lblAuthCode.Size = new Size(77, 15);
-        lblAuthCode.TabIndex = 0;
-        lblAuthCode.Text = "Manager Pin:";
+        lblManagerPin.AutoSize = true;
+        lblManagerPin.Location = new Point(226, 9);
+        lblManagerPin.Margin = new Padding(4, 0, 4, 0);
+        lblManagerPin.Name = "lblManagerPin";
+        lblManagerPin.Size = new Size(77, 15);
+        lblManagerPin.TabIndex = 0;
+        lblManagerPin.Text = "Manager Pin:";
         // 
         // frmOciusPaywareLogin
         // 

@@ -568,11 +568,6 @@ namespace Torrador.DeviceManager.Drivers
 
         }
 
-        private void txtInput_KeyDown(object sender, KeyEventArgs e)
-        {
-
-        }
-
         /// <summary>
         /// Allows letters, digits and Backspace only. With upper casing and a 9-character limit,
         /// the auth code comes out as up to 9 uppercase alphanumerics.

@@ -13,7 +13,7 @@ namespace Torrador.DeviceManager.Drivers.GlobalPaymentsUK
         public GlobalPaymentsUKReversalRequest(String tranNo, Int32 terminalId)
         {
             // The reversal is carried as a payment request whose private data is "REV" followed by
-            // the transaction number to reverse, zero-filled on the left to the 7 characters left.
+            // the transaction number to reverse, zero-padded on the left to 7 digits.
             this.EPosNumber = terminalId;
             this.PrivateData = "REV" + tranNo.PadLeft(7, '0');
         }

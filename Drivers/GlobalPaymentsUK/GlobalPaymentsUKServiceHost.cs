@@ -267,8 +267,8 @@ namespace Torrador.DeviceManager.Drivers.GlobalPaymentsUK
         {
             AddLog("OnDataReceived");
             // The packet carries the socket, the buffer and the framing state across reads.
-            GlobalPaymentsUKPacket theSockId = (GlobalPaymentsUKPacket)asyn.AsyncState;
-            System.Net.Sockets.Socket theSock = theSockId.thisSocket;
+            GlobalPaymentsUKPacket packet = (GlobalPaymentsUKPacket)asyn.AsyncState;
+            System.Net.Sockets.Socket theSock = packet.thisSocket;
             bool messageFinished = false;
 
             if (!theSock.Connected)
@@ -302,40 +302,40 @@ namespace Torrador.DeviceManager.Drivers.GlobalPaymentsUK
                 }
 
                 AddLog("OnDataReceived>>iRX:" + iRx.ToString());
-                AddLog("theSockId.MessageSizeHeader>>" + theSockId.MessageSizeHeader.ToString());
+                AddLog("theSockId.MessageSizeHeader>>" + packet.MessageSizeHeader.ToString());
                 // MessageLength counts the payload bytes only (not the 2 header bytes), so the end
                 // test on later blocks compares it with the payload length from the header.
-                theSockId.MessageLength += iRx - theSockId.HeaderBytesLength;
-                AddLog("OnDataReceived>>MessageLength:" + theSockId.MessageLength.ToString());
+                packet.MessageLength += iRx - packet.HeaderBytesLength;
+                AddLog("OnDataReceived>>MessageLength:" + packet.MessageLength.ToString());
                 // If 1st block then extract Message size header
-                if (!theSockId.FirstBlockRecieved)
+                if (!packet.FirstBlockRecieved)
                 {
-                    AddLog("OnDataReceived>>dataBuffer[1]>>" + theSockId.dataBuffer[1].ToString());
-                    AddLog("OnDataReceived>>dataBuffer[0]>>" + theSockId.dataBuffer[0].ToString());
+                    AddLog("OnDataReceived>>dataBuffer[1]>>" + packet.dataBuffer[1].ToString());
+                    AddLog("OnDataReceived>>dataBuffer[0]>>" + packet.dataBuffer[0].ToString());
                     // Big-endian length from the first two bytes, for example 0x01 0x2C gives 300.
-                    theSockId.MessageSizeHeader = theSockId.dataBuffer[1] | theSockId.dataBuffer[0] << 8;
-                    AddLog("OnDataReceived>>theSockId.MessageSizeHeader>>" + theSockId.MessageSizeHeader.ToString());
+                    packet.MessageSizeHeader = packet.dataBuffer[1] | packet.dataBuffer[0] << 8;
+                    AddLog("OnDataReceived>>theSockId.MessageSizeHeader>>" + packet.MessageSizeHeader.ToString());
                     // The first read holds the header only, so a message is complete on it only
                     // when its payload is empty.
-                    if (theSockId.MessageSizeHeader == (iRx - 2))
+                    if (packet.MessageSizeHeader == (iRx - 2))
                     {
                         messageFinished = true;
                         AddLog("OnDataReceived>>MessageFinished>>true");
                     }
-                    AddLog("OnDataReceived>>DataSize:" + theSockId.MessageSizeHeader.ToString());
+                    AddLog("OnDataReceived>>DataSize:" + packet.MessageSizeHeader.ToString());
                 }
-                else if ((theSockId.MessageLength >= theSockId.MessageSizeHeader || iRx <= 0))
+                else if ((packet.MessageLength >= packet.MessageSizeHeader || iRx <= 0))
                 {
                     //Stop loop
                     messageFinished = true;
                     AddLog("OnDataRecieved>>theSockId.MessageFinished>>");
                 }
 
-                AddLog("OnDataReceived>>theSockId.szData>>" + theSockId.szData);
-                AddLog("OnDataReceived>>theSockId.HeaderBytesLength>>" + theSockId.HeaderBytesLength.ToString());
+                AddLog("OnDataReceived>>theSockId.szData>>" + packet.szData);
+                AddLog("OnDataReceived>>theSockId.HeaderBytesLength>>" + packet.HeaderBytesLength.ToString());
 
                 // Remove the message length header from bytes
-                int lengthToExtract = iRx - theSockId.HeaderBytesLength;
+                int lengthToExtract = iRx - packet.HeaderBytesLength;
                 if(lengthToExtract < 0)
                 {
                     lengthToExtract = 0; 
@@ -343,32 +343,32 @@ namespace Torrador.DeviceManager.Drivers.GlobalPaymentsUK
                 AddLog("OnDataReceived>>lengthToExtract>>" + lengthToExtract.ToString());
                 // Decodes as ISO-8859-1, so each byte maps to exactly one character, while
                 // outgoing text is encoded as ASCII.
-                theSockId.szData += this.GetString(theSockId.dataBuffer, theSockId.HeaderBytesLength, lengthToExtract);
+                packet.szData += this.GetString(packet.dataBuffer, packet.HeaderBytesLength, lengthToExtract);
 
                 if (messageFinished)
                 {
-                    AddLog("OnDataRecieved>>MessageFinished>>" + theSockId.szData);
+                    AddLog("OnDataRecieved>>MessageFinished>>" + packet.szData);
                     // Fire the data to the registered event handler...
-                    this.OnMessageRecived(theSockId.szData);
+                    this.OnMessageRecived(packet.szData);
                     // Resets the framing so the next read is treated as the start of a new
                     // message.
-                    theSockId.szData = string.Empty;
-                    theSockId.HeaderBytesLength = 2; //Size Header should only appear in first block
-                    theSockId.MessageLength = 0; //Reset
-                    theSockId.FirstBlockRecieved = false; //Reset
-                    theSockId.MessageSizeHeader = 0;
+                    packet.szData = string.Empty;
+                    packet.HeaderBytesLength = 2; //Size Header should only appear in first block
+                    packet.MessageLength = 0; //Reset
+                    packet.FirstBlockRecieved = false; //Reset
+                    packet.MessageSizeHeader = 0;
 
                 }
                 else
                 {
-                    AddLog("OnDataRecieved>>WaitingForNextMessage>>" + theSockId.szData);
-                    theSockId.FirstBlockRecieved = true;
-                    theSockId.HeaderBytesLength = 0; //No more length headers.
+                    AddLog("OnDataRecieved>>WaitingForNextMessage>>" + packet.szData);
+                    packet.FirstBlockRecieved = true;
+                    packet.HeaderBytesLength = 0; //No more length headers.
                 }
 
                 // Always re-arms the receive, so this loop continues until the socket closes or
                 // errors.
-                this.WaitForData(theSock, theSockId);
+                this.WaitForData(theSock, packet);
             }
             catch (Exception ex)
             {

@@ -104,12 +104,12 @@ namespace Torrador.DeviceManager.Drivers.GlobalPaymentsUK
                 // An empty auxiliary receipt is reported to the user instead of being printed.
                 if (message.AuxiliaryReceipt.ContainsData())
                 {
-                    DisplayMessage($"Sent to printer");
+                    DisplayMessage("Sent to printer");
                     PrintReport(message.AuxiliaryReceipt);
                 }
                 else
                 {
-                    DisplayMessage($"Nothing to send to printer");
+                    DisplayMessage("Nothing to send to printer");
                 }
             }
             else if (rawMessage.MessageType == GlobalPaymentsUKResponseMessageType.Command)

@@ -350,14 +350,6 @@ namespace Torrador.DeviceManager.Drivers.GlobalPaymentsUK
             }
         }
 
-        private void btn1_Click(object sender, EventArgs e)
-        {
-        }
-
-        private void btn2_Click(object sender, EventArgs e)
-        {
-        }
-
 
         private void PrintReceipt(int? width, string data)
         {

@@ -88,15 +88,15 @@ namespace Torrador.DeviceManager.Drivers
                 AddLog("Login");
                 AddLog(siteId + ":" + machineCode + ":" + options);
 
-                //options = userCode + amp + fundingCode
+                //options = userCode + '¬' + fundingCode
                 var parts = options.Split('¬');
                 // options must hold at least userCode and fundingCode separated by '¬'; fewer
                 // parts leave the client unset, so RequestPayment later raises a cancelled event.
                 if (parts.Length < 2)
                     throw new Exception(options);
 
-                _userCode = Convert.ToString(parts.GetValue(0));
-                _fundingCode = Convert.ToString(parts.GetValue(1));
+                _userCode = parts[0];
+                _fundingCode = parts[1];
 
                 // Created only after options parse, so _smartClient is never left half configured
                 // by a bad options string; a client of an earlier login is shut down once the new
