@@ -29,7 +29,7 @@ namespace Torrador.DeviceManager
         public event NotifyUserMessageHandler OnNotifyMessage;
 
         private readonly object _paymentMessagePreviousLock = new object();
-        private readonly System.Threading.SemaphoreSlim _refreshSemaphore = new System.Threading.SemaphoreSlim(1);
+        private readonly System.Threading.SemaphoreSlim _redirectBarcodeToPosSemaphore = new System.Threading.SemaphoreSlim(1);
 
         private bool _redirectBarcodeToPos;
         private CommunicatorBase m_Communicator;
@@ -222,10 +222,10 @@ namespace Torrador.DeviceManager
         {
             if (!_disableBeginInvoke && _ctl.InvokeRequired)
             {
-                var x = new EventHandler<BarcodeReceivedEventArgs>(Device_OnBarcodeScan);
+                var handler = new EventHandler<BarcodeReceivedEventArgs>(Device_OnBarcodeScan);
                 // Control.Invoke blocks the device thread until the re-entered handler reaches its
                 // first await.
-                _ctl.Invoke(x, new object[] { sender, e });
+                _ctl.Invoke(handler, new object[] { sender, e });
             }
             else
             {
@@ -586,7 +586,7 @@ namespace Torrador.DeviceManager
                     MerchantRef = args.MerchantRef,
                     OrderId = args.OrderId,
                     TerminalId = args.TerminalId,
-                    Total = (double?)(args.Total.HasValue ? Convert.ToDouble(args.Total) : (double?)null),
+                    Total = args.Total.HasValue ? Convert.ToDouble(args.Total) : (double?)null,
                     TranContents = args.Contents,
                     TranDate = args.DateTime,
                     TranNo = args.TranNo,
@@ -1079,7 +1079,7 @@ namespace Torrador.DeviceManager
             var unattendedDevice = message.MessageParameters["UNATTENDEDDEVICE"].Value;
             var electronicCommerce = message.MessageParameters["ELECTRONICCOMMERCE"].Value;
             var allowCnpBetting = message.MessageParameters["ALLOWCNPBETTING"].Value;
-            var optional1 = message.MessageParameters["ACCOUNTID"].Value;
+            var accountId = message.MessageParameters["ACCOUNTID"].Value;
             var pinpadCardType = message.MessageParameters["PINPADCARDTYPE"] == null ? "" : message.MessageParameters["PINPADCARDTYPE"].Value;
 
             decimal amountVal = Convert.ToDecimal(amount);
@@ -1103,7 +1103,7 @@ namespace Torrador.DeviceManager
             var dev = device as Devices.ISupportsPayment;
 
             if (dev != null)
-                dev.RequestPayment(merchantAccount, merchantRef, amountVal, cashbackVal, refundVal, forceOfflineVal, forceOnlineVal, cardHolderNotPresentVal, authoriseOnlyVal, continuousAuthorityVal, recoveredTransactionVal, allowZeroValueVal, unattendedDeviceVal, electronicCommerceVal, allowCnpBettingVal, optional1, pinpadCardTypeVal);
+                dev.RequestPayment(merchantAccount, merchantRef, amountVal, cashbackVal, refundVal, forceOfflineVal, forceOnlineVal, cardHolderNotPresentVal, authoriseOnlyVal, continuousAuthorityVal, recoveredTransactionVal, allowZeroValueVal, unattendedDeviceVal, electronicCommerceVal, allowCnpBettingVal, accountId, pinpadCardTypeVal);
 
 
         }
@@ -1151,11 +1151,11 @@ namespace Torrador.DeviceManager
 
             var gateItemList = new List<Devices.GateItem>();
 
-            foreach (var msg in message.MessageParameters)
+            foreach (var parameter in message.MessageParameters)
             {
                 var gateItem = new Devices.GateItem();
-                gateItem.GateNumber = msg.Name;
-                gateItem.IsExit = Convert.ToBoolean(msg.Value);
+                gateItem.GateNumber = parameter.Name;
+                gateItem.IsExit = Convert.ToBoolean(parameter.Value);
                 gateItemList.Add(gateItem);
             }
 
@@ -1184,14 +1184,14 @@ namespace Torrador.DeviceManager
             var merchantAccount = message.MessageParameters["MERCHANTACCOUNTNUMBER"].Value;
             var merchantRef = message.MessageParameters["MERCHANTREFERENCE"].Value;
             var notPresent = message.MessageParameters["CARDHOLDERNOTPRESENT"].Value;
-            var optional1 = message.MessageParameters["ACCOUNTID"].Value;
+            var accountId = message.MessageParameters["ACCOUNTID"].Value;
 
             bool cardHolderNotPresentVal = Convert.ToBoolean(notPresent);
 
             var dev = device as Devices.ISupportsPayment;
 
             if (dev != null)
-                dev.RequestToken(merchantAccount, merchantRef, optional1, cardHolderNotPresentVal);
+                dev.RequestToken(merchantAccount, merchantRef, accountId, cardHolderNotPresentVal);
         }
 
         public void MessageReceivedPrintPaymentData(Message message)
@@ -1210,17 +1210,15 @@ namespace Torrador.DeviceManager
         {
             Devices.Device device = m_DeviceCollection.GetDeviceById(message.DeviceId);
 
-            // The order id and transaction number are passed in the void call's merchant
-            // positions.
-            var merchantAccount = message.MessageParameters["ORDERID"].Value;
-            var merchantRef = message.MessageParameters["TRANNO"].Value;
+            var orderId = message.MessageParameters["ORDERID"].Value;
+            var transactionNumber = message.MessageParameters["TRANNO"].Value;
             var amount = Convert.ToDecimal(message.MessageParameters["AMOUNT"].Value);
             var notPresent = Convert.ToBoolean(message.MessageParameters["CARDHOLDERNOTPRESENT"].Value);
 
             var dev = device as Devices.ISupportsPayment;
 
             if (dev != null)
-                dev.RequestPaymentVoid(merchantAccount, merchantRef, amount, notPresent);
+                dev.RequestPaymentVoid(orderId, transactionNumber, amount, notPresent);
 
         }
 
@@ -1382,7 +1380,7 @@ namespace Torrador.DeviceManager
         {
             var cid = msg.MessageParameters["TOKENID"].Value;
 
-            var mb = new Message(-1, "QUERYCONNECTIONSTATUSACK");
+            var mb = new Message(MessageConstants.DEVICE_NONE, "QUERYCONNECTIONSTATUSACK");
             mb.MessageParameters.Add(new MessageParameter("TOKENID", cid));
 
             await SendMessageAsync(mb);
@@ -1423,7 +1421,7 @@ namespace Torrador.DeviceManager
                 // For example, "DriverOcius" is announced as "Ocius".
                 devType = devType.Replace("Driver", "");
 
-                Message msg = new Message(-1, "NEWDEVICE");
+                Message msg = new Message(MessageConstants.DEVICE_NONE, "NEWDEVICE");
                 msg.MessageParameters.Add(new MessageParameter("ID", device.DeviceId.ToString()));
                 msg.MessageParameters.Add(new MessageParameter("DRIVER", devType));
 
@@ -1451,19 +1449,19 @@ namespace Torrador.DeviceManager
         /// Sets the one-shot flag that sends the next scan to the POS instead of running access
         /// control. The semaphore serialises the writes to the flag.
         /// </summary>
-        async private Task SetRedirectBarcodeToPosAsync(bool isPopup)
+        async private Task SetRedirectBarcodeToPosAsync(bool redirect)
         {
             try
             {
                 // The wait sits inside the try, so Release also runs if WaitAsync throws. With an
                 // initial count of 1, that extra release would raise the count to 2 and let two
                 // writers in.
-                await _refreshSemaphore.WaitAsync();
-                _redirectBarcodeToPos = isPopup;
+                await _redirectBarcodeToPosSemaphore.WaitAsync();
+                _redirectBarcodeToPos = redirect;
             }
             finally
             {
-                _refreshSemaphore.Release();
+                _redirectBarcodeToPosSemaphore.Release();
             }
         }
 
@@ -1485,8 +1483,8 @@ namespace Torrador.DeviceManager
 
             if (paymentDevice == null)
             {
-                // Device id -1 is used because no payment device matched.
-                await SendPaymentErrorOnLoginAsync(-1, "Payment device not found");
+                // DEVICE_NONE is used because no payment device matched.
+                await SendPaymentErrorOnLoginAsync(MessageConstants.DEVICE_NONE, "Payment device not found");
                 return;
             }
 
@@ -1528,7 +1526,7 @@ namespace Torrador.DeviceManager
         {
 
             Message msg = new Message(e.Device.DeviceId, "PHOTO");
-            var photoData = System.Convert.ToBase64String(e.Image);
+            var photoData = Convert.ToBase64String(e.Image);
 
             msg.MessageParameters.Add(new MessageParameter("PHOTODATA", photoData));
 

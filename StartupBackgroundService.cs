@@ -69,7 +69,7 @@ internal class StartupBackgroundService : BackgroundService
     }
   }
 
-  private async Task Communicator_OnErrorOccurredAsync(object? sender, Comms.ErrorOccurredEventArgs args)
+  private async Task Communicator_OnErrorOccurredAsync(object? sender, ErrorOccurredEventArgs args)
   {
     await OnError.InvokeAsync(this, args.Data);
   }

@@ -60,10 +60,10 @@ public static class AppConfiguration
     {
         // An environment variable with data wins over app.config, so one machine can use another
         // address without editing the file.
-        var override_ = Environment.GetEnvironmentVariable(environmentVariableName);
+        var overrideValue = Environment.GetEnvironmentVariable(environmentVariableName);
 
-        if (override_.ContainsData())
-            return override_;
+        if (overrideValue.ContainsData())
+            return overrideValue;
 
         // Null when the key is absent from appSettings.
         return ConfigurationManager.AppSettings[configName];

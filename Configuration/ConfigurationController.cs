@@ -265,13 +265,13 @@ public static class ConfigurationController
                             driver = LoadReceiptImagePrinter(node, validate);
                             break;
                         case DRIVER_PELNOREX:
-                            driver = loadPelnorex(node, validate);
+                            driver = LoadPelnorex(node, validate);
                             break;
                         case DRIVER_NOIRE:
-                            loadNoire(node);
+                            LoadNoire(node);
                             break;
                         case DRIVER_MONERIS:
-                            loadMoneris(node);
+                            LoadMoneris(node);
                             break;
                         case DRIVER_MONERISCLOUD:
                             LoadMonerisCloud(node);
@@ -640,11 +640,11 @@ public static class ConfigurationController
             // "Epson". Any value other than Epson or Star is stored as "None".
             if (string.Equals(qrcodeType, "Epson", StringComparison.CurrentCultureIgnoreCase))
             {
-                receiptPrinter.QRCodeType = qrcodeType = "Epson";
+                receiptPrinter.QRCodeType = "Epson";
             }
             else if (string.Equals(qrcodeType, "Star", StringComparison.CurrentCultureIgnoreCase))
             {
-                receiptPrinter.QRCodeType = qrcodeType = "Star";
+                receiptPrinter.QRCodeType = "Star";
             }
             else
             {
@@ -1462,7 +1462,7 @@ public static class ConfigurationController
     /// <summary>
     /// Load the pelnorex settings from the node
     /// </summary>
-    private static Drivers.DriverPelnorex loadPelnorex(XmlNode node, Boolean validate)
+    private static Drivers.DriverPelnorex LoadPelnorex(XmlNode node, Boolean validate)
     {
         var elementName = node.Name;
         var driverName = node.Attributes[ATTRIBUTE_DRIVER].InnerText;
@@ -1476,8 +1476,6 @@ public static class ConfigurationController
             throw new ConfigurationException(exceptionMessage);
         }
 
-        // Port holds the value of the Port setting. The variable named ipPort below holds the
-        // IpAddress setting.
         string port = string.Empty;
         int portValue = 0;
         if (node.SelectSingleNode(SETTING_PORT) == null)
@@ -1485,11 +1483,11 @@ public static class ConfigurationController
         else
         { port = node.SelectSingleNode(SETTING_PORT).InnerText; }
 
-        string ipPort = string.Empty;
+        string ipAddress = string.Empty;
         if (node.SelectSingleNode(SETTING_IPADDRESS) == null)
-        { ipPort = String.Empty; }
+        { ipAddress = String.Empty; }
         else
-        { ipPort = node.SelectSingleNode(SETTING_IPADDRESS).InnerText; }
+        { ipAddress = node.SelectSingleNode(SETTING_IPADDRESS).InnerText; }
 
         string password = string.Empty;
         if (node.SelectSingleNode(SETTING_PASSWORD) == null)
@@ -1522,7 +1520,7 @@ public static class ConfigurationController
         { textExitAllowed = node.SelectSingleNode(SETTING_TEXTEXITALLOWED).InnerText; }
 
         // IpAddress must be configured
-        if (string.IsNullOrEmpty(ipPort))
+        if (string.IsNullOrEmpty(ipAddress))
         {
             if (validate)
             {
@@ -1540,7 +1538,7 @@ public static class ConfigurationController
         }
 
         result.Port = portValue;
-        result.IpAddress = ipPort;
+        result.IpAddress = ipAddress;
         result.Password = password;
 
         // The display texts are assigned only when non-empty, so unset texts keep the driver's
@@ -1571,7 +1569,7 @@ public static class ConfigurationController
     /// <summary>
     /// An unsupported driver
     /// </summary>
-    private static void loadNoire(XmlNode node)
+    private static void LoadNoire(XmlNode node)
     {
         throw new ConfigurationException("'DriverNoire' not supported");
     }
@@ -1579,7 +1577,7 @@ public static class ConfigurationController
     /// <summary>
     /// An unsupported driver
     /// </summary>
-    private static void loadMoneris(XmlNode node)
+    private static void LoadMoneris(XmlNode node)
     {
         throw new ConfigurationException("'Moneris' not supported");
     }

@@ -1,8 +1,7 @@
 namespace Torrador.DeviceManager.Configuration;
 
 /// <summary>
-/// Base exception type for those thrown by the
-/// framework for general/undefined exceptions.
+/// Thrown when the devices file cannot be loaded or one of its entries is not valid.
 /// </summary>
 internal class ConfigurationException(string message) :
     Exception(message)

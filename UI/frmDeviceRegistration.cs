@@ -34,7 +34,6 @@ namespace Torrador.DeviceManager.UI
                 btnRegister.Text = "Registering...";
                 setError(string.Empty);
 
-                SetupRequestModel setupRequestModel = new() { SetupJwt = txtSetupToken.Text };
                 // Initialize must be called before this handler runs, or this line throws and the
                 // general catch shows that error.
                 await _torradorDeviceService!.RegisterDeviceAsync(Environment.MachineName, txtSetupToken.Text);

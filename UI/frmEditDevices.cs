@@ -239,7 +239,7 @@ namespace Torrador.DeviceManager.UI
                 // If the edits shown are invalid, the list box goes back to the device being
                 // edited. The event fires again for it, but it then equals _currentDevice, so the
                 // handler does nothing more.
-                if (ValidateDeviceProperties() == false)
+                if (!ValidateDeviceProperties())
                 {
                     SelectDeviceInListBox(_currentDevice);
                     return;
@@ -285,7 +285,6 @@ namespace Torrador.DeviceManager.UI
                 ed.OnDeviceIdChanged -= Device_OnDeviceIdChanged;
                 pnlDeviceEdit.Controls.Remove(ed);
                 ed.Dispose();
-                ed = null;
             }
         }
 
@@ -293,7 +292,7 @@ namespace Torrador.DeviceManager.UI
         private void btnSave_Click(object sender, EventArgs e)
         {
             // Applies the edits on screen first, so the checks below see the current values.
-            if (ValidateDeviceProperties() == false)
+            if (!ValidateDeviceProperties())
             {
                 return;
             }
@@ -301,13 +300,13 @@ namespace Torrador.DeviceManager.UI
             // Verfiy that there are no device ids that are the same
             // but only with the device enabled .
             // Also make sure the parent device ids exist
-            foreach ( DeviceData Data in _availableDevices)
+            foreach ( DeviceData data in _availableDevices)
             {
                 // A ParentDeviceId above zero must name another enabled device. A device cannot be
                 // its own parent.
-                if( Data.Enabled)
+                if( data.Enabled)
                 {
-                    if (Data.Device.ParentDeviceId > 0)
+                    if (data.Device.ParentDeviceId > 0)
                     {
                         Boolean foundMatch = false;
 
@@ -316,7 +315,7 @@ namespace Torrador.DeviceManager.UI
                             DeviceData d = _availableDevices[j];
                             if (d.Enabled)
                             {
-                                if (d.Device.DeviceId == Data.Device.ParentDeviceId && d != Data)
+                                if (d.Device.DeviceId == data.Device.ParentDeviceId && d != data)
                                 {
                                     foundMatch = true;
                                 }
@@ -325,7 +324,7 @@ namespace Torrador.DeviceManager.UI
 
                         if (!foundMatch)
                         {
-                            MessageBox.Show(String.Format("Invalid Parent Device Id. Device {1}({2}) points to a parent device {0} which doesn't exist.", Data.Device.ParentDeviceId, Data.Device.DeviceId, Data.Device.DeviceName), "Invalid Parent Device Id");
+                            MessageBox.Show(String.Format("Invalid Parent Device Id. Device {1}({2}) points to a parent device {0} which doesn't exist.", data.Device.ParentDeviceId, data.Device.DeviceId, data.Device.DeviceName), "Invalid Parent Device Id");
                             return;
                         }
                     }
@@ -334,17 +333,17 @@ namespace Torrador.DeviceManager.UI
 
             // Enabled devices must not share a DeviceId. The first clash found is reported and
             // nothing is saved.
-            foreach( DeviceData Data in _availableDevices)
+            foreach( DeviceData data in _availableDevices)
             {
-                if( Data.Enabled)
+                if( data.Enabled)
                 {
-                    int id = Data.Device.DeviceId;
+                    int id = data.Device.DeviceId;
                     DeviceData dataFound = null;
 
                     for ( int i = 0; i < _availableDevices.Count-1; i++)
                     {
                         DeviceData d = _availableDevices[i];
-                        if( d.Enabled && d != Data && Data.Device.DeviceId == d.Device.DeviceId)
+                        if( d.Enabled && d != data && data.Device.DeviceId == d.Device.DeviceId)
                         {
                             dataFound = d;
                             break;
@@ -353,7 +352,7 @@ namespace Torrador.DeviceManager.UI
 
                     if( dataFound != null)
                     {
-                        MessageBox.Show(String.Format("Device '{0}' and '{1}' have both similar device Id of '{2}'.", Data.Device.DeviceName, dataFound.Device.DeviceName, id), "Duplicate Device Ids");
+                        MessageBox.Show(String.Format("Device '{0}' and '{1}' have both similar device Id of '{2}'.", data.Device.DeviceName, dataFound.Device.DeviceName, id), "Duplicate Device Ids");
                         return;
                     }
                 }
@@ -404,7 +403,7 @@ namespace Torrador.DeviceManager.UI
                     String detailString = "";
                     foreach (PropertyInfo property in properties)
                     {
-                        if (property.CanWrite == false)
+                        if (!property.CanWrite)
                         {
                             continue;
                         }
@@ -449,7 +448,7 @@ namespace Torrador.DeviceManager.UI
         private void btnTest_Click(object sender, EventArgs e)
         {
             DeviceData data = listBox1.SelectedItem as DeviceData;
-            if (data == null || data.Enabled == false)
+            if (data == null || !data.Enabled)
             {
                 return;
             }
@@ -459,7 +458,7 @@ namespace Torrador.DeviceManager.UI
             {
                 // The edits on screen are applied to the device before the test, so the test uses
                 // the values shown.
-                if( preserveCurrentDeviceData() == false)
+                if (!preserveCurrentDeviceData())
                 {
                     return;
                 }
@@ -481,10 +480,8 @@ namespace Torrador.DeviceManager.UI
             // Pending edits must apply cleanly before another dialog is opened.
             if( listBox1.SelectedIndex > -1)
             {
-                DeviceData data = listBox1.SelectedItem as DeviceData;
-
                 // Make sure there are no unsaved changes
-                if (ValidateDeviceProperties() == false)
+                if (!ValidateDeviceProperties())
                 {
                     return;
                 }
@@ -514,17 +511,16 @@ namespace Torrador.DeviceManager.UI
         }
 
         /// <summary>
-        /// Gets the device type - "HeadBlockUnit" or "MPDU19F"
+        /// Gets the device type (the class whose base is Device, e.g. Ocius for DriverOcius)
         /// by parsing the class hierarchy
         /// </summary>
         /// <param name="type"></param>
         /// <returns></returns>
         private Type GetDeviceType( Type type)
         {
-            // HeadBlockUnit -> Device -> Object
             Type currentType = type;
-            // Walks up from the given class to the one whose base is Device. For example,
-            // HeadBlockUnit gives HeadBlockUnit. Returns null if Device is not an ancestor.
+            // Walks up from the given class to the one whose base is Device. Returns null if
+            // Device is not an ancestor.
             while( currentType != null)
             {
                 if( currentType.BaseType != null &&  currentType.BaseType == typeof(Device))

@@ -28,22 +28,22 @@ namespace Torrador.DeviceManager.UI
         /// </summary>
         private void InitializeComponent()
         {
-            this.btnEdit = new System.Windows.Forms.Button();
+            this.btnCancel = new System.Windows.Forms.Button();
             this.btnOK = new System.Windows.Forms.Button();
             this.txtDevicesXML = new System.Windows.Forms.RichTextBox();
             this.SuspendLayout();
             // 
-            // btnEdit
+            // btnCancel
             // 
-            this.btnEdit.DialogResult = System.Windows.Forms.DialogResult.Cancel;
-            this.btnEdit.Font = new System.Drawing.Font("Tahoma", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
-            this.btnEdit.Location = new System.Drawing.Point(482, 463);
-            this.btnEdit.Name = "btnEdit";
-            this.btnEdit.Size = new System.Drawing.Size(75, 23);
-            this.btnEdit.TabIndex = 5;
-            this.btnEdit.Text = "Cancel";
-            this.btnEdit.UseVisualStyleBackColor = true;
-            this.btnEdit.Click += new System.EventHandler(this.btnEdit_Click);
+            this.btnCancel.DialogResult = System.Windows.Forms.DialogResult.Cancel;
+            this.btnCancel.Font = new System.Drawing.Font("Tahoma", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
+            this.btnCancel.Location = new System.Drawing.Point(482, 463);
+            this.btnCancel.Name = "btnCancel";
+            this.btnCancel.Size = new System.Drawing.Size(75, 23);
+            this.btnCancel.TabIndex = 5;
+            this.btnCancel.Text = "Cancel";
+            this.btnCancel.UseVisualStyleBackColor = true;
+            this.btnCancel.Click += new System.EventHandler(this.btnCancel_Click);
             // 
             // btnOK
             // 
@@ -73,7 +73,7 @@ namespace Torrador.DeviceManager.UI
             this.ClientSize = new System.Drawing.Size(557, 494);
             this.Controls.Add(this.txtDevicesXML);
             this.Controls.Add(this.btnOK);
-            this.Controls.Add(this.btnEdit);
+            this.Controls.Add(this.btnCancel);
             this.Name = "frmEditDevicesText";
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "frmEditDevicesText";
@@ -83,7 +83,7 @@ namespace Torrador.DeviceManager.UI
 
         #endregion
 
-        private System.Windows.Forms.Button btnEdit;
+        private System.Windows.Forms.Button btnCancel;
         private System.Windows.Forms.Button btnOK;
         private System.Windows.Forms.RichTextBox txtDevicesXML;
     }

@@ -36,7 +36,7 @@ namespace Torrador.DeviceManager.UI
             txtDevicesXML.Text = deviceText;
         }
 
-        private void btnEdit_Click(object sender, EventArgs e)
+        private void btnCancel_Click(object sender, EventArgs e)
         {
 
         }

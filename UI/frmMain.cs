@@ -81,7 +81,7 @@ namespace Torrador.DeviceManager.UI
                 // Order matters: settings, gates and startup all read the registration record, so
                 // they run only after registration has been confirmed or completed. A false result
                 // ends the application here.
-                if (await CheckForRegistrationAsync() == false)
+                if (!await CheckForRegistrationAsync())
                 {
                     QuitApplication();
                     return;
@@ -303,11 +303,11 @@ namespace Torrador.DeviceManager.UI
         {
             // Blank title or text falls back to a fixed placeholder so the balloon is never shown
             // empty.
-            string use_title = title.ContainsData() ? title : "Unknown error";
-            string use_text = errorMessage.ContainsData() ? errorMessage : "Unknown error";
+            string shownTitle = title.ContainsData() ? title : "Unknown error";
+            string shownText = errorMessage.ContainsData() ? errorMessage : "Unknown error";
 
-            notifyIconTray.BalloonTipTitle = use_title;
-            notifyIconTray.BalloonTipText = use_text;
+            notifyIconTray.BalloonTipTitle = shownTitle;
+            notifyIconTray.BalloonTipText = shownText;
             notifyIconTray.BalloonTipIcon = icon;
             // With zero the timeout is left to the system default rather than closing at once.
             notifyIconTray.ShowBalloonTip(AUTO_CLOSE);
@@ -432,7 +432,7 @@ namespace Torrador.DeviceManager.UI
             }
         }
 
-        private void notifyIcon1_BalloonTipClicked(object? sender, EventArgs e)
+        private void notifyIconTray_BalloonTipClicked(object? sender, EventArgs e)
         {
             ShowConnectionStatus();
         }
@@ -514,9 +514,9 @@ namespace Torrador.DeviceManager.UI
             this.UpdateProgressInvoke("Checking device registration...");
 
             // Check if exists already in our prefs
-            var dbRecord = _torradorDeviceService.GetRegisterationInfo();
+            var registration = _torradorDeviceService.GetRegisterationInfo();
 
-            if (dbRecord == null || dbRecord.IsRegistered == false)
+            if (registration == null || !registration.IsRegistered)
             {
                 return RegisterDevice("Your device requires registration in Device Manager.");
             }
@@ -634,9 +634,9 @@ namespace Torrador.DeviceManager.UI
         /// </summary>
         private async Task ProcessGatesAsync()
         {
-            var useTorradorConfig = _torradorDeviceService.GetRegisterationInfo();
+            var registration = _torradorDeviceService.GetRegisterationInfo();
 
-            if (useTorradorConfig == null || useTorradorConfig.IsRegistered == false)
+            if (registration == null || !registration.IsRegistered)
             {
                 return;
             }
@@ -645,19 +645,19 @@ namespace Torrador.DeviceManager.UI
             {
                 // WorkstationLocationGuid is read with .Value, so a registered record is expected
                 // to carry a location.
-                var gates = await _torradorDeviceService.GetGatesAsync(useTorradorConfig.WorkstationLocationGuid.Value);
+                var gates = await _torradorDeviceService.GetGatesAsync(registration.WorkstationLocationGuid.Value);
 
                 // See if we actually have a gate enabled in our list of devices
 
-                Device useGateDev = _devices.FirstOrDefault(d => d is ISupportsGateOpening);
+                Device gateDevice = _devices.FirstOrDefault(d => d is ISupportsGateOpening);
 
-                if (useGateDev != null)
+                if (gateDevice != null)
                 {
-                    ISupportsGateOpening useGateOpening = useGateDev is ISupportsGateOpening ? (ISupportsGateOpening)useGateDev : null;
+                    ISupportsGateOpening gateOpening = gateDevice as ISupportsGateOpening;
 
-                    if (useGateOpening != null)
+                    if (gateOpening != null)
                     {
-                        useGateOpening.ProcessGateList(MapGates(gates));
+                        gateOpening.ProcessGateList(MapGates(gates));
                     }
                 }
             }
@@ -782,7 +782,6 @@ namespace Torrador.DeviceManager.UI
                     // with no clients always show disconnected.
                     if (m_CustomClientProgram.Communicator.CommunicatorStatus.ConnectionStatus != HubConnectionStatus.Connected)
                     {
-                        // Websocket :( mad - issue
                         notifyIconTray.Icon = Icons.StatusIssues;
                         return;
                     }
@@ -828,7 +827,7 @@ namespace Torrador.DeviceManager.UI
             this.notifyIconTray.Icon = ((System.Drawing.Icon)(resources.GetObject("notifyIconTray.Icon")));
             this.notifyIconTray.Text = "NorroBex";
             this.notifyIconTray.Visible = true;
-            this.notifyIconTray.BalloonTipClicked += new System.EventHandler(this.notifyIcon1_BalloonTipClicked);
+            this.notifyIconTray.BalloonTipClicked += new System.EventHandler(this.notifyIconTray_BalloonTipClicked);
             this.notifyIconTray.DoubleClick += new System.EventHandler(this.connectionStatusToolStripMenuItem_Click);
             // 
             // contextMenuStrip1

@@ -9,14 +9,14 @@ namespace Torrador.DeviceManager.WebHost;
 public class Startup
 {
   private const string allowedOriginsWildCard = "*";
-  private string? cm;
-  private int? cn;
+  private string? _allowedOrigins;
+  private int? _maxMessageSizeLimit;
   private string[] allowedMethods;
 
   public Startup(string? allowedOrigins, int? maxMessageSizeLimit)
   {
-    cm = allowedOrigins;
-    cn = maxMessageSizeLimit;
+    _allowedOrigins = allowedOrigins;
+    _maxMessageSizeLimit = maxMessageSizeLimit;
     allowedMethods = new[] { HttpMethod.Get.Method, HttpMethod.Post.Method };
   }
 
@@ -31,10 +31,10 @@ public class Startup
         builder
         .AllowAnyHeader()
         .WithMethods(allowedMethods);
-        if (!string.IsNullOrWhiteSpace(cm))
+        if (!string.IsNullOrWhiteSpace(_allowedOrigins))
         {
-          builder.WithOrigins(cm);
-          if (cm.Contains(allowedOriginsWildCard))
+          builder.WithOrigins(_allowedOrigins);
+          if (_allowedOrigins.Contains(allowedOriginsWildCard))
           {
             builder.SetIsOriginAllowedToAllowWildcardSubdomains();
           }
@@ -45,7 +45,7 @@ public class Startup
       .AddSignalR(options => {
         options.EnableDetailedErrors = true;
         options.ClientTimeoutInterval = TimeSpan.FromSeconds(300);//diagnostics
-        options.MaximumReceiveMessageSize = cn == null ? null : Convert.ToInt64(cn);
+        options.MaximumReceiveMessageSize = _maxMessageSizeLimit;
       })
       .AddJsonProtocol(options =>
           {

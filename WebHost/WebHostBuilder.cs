@@ -15,7 +15,7 @@ public static class WebHostBuilder
     return new HostBuilder()
       .ConfigureWebHostDefaults(webBuilder =>
       {
-        webBuilder.UseStartup(options => new Startup(allowedOrigins, maxMessageSizeLimit));
+        webBuilder.UseStartup(context => new Startup(allowedOrigins, maxMessageSizeLimit));
         webBuilder.UseUrls(url);
         webBuilder.UseKestrel(serverOptions =>
         {
