@@ -1,6 +1,6 @@
 #!/usr/bin/env python3
 """Stand-in for the Pelnorex/GAT controller server ("GAT Connect", the remote FUNLINE client) that the
-Device Manager's Pelnorex client (001 PelnorexClient, used by 006 DriverPelnorex) talks to over TCP.
+Device Manager's Pelnorex client (PelnorexClient, used by DriverPelnorex) talks to over TCP.
 
 Start it with
 

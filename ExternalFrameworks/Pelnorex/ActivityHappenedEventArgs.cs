@@ -7,7 +7,7 @@ namespace Torrador.DeviceManager.ExternalFrameworks.Pelnorex {
   public class ActivityHappenedEventArgs : EventArgs {
     public string Activity { get; set; }
     /// <summary>
-    /// True for notifications received from the remote side, false for commands this client sent.
+    /// True for anything received from the remote side (commands and notifications), false for commands this client sent.
     /// </summary>
     public bool IsResponse { get; set; }
   }

@@ -18,7 +18,7 @@ namespace Torrador.DeviceManager.ExternalFrameworks.Pelnorex
         /// Loads the managed device entities from the configuration file.
         /// </summary>
         /// <param name="configFile">The config file</param>
-        /// <returns>A list of <see cref="T:List<DeviceEntity>{DeviceEntity}"/></returns>
+        /// <returns>A list of <see cref="DeviceEntity"/></returns>
         public static List<DeviceEntity> GetDevices(string configFile)
         {
             try

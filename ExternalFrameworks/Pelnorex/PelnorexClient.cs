@@ -76,7 +76,7 @@ namespace Torrador.DeviceManager.ExternalFrameworks.Pelnorex {
     }
     #endregion
 
-    #region CommandController event subscribers
+    #region CommunicationController event subscribers
     private void CommunicationController_Error(string message) {
       processClientError(message);
     }
@@ -342,8 +342,8 @@ namespace Torrador.DeviceManager.ExternalFrameworks.Pelnorex {
     /// <param name="commandId"></param>
     /// <returns></returns>
     TypeToBuild getCommand<TypeToBuild>(string commandId) where TypeToBuild : CommandBase {
-      var typeInfo = getCommand(commandId);
-      return (TypeToBuild)MainController.CommandController.CreateCommandFromJson(typeInfo.Template, typeof(TypeToBuild));
+      var command = getCommand(commandId);
+      return (TypeToBuild)MainController.CommandController.CreateCommandFromJson(command.Template, typeof(TypeToBuild));
     }
 
     /// <summary>

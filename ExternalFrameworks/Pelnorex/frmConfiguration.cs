@@ -72,7 +72,7 @@ namespace Torrador.DeviceManager.ExternalFrameworks.Pelnorex
                 return;
             }
 
-            string err = $"{"---Error---"}{Environment.NewLine}{e.Error}{Environment.NewLine}";
+            string err = $"---Error---{Environment.NewLine}{e.Error}{Environment.NewLine}";
             txtLog.AppendText(err);
         }
         private void c_DevicesListChanged(object sender, DevicesListChangedEventArgs args)

@@ -39,7 +39,7 @@ namespace Torrador.DeviceManager.ExternalFrameworks.Pelnorex.Commands
         /// <summary>
         /// Gets or sets the dictionary of response parameters containing the actual result data.
         /// </summary>
-        public Dictionary<string, object> Parameters { get; set; }
+        public new Dictionary<string, object> Parameters { get; set; }
 
         /// <summary>
         /// Gets the value of a specific parameter from the response with type casting.

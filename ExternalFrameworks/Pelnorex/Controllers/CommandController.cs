@@ -31,7 +31,7 @@ namespace Torrador.DeviceManager.ExternalFrameworks.Pelnorex.Controllers
                     || commandDescription.CommandType == CommandType.InAndOut
                     || commandDescription.CommandType == CommandType.ServerResponse)
                 {
-                    if (commandDescription.IsRequest == false)
+                    if (!commandDescription.IsRequest)
                     {
                         commandDescription.ClassType = typeof(GenericResponse);
                     }
@@ -93,9 +93,9 @@ namespace Torrador.DeviceManager.ExternalFrameworks.Pelnorex.Controllers
             _deviceCommandsTreeList = new TreeListItemEntity("");
         }
 
-        public List<Command> _deviceCommandsFlatList { get; private set; }
+        private List<Command> _deviceCommandsFlatList;
 
-        public TreeListItemEntity _deviceCommandsTreeList { get; private set; }
+        private TreeListItemEntity _deviceCommandsTreeList;
 
         /// <summary>
         /// Occurs, if the command tree changed
@@ -191,7 +191,7 @@ namespace Torrador.DeviceManager.ExternalFrameworks.Pelnorex.Controllers
 
             foreach (Command command in _allCommands)
             {
-                if (command.Name.Equals(commandName, StringComparison.InvariantCultureIgnoreCase) == true)
+                if (command.Name.Equals(commandName, StringComparison.InvariantCultureIgnoreCase))
                 {
                     if (deviceType == null)
                     {
@@ -249,14 +249,14 @@ namespace Torrador.DeviceManager.ExternalFrameworks.Pelnorex.Controllers
 
             foreach (KeyValuePair<string, JToken> data in managedDevice)
             {
-                if (data.Key.Equals("UniqueDeviceId", StringComparison.InvariantCultureIgnoreCase) == true)
+                if (data.Key.Equals("UniqueDeviceId", StringComparison.InvariantCultureIgnoreCase))
                 {
                     containsDeviceId = true;
                     break;
                 }
             }
 
-            if (containsDeviceId == true)
+            if (containsDeviceId)
             {
                 var deviceId = managedDevice.GetValue("UniqueDeviceId", StringComparison.InvariantCultureIgnoreCase).ToString();
                 DeviceEntity device = Utils.GetDeviceById(_deviceController.Devices, deviceId);

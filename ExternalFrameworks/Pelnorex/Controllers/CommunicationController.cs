@@ -118,7 +118,7 @@ namespace Torrador.DeviceManager.ExternalFrameworks.Pelnorex.Controllers
 
                 if (command != null)
                 {
-                    if (command.IsNotification == false)
+                    if (!command.IsNotification)
                         OnCommandReceived(command);
                     else
                         OnNotificationReceived(command);
@@ -253,15 +253,13 @@ namespace Torrador.DeviceManager.ExternalFrameworks.Pelnorex.Controllers
         /// </summary>
         public void SendInitializationCommands()
         {
-            string Json = "";
-
-            Json = "{ \"Caption\": \"DC_GetAdapterVersionRequest\" }";           
-            Send(MainController.CommandController.CreateCommandFromJson(Json));
+            string json = "{ \"Caption\": \"DC_GetAdapterVersionRequest\" }";
+            Send(MainController.CommandController.CreateCommandFromJson(json));
 
             if (!string.IsNullOrEmpty(_jsonInterfaceController.ClientName))
             {
-                Json = "{ \"Caption\": \"DC_SetClientNameRequest\", \"Parameters\": { \"name\": " + JsonConvert.ToString(_jsonInterfaceController.ClientName) + " } }";
-                Send(MainController.CommandController.CreateCommandFromJson(Json));
+                json = "{ \"Caption\": \"DC_SetClientNameRequest\", \"Parameters\": { \"name\": " + JsonConvert.ToString(_jsonInterfaceController.ClientName) + " } }";
+                Send(MainController.CommandController.CreateCommandFromJson(json));
             }
         }
 

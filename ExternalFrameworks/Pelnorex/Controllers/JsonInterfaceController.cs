@@ -143,12 +143,9 @@ namespace Torrador.DeviceManager.ExternalFrameworks.Pelnorex.Controllers
         /// <returns></returns>
         private byte[] GetCommandData(String request)
         {
-            List<byte> commandData;
-            commandData = new List<byte>();
-
             string cleansedString = request.Replace(Environment.NewLine, "");
 
-            commandData = new List<byte> { StartOfFrame };
+            List<byte> commandData = new List<byte> { StartOfFrame };
             commandData.AddRange(Encoding.UTF8.GetBytes(cleansedString));
             commandData.Add(EndOfFrame);
 

@@ -106,7 +106,7 @@ namespace Torrador.DeviceManager.ExternalFrameworks.Pelnorex.TcpIp
             try
             {
                 // socket can be close by Disconnect() method
-                if ((client.Client != null) && (client.Connected == true))
+                if ((client.Client != null) && client.Connected)
                 {
                     numBytesRead = client.Client.EndReceive(ar);
                 }
@@ -168,7 +168,7 @@ namespace Torrador.DeviceManager.ExternalFrameworks.Pelnorex.TcpIp
         {
             try
             {
-                bool timedOut = false;
+                bool connectedInTime = false;
                 Close();
                 RemoteLocation = remoteLocation;
                 Port = port;
@@ -181,7 +181,7 @@ namespace Torrador.DeviceManager.ExternalFrameworks.Pelnorex.TcpIp
 
                 IAsyncResult iar = _client.BeginConnect(remoteLocation, port, null, null);
 
-                if (iar.AsyncWaitHandle.WaitOne(_openTimeout) == false)
+                if (!iar.AsyncWaitHandle.WaitOne(_openTimeout))
                 {
                     _client.Close();
                     _client = null;
@@ -189,7 +189,7 @@ namespace Torrador.DeviceManager.ExternalFrameworks.Pelnorex.TcpIp
                 }
                 else
                 {
-                    timedOut = true;
+                    connectedInTime = true;
                 }
                 _client.EndConnect(iar);
 
@@ -199,7 +199,7 @@ namespace Torrador.DeviceManager.ExternalFrameworks.Pelnorex.TcpIp
                     OnConnect();
                     _client.Client.BeginReceive(_inBuffer, 0, _inBuffer.Length, SocketFlags.None, new AsyncCallback(InternalDataReceived), _client);
                 }
-                return timedOut;
+                return connectedInTime;
 
             }
             catch (Exception ex)
