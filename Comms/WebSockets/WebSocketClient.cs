@@ -46,17 +46,17 @@ internal class WebSocketClient
         var torradorDeviceRegistration = _torradorDeviceService.GetRegisterationInfoOrThrow();
 
 
-        string baseUrl = "hubs/devicemanager?user={0}";
+        string hubPath = "hubs/devicemanager?user={0}";
         _workstation = torradorDeviceRegistration.WorkstationLocationGuid.Value;
 
         // The user name is inserted without escaping, so it must already be valid in a query
         // string.
-        baseUrl = string.Format(baseUrl, _hubUserName);
+        hubPath = string.Format(hubPath, _hubUserName);
 
         Uri? hubUri = null;
         // The relative path is resolved against the given url; a url without a trailing slash
         // loses its last path segment.
-        if (!Uri.TryCreate(new Uri(url), baseUrl, out hubUri))
+        if (!Uri.TryCreate(new Uri(url), hubPath, out hubUri))
         {
             throw new InvalidOperationException("Unable to create HubUrl " + url);
         }
@@ -92,8 +92,6 @@ internal class WebSocketClient
 
 
 
-        // Every subscriber to OnHubConnectionConnected is invoked without a null check, so the
-        // event needs one.
         await OnHubConnectionConnected.InvokeAsync(this, new EventArgs());
 
 
@@ -124,7 +122,7 @@ internal class WebSocketClient
     private async Task _client_ReconnectingAsync(Exception? arg)
     {
         // A null exception becomes an empty string so subscribers always get a non-null reason.
-        await OnHubConnectionReconnecting.InvokeAsync(this, arg?.Message ?? string.Empty); ;
+        await OnHubConnectionReconnecting.InvokeAsync(this, arg?.Message ?? string.Empty);
     }
 
     private async Task _client_ClosedAsync(Exception? arg)
@@ -184,7 +182,7 @@ internal class WebSocketClient
 
     private HubConnection? _client;
 
-    public readonly ITorradorDeviceService? _torradorDeviceService;
+    private readonly ITorradorDeviceService? _torradorDeviceService;
 
 
     #endregion

@@ -133,7 +133,7 @@ public class WebSocketCommunicator : CommunicatorBase
     /// </summary>
     public override async Task AttemptConnectAsync()
     {
-        Message message = new(-1, "CONNECT");
+        Message message = new(MessageConstants.DEVICE_NONE, "CONNECT");
         message.MessageParameters.Add(new("COMMSVERSION", Version));
         message.MessageParameters.Add(new("PROGRAMNAME", CommunicatorStatus.ClientProgram));
         message.MessageParameters.Add(new("SERVERNAME", ServerName));
@@ -157,7 +157,7 @@ public class WebSocketCommunicator : CommunicatorBase
 
         if (message.Subject == "CONNECT")
         {
-            Message connectAcknowledge = new(-1, "CONNECTACKNOWLEDGE");
+            Message connectAcknowledge = new(MessageConstants.DEVICE_NONE, "CONNECTACKNOWLEDGE");
             connectAcknowledge.MessageParameters.Add(new("COMMSVERSION", Version));
             connectAcknowledge.MessageParameters.Add(new("PROGRAMNAME", CommunicatorStatus.ClientProgram));
             connectAcknowledge.MessageParameters.Add(new("CLIENTPCLOCATIONGUID", Convert.ToString(_clientPCLocationGuid)));
@@ -172,10 +172,10 @@ public class WebSocketCommunicator : CommunicatorBase
     {
         // The indexer is used here rather than GetParameterValueOrNull, so a missing PROGRAMNAME
         // is not handled the same way as on the CONNECT path.
-        var processName = message.MessageParameters["PROGRAMNAME"].Value;
-        if (processName.ContainsData())
+        var programName = message.MessageParameters["PROGRAMNAME"].Value;
+        if (programName.ContainsData())
         {
-            await CommunicatorStatus.AddClientAsync(processName);
+            await CommunicatorStatus.AddClientAsync(programName);
         }
     }
 
@@ -315,21 +315,21 @@ public class WebSocketCommunicator : CommunicatorBase
             {
                 while (data.Contains("<message"))
                 {
-                    var m = "";
+                    var messageXml = "";
                     if (data.IndexOf("<message", 1) == -1)
                     {
-                        m = data;
+                        messageXml = data;
                         data = "";
                     }
                     else
                     {
                         // For example "<message a/><message b/>" yields "<message a/>" and then
                         // "<message b/>".
-                        m = data.Substring(0, data.IndexOf("<message", 1));
-                        data = data.Substring(m.Length);
+                        messageXml = data.Substring(0, data.IndexOf("<message", 1));
+                        data = data.Substring(messageXml.Length);
                     }
 
-                    var message = Message.Deserialize(m);
+                    var message = Message.Deserialize(messageXml);
                     await MessageRecievedAsync(message);
                 }
             }
