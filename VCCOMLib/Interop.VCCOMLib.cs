@@ -1,5 +1,5 @@
 namespace VCCOMLib {
-    using v = global::System.Runtime.CompilerServices;
+    using System.Runtime.CompilerServices;
     using System.Runtime.InteropServices;
     using System;
     using ComTypes = global::System.Runtime.InteropServices.ComTypes;
@@ -683,37 +683,37 @@ namespace VCCOMLib {
         /// With ComImport, the runtime supplies the call through COM. Each string argument is
         /// marshaled as a BSTR.
         /// </summary>
-        [v.MethodImpl(v.MethodImplOptions.InternalCall)]
+        [MethodImpl(MethodImplOptions.InternalCall)]
         void Connect([MarshalAs(UnmanagedType.Interface)] IVcComClientCallback pCallback);
-        [v.MethodImpl(v.MethodImplOptions.InternalCall)]
+        [MethodImpl(MethodImplOptions.InternalCall)]
         void Disconnect();
-        [v.MethodImpl(v.MethodImplOptions.InternalCall)]
+        [MethodImpl(MethodImplOptions.InternalCall)]
         void SendToAll([MarshalAs(UnmanagedType.BStr)] string message);
-        [v.MethodImpl(v.MethodImplOptions.InternalCall)]
+        [MethodImpl(MethodImplOptions.InternalCall)]
         void SendToName([MarshalAs(UnmanagedType.BStr)] string toName, [MarshalAs(UnmanagedType.BStr)] string message);
-        [v.MethodImpl(v.MethodImplOptions.InternalCall)]
+        [MethodImpl(MethodImplOptions.InternalCall)]
         void SendToId([MarshalAs(UnmanagedType.BStr)] string toId, [MarshalAs(UnmanagedType.BStr)] string message);
         /// <summary>
         /// The returned BSTR is converted to a managed string, and the runtime frees the native
         /// copy.
         /// </summary>
-        [v.MethodImpl(v.MethodImplOptions.InternalCall)]
+        [MethodImpl(MethodImplOptions.InternalCall)]
         [return: MarshalAs(UnmanagedType.BStr)]
         string GetId();
-        [v.MethodImpl(v.MethodImplOptions.InternalCall)]
+        [MethodImpl(MethodImplOptions.InternalCall)]
         void SetName([MarshalAs(UnmanagedType.BStr)] string newName);
-        [v.MethodImpl(v.MethodImplOptions.InternalCall)]
+        [MethodImpl(MethodImplOptions.InternalCall)]
         [return: MarshalAs(UnmanagedType.BStr)]
         string GetName();
         /// <summary>
         /// Unlike SendToAll, the sender name and id are supplied by the caller rather than taken
         /// from the connected client.
         /// </summary>
-        [v.MethodImpl(v.MethodImplOptions.InternalCall)]
+        [MethodImpl(MethodImplOptions.InternalCall)]
         void SendToAllFrom([MarshalAs(UnmanagedType.BStr)] string fromName, [MarshalAs(UnmanagedType.BStr)] string fromId, [MarshalAs(UnmanagedType.BStr)] string message);
-        [v.MethodImpl(v.MethodImplOptions.InternalCall)]
+        [MethodImpl(MethodImplOptions.InternalCall)]
         void SendToNameFrom([MarshalAs(UnmanagedType.BStr)] string fromName, [MarshalAs(UnmanagedType.BStr)] string fromId, [MarshalAs(UnmanagedType.BStr)] string toName, [MarshalAs(UnmanagedType.BStr)] string message);
-        [v.MethodImpl(v.MethodImplOptions.InternalCall)]
+        [MethodImpl(MethodImplOptions.InternalCall)]
         void SendToIdFrom([MarshalAs(UnmanagedType.BStr)] string fromName, [MarshalAs(UnmanagedType.BStr)] string fromId, [MarshalAs(UnmanagedType.BStr)] string toId, [MarshalAs(UnmanagedType.BStr)] string message);
     }
 }
