@@ -89,7 +89,7 @@ public abstract class CommunicatorBase
         if (message.Subject == MSG_CONNECT)
         {
             //Return a response...
-            Message? response = new Message(DEVICE_NONE, MSG_CONNECT_ACK);
+            Message response = new Message(DEVICE_NONE, MSG_CONNECT_ACK);
             response.MessageParameters.Add(new MessageParameter(PARAM_VERSION, this.Version));
             response.MessageParameters.Add(new MessageParameter(PARAM_PROGRAMNAME, CommunicatorStatus.ClientProgram));
             // The reply is addressed to the sender's program name, which is null when that
@@ -117,16 +117,16 @@ public abstract class CommunicatorBase
     /// </summary>
     public virtual async Task AttemptConnectAsync()
     {
-        Message? m = new Message(DEVICE_NONE, MSG_CONNECT);
-        m.MessageParameters.Add(new MessageParameter(PARAM_VERSION, this.Version));
-        m.MessageParameters.Add(new MessageParameter(PARAM_PROGRAMNAME, CommunicatorStatus.ClientProgram));
-        m.MessageParameters.Add(new MessageParameter(PARAM_SERVERNAME, this.ServerName));
-        m.MessageParameters.Add(new MessageParameter(PARAM_WINLOGINNAME, this.WindowsLoginName));
-        m.MessageParameters.Add(new MessageParameter(PARAM_LOCALPCNAME, this.ClientPCName));
+        Message connectMessage = new Message(DEVICE_NONE, MSG_CONNECT);
+        connectMessage.MessageParameters.Add(new MessageParameter(PARAM_VERSION, this.Version));
+        connectMessage.MessageParameters.Add(new MessageParameter(PARAM_PROGRAMNAME, CommunicatorStatus.ClientProgram));
+        connectMessage.MessageParameters.Add(new MessageParameter(PARAM_SERVERNAME, this.ServerName));
+        connectMessage.MessageParameters.Add(new MessageParameter(PARAM_WINLOGINNAME, this.WindowsLoginName));
+        connectMessage.MessageParameters.Add(new MessageParameter(PARAM_LOCALPCNAME, this.ClientPCName));
         // Convert.ToString of a bool gives "True" or "False".
-        m.MessageParameters.Add(new MessageParameter(PARAM_RETRYPAYMENTMSG, Convert.ToString(this.RetryPaymentMessage)));
+        connectMessage.MessageParameters.Add(new MessageParameter(PARAM_RETRYPAYMENTMSG, Convert.ToString(this.RetryPaymentMessage)));
         // No recipient is named here. SendMessageAsync decides how a null user is routed.
-        await SendMessageAsync(m, null!);
+        await SendMessageAsync(connectMessage, null!);
     }
     #endregion
 }

@@ -100,32 +100,24 @@ public class Message
 
         ser.Serialize(output, message);
 
-        string message1 = output.ToString();
+        string xml = output.ToString();
 
         // Depends on the declaration starting at index 0, which is where the StringWriter output
         // puts it. That makes the end index plus 2 equal to the declaration's length.
-        string removeXmlAttri = message1.Substring(message1.IndexOf("<?"), message1.IndexOf("?>") + 2);
+        string xmlDeclaration = xml.Substring(xml.IndexOf("<?"), xml.IndexOf("?>") + 2);
 
-        message1 = message1.Replace(removeXmlAttri, "");
+        xml = xml.Replace(xmlDeclaration, "");
 
-        output = null;
-
-        return message1;
+        return xml;
     }
 
     public static Message Deserialize(string message)
     {
         XmlSerializer ser = new(typeof(Message));
 
-        System.IO.StringReader objMessageStream = new(message);
+        StringReader reader = new(message);
 
-        Message msg;
-
-        msg = (Message)ser.Deserialize(objMessageStream)!;
-
-        objMessageStream = null!;
-
-        return msg;
+        return (Message)ser.Deserialize(reader)!;
     }
 
     /// <summary>

@@ -17,12 +17,8 @@ public class MessageCollection: Collection<Message>
     public static MessageCollection Deserialize(string message)
     {
         XmlSerializer ser = new(typeof(MessageCollection));
-        StringReader objMessageStream = new StringReader(message);
+        StringReader reader = new StringReader(message);
 
-        MessageCollection msg = (MessageCollection)ser.Deserialize(objMessageStream)!;
-
-        objMessageStream = null!;
-
-        return msg;
+        return (MessageCollection)ser.Deserialize(reader)!;
     }
 }
