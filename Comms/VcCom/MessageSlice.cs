@@ -26,11 +26,11 @@ public class MessageSlice
     public MessageSlice()
     { }
 
-    public MessageSlice(Guid gId,
-                        string strMessage)
+    public MessageSlice(Guid id,
+                        string message)
     {
-        _message = strMessage;
-        _messageId = gId;
+        _message = message;
+        _messageId = id;
     }
 
     public bool IsEndOfMessage
@@ -72,25 +72,13 @@ public class MessageSlice
         var output = stringWriter.ToString();
         var toReplace = output.Substring(output.IndexOf("<?"), output.IndexOf("?>") + 2); //This is needed to remove the xml encoding header
         output = output.Replace(toReplace, "");
-        stringWriter = null;
         return output;
     }
 
     public static MessageSlice Deserialize(string slice)
     {
         var serializer = new XmlSerializer(typeof(MessageSlice));
-        try
-        {
-            var stringReader = new StringReader(slice);
-            var messageSlice = ((MessageSlice)serializer.Deserialize(stringReader));
-
-            stringReader = null;
-            serializer = null;
-            return messageSlice;
-        }
-        catch
-        {
-            throw;
-        }
+        var stringReader = new StringReader(slice);
+        return (MessageSlice)serializer.Deserialize(stringReader);
     }
 }

@@ -13,7 +13,7 @@ public sealed class MessageSliceCache
         get { return _slices; }
     }
 
-    public List<MessageSlice> _slices = new();
+    private List<MessageSlice> _slices = new();
 
     #region singleton stuffs
 

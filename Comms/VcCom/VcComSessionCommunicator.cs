@@ -39,7 +39,6 @@ public class VcComSessionCommunicator : CommunicatorBase
     {
         _vcComSession = null;
         await _communicatorStatus.RemoveClientsAsync();
-        await Task.CompletedTask;
     }
 
     /// <summary>
@@ -60,17 +59,17 @@ public class VcComSessionCommunicator : CommunicatorBase
             }
             else //Slices!!
             {
-                var step = messagestring.Length / _sliceLength;
+                var sliceCount = messagestring.Length / _sliceLength;
                 if (messagestring.Length % _sliceLength != 0)
-                { step++; }
+                { sliceCount++; }
 
                 var messageId = Guid.NewGuid();
 
-                for (int i = 0; i < step; i++)
+                for (int i = 0; i < sliceCount; i++)
                 {
                     var start = i * _sliceLength;
                     var length = _sliceLength;
-                    if (i == (step - 1)) //Last one.	
+                    if (i == (sliceCount - 1)) //Last one.	
                     {
                         length = messagestring.Length - start;
                     }
@@ -102,8 +101,7 @@ public class VcComSessionCommunicator : CommunicatorBase
     {
         foreach (var item in _communicatorStatus.ConnectTo)
         {
-            var toName = Convert.ToString(item);
-            _vcComSession.SendToName(toName, strMessage);
+            _vcComSession.SendToName(item, strMessage);
         }
         await Task.CompletedTask;
     }
@@ -163,8 +161,7 @@ public class VcComSessionCommunicator : CommunicatorBase
                         {
                             if (item.Id.Equals(slice.Id))
                             {
-                                var strMessage = item.Message;
-                                message += strMessage;
+                                message += item.Message;
                                 toRemove.Add(item);
                             }
                         }
@@ -217,9 +214,9 @@ public class VcComSessionCommunicator : CommunicatorBase
                         data = data[newMessage.Length ..];
                     }
 
-                    var objMessage = Message.Deserialize(newMessage);
+                    var parsedMessage = Message.Deserialize(newMessage);
 
-                    await MessageRecievedAsync(objMessage);
+                    await MessageRecievedAsync(parsedMessage);
                 }
             }
             else
