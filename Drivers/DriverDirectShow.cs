@@ -82,9 +82,7 @@ namespace Torrador.DeviceManager.Drivers
         /// <returns>The detailed device friendlyname.</returns>
         public override string GetDeviceDetails()
         {
-            int i = VideoDeviceNumber;
-
-            return "DirectShow " + i.ToString();
+            return "DirectShow " + VideoDeviceNumber.ToString();
         }
 
         /// <summary>
@@ -121,8 +119,8 @@ namespace Torrador.DeviceManager.Drivers
                 // display a popup asking the user to take/cancel a picture
                 using (frmDirectShowCapture dsform = new frmDirectShowCapture(VideoDeviceNumber, new Size(ResolutionWidth, ResolutionHeight), VideoBitsPerPixel, testMode))
                 {
-                    dsform.OnPictureTaken += new PictureTakenHandler(vfwform_OnPictureTaken);
-                    dsform.OnPictureCancelled += new PictureCancelledHandler(vfwform_OnPictureCancelled);
+                    dsform.OnPictureTaken += new PictureTakenHandler(dsform_OnPictureTaken);
+                    dsform.OnPictureCancelled += new PictureCancelledHandler(dsform_OnPictureCancelled);
                     // ShowDialog blocks until the capture form closes, and the picture events fire
                     // during that time.
                     dsform.ShowDialog();
@@ -145,12 +143,12 @@ namespace Torrador.DeviceManager.Drivers
             }
         }
 
-        private void vfwform_OnPictureCancelled(object sender)
+        private void dsform_OnPictureCancelled(object sender)
         {
             OnPhotoCancelled?.Invoke(this, new PhotoCancelledEventArgs(this));
         }
 
-        private void vfwform_OnPictureTaken(object sender, Image picture)
+        private void dsform_OnPictureTaken(object sender, Image picture)
         {
             // The output is always exactly width by height, whatever the source aspect ratio. A
             // 640x480 frame requested at 200x200 is stretched to a square.

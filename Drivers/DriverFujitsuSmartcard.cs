@@ -161,11 +161,11 @@ namespace Torrador.DeviceManager.Drivers
       try
       {
         var objectType = Type.GetType(PROG_ID);
-        var obj = Activator.CreateInstance(objectType);
-        smartcardId = GetField(FIELD_SMARTCARDID, objectType, obj);
+        var reader = Activator.CreateInstance(objectType);
+        smartcardId = GetField(FIELD_SMARTCARDID, objectType, reader);
         // References are dropped before collecting so the COM wrapper is unreachable and can be
         // finalized.
-        obj = null;
+        reader = null;
         objectType = null;
         GC.Collect();
         GC.WaitForPendingFinalizers();
@@ -249,7 +249,7 @@ namespace Torrador.DeviceManager.Drivers
       var nhsNumber				= "";
       var practice				= "";
       Type objectType;
-      object obj;
+      object reader;
 
       try
       {
@@ -261,59 +261,59 @@ namespace Torrador.DeviceManager.Drivers
         m_frmProgress.Show();
         AddProgress(Strings.FUJITSU_PROGRESS_CONNECTING);
         objectType = Type.GetType(PROG_ID);
-        obj = Activator.CreateInstance(objectType);
+        reader = Activator.CreateInstance(objectType);
         // The PIN setting is presented before the first field is read.
-        PresentPin(Pin, objectType, obj);
-        smartcardId			= GetField(FIELD_SMARTCARDID, objectType, obj);
-        cardNumber			= GetField(FIELD_CARDNO, objectType, obj);
-        surname				= GetField(FIELD_SURNAME, objectType, obj);
-        title					= GetField(FIELD_TITLE, objectType, obj);
-        foreNames			= GetField(FIELD_FORENAMES, objectType, obj);
-        middleInitials		= GetField(FIELD_INITIALS, objectType, obj);
-        dob					= GetFieldDate(FIELD_DOB, objectType, obj);
-        houseName			= GetField(FIELD_HOUSENUMBER, objectType, obj);
-        subDwelling			= GetField(FIELD_SUBDWELLING, objectType, obj);
-        streetName			= GetField(FIELD_STREETNAME, objectType, obj);
-        locality				= GetField(FIELD_LOCALITY, objectType, obj);
-        postTown				= GetField(FIELD_POSTTOWN, objectType, obj);
-        county				= GetField(FIELD_COUNTY, objectType, obj);
-        postCode				= GetField(FIELD_POSTCODE, objectType, obj);
-        addressValid		= GetField(FIELD_ADDRESSVALID, objectType, obj);
-        district				= GetField(FIELD_DISTRICT, objectType, obj);
-        homeTel				= GetField(FIELD_HOMETEL, objectType, obj);
-        workTel				= GetField(FIELD_WORKTEL, objectType, obj);
-        mobileTel				= GetField(FIELD_MOBILETEL, objectType, obj);
-        email					= GetField(FIELD_EMAIL, objectType, obj);
-        privacy				= GetField(FIELD_PRIVACY, objectType, obj);
-        name					= GetField(FIELD_NAME, objectType, obj);
-        authority				= GetField(FIELD_AUTHORITY, objectType, obj);
-        concession			= GetField(FIELD_CONCESSION, objectType, obj);
-        gender				= GetField(FIELD_GENDER, objectType, obj);
-        genderCode			= GetField(FIELD_GENDERCODE, objectType, obj);
-        resident				= GetField(FIELD_RESIDENT, objectType, obj);
-        ethnicCode			= GetField(FIELD_ETHNICCODE, objectType, obj);
-        password				= GetField(FIELD_PASSWORD, objectType, obj);
-        ethnicity1			= GetField(FIELD_ETHNICITY1, objectType, obj);
-        ethnicity2			= GetField(FIELD_ETHNICITY2, objectType, obj);
-        notes					= GetField(FIELD_NOTES, objectType, obj);
-        authLevel				= GetField(FIELD_AUTHLEVEL, objectType, obj);
-        verifieddate		= GetFieldDate(FIELD_VERIFIEDDATE, objectType, obj);
-        expiryDate			= GetFieldDate(FIELD_EXPIRYDATE, objectType, obj);
-        ageVerified			= GetField(FIELD_AGEVERIFIED, objectType, obj);
-        student				= GetField(FIELD_STUDENT, objectType, obj);
-        specialNeedsCode		= GetField(FIELD_SPECIALNEEDSCODE, objectType, obj);
-        mobilityCode			= GetField(FIELD_MOBILITYCODE, objectType, obj);
-        unemployed			= GetField(FIELD_UNEMPLOYED, objectType, obj);
-        incomeLevelCode		= GetField(FIELD_INCOMELEVELCODE, objectType, obj);
-        studentExpiryDate		= GetFieldDate(FIELD_STUDENTEXPIRYDATE, objectType, obj);
-        mobilityExpiryDate	= GetFieldDate(FIELD_MOBILITYEXPIRYDATE, objectType, obj);
-        unemploymentExpiryDate= GetFieldDate(FIELD_UNEMPLOYMENTEXPIRYDATE, objectType, obj);
-        incomeLevelExpiryDate	= GetFieldDate(FIELD_INCOMELEVELEXPIRYDATE, objectType, obj);
-        allergies				= GetField(FIELD_ALLERGIES, objectType, obj);
-        bloodGroup			= GetField(FIELD_BLOODGROUP, objectType, obj);
-        seriousIllness		= GetField(FIELD_SERIOUSILLNESS, objectType, obj);
-        nhsNumber				= GetField(FIELD_NHSNUMBER, objectType, obj);
-        practice				= GetField(FIELD_PRACTICE, objectType, obj);
+        PresentPin(Pin, objectType, reader);
+        smartcardId			= GetField(FIELD_SMARTCARDID, objectType, reader);
+        cardNumber			= GetField(FIELD_CARDNO, objectType, reader);
+        surname				= GetField(FIELD_SURNAME, objectType, reader);
+        title					= GetField(FIELD_TITLE, objectType, reader);
+        foreNames			= GetField(FIELD_FORENAMES, objectType, reader);
+        middleInitials		= GetField(FIELD_INITIALS, objectType, reader);
+        dob					= GetFieldDate(FIELD_DOB, objectType, reader);
+        houseName			= GetField(FIELD_HOUSENUMBER, objectType, reader);
+        subDwelling			= GetField(FIELD_SUBDWELLING, objectType, reader);
+        streetName			= GetField(FIELD_STREETNAME, objectType, reader);
+        locality				= GetField(FIELD_LOCALITY, objectType, reader);
+        postTown				= GetField(FIELD_POSTTOWN, objectType, reader);
+        county				= GetField(FIELD_COUNTY, objectType, reader);
+        postCode				= GetField(FIELD_POSTCODE, objectType, reader);
+        addressValid		= GetField(FIELD_ADDRESSVALID, objectType, reader);
+        district				= GetField(FIELD_DISTRICT, objectType, reader);
+        homeTel				= GetField(FIELD_HOMETEL, objectType, reader);
+        workTel				= GetField(FIELD_WORKTEL, objectType, reader);
+        mobileTel				= GetField(FIELD_MOBILETEL, objectType, reader);
+        email					= GetField(FIELD_EMAIL, objectType, reader);
+        privacy				= GetField(FIELD_PRIVACY, objectType, reader);
+        name					= GetField(FIELD_NAME, objectType, reader);
+        authority				= GetField(FIELD_AUTHORITY, objectType, reader);
+        concession			= GetField(FIELD_CONCESSION, objectType, reader);
+        gender				= GetField(FIELD_GENDER, objectType, reader);
+        genderCode			= GetField(FIELD_GENDERCODE, objectType, reader);
+        resident				= GetField(FIELD_RESIDENT, objectType, reader);
+        ethnicCode			= GetField(FIELD_ETHNICCODE, objectType, reader);
+        password				= GetField(FIELD_PASSWORD, objectType, reader);
+        ethnicity1			= GetField(FIELD_ETHNICITY1, objectType, reader);
+        ethnicity2			= GetField(FIELD_ETHNICITY2, objectType, reader);
+        notes					= GetField(FIELD_NOTES, objectType, reader);
+        authLevel				= GetField(FIELD_AUTHLEVEL, objectType, reader);
+        verifieddate		= GetFieldDate(FIELD_VERIFIEDDATE, objectType, reader);
+        expiryDate			= GetFieldDate(FIELD_EXPIRYDATE, objectType, reader);
+        ageVerified			= GetField(FIELD_AGEVERIFIED, objectType, reader);
+        student				= GetField(FIELD_STUDENT, objectType, reader);
+        specialNeedsCode		= GetField(FIELD_SPECIALNEEDSCODE, objectType, reader);
+        mobilityCode			= GetField(FIELD_MOBILITYCODE, objectType, reader);
+        unemployed			= GetField(FIELD_UNEMPLOYED, objectType, reader);
+        incomeLevelCode		= GetField(FIELD_INCOMELEVELCODE, objectType, reader);
+        studentExpiryDate		= GetFieldDate(FIELD_STUDENTEXPIRYDATE, objectType, reader);
+        mobilityExpiryDate	= GetFieldDate(FIELD_MOBILITYEXPIRYDATE, objectType, reader);
+        unemploymentExpiryDate= GetFieldDate(FIELD_UNEMPLOYMENTEXPIRYDATE, objectType, reader);
+        incomeLevelExpiryDate	= GetFieldDate(FIELD_INCOMELEVELEXPIRYDATE, objectType, reader);
+        allergies				= GetField(FIELD_ALLERGIES, objectType, reader);
+        bloodGroup			= GetField(FIELD_BLOODGROUP, objectType, reader);
+        seriousIllness		= GetField(FIELD_SERIOUSILLNESS, objectType, reader);
+        nhsNumber				= GetField(FIELD_NHSNUMBER, objectType, reader);
+        practice				= GetField(FIELD_PRACTICE, objectType, reader);
 
       }
       catch (Exception ex)
@@ -327,7 +327,7 @@ namespace Torrador.DeviceManager.Drivers
       {
         // Runs before any result event, so handlers see the window closed and the COM object
         // released.
-        obj = null;
+        reader = null;
         objectType = null;
         GC.Collect();
         GC.WaitForPendingFinalizers();
@@ -403,13 +403,11 @@ namespace Torrador.DeviceManager.Drivers
     /// Advances the progress window one step, then calls GetDataItem. A null result becomes an
     /// empty string, and a non-string result makes the cast throw.
     /// </summary>
-    private string GetField(string fieldname, Type type, object obj)
+    private string GetField(string fieldname, Type type, object reader)
 		{
-			var ret = "";
-			var text = Strings.FUJITSU_PROGRESS_FIELD.Format(fieldname);
-			AddProgress(text);
+			AddProgress(Strings.FUJITSU_PROGRESS_FIELD.Format(fieldname));
 			var parms = new object[]{fieldname};
-			ret = (string)type.InvokeMember(METHOD_GETDATAITEM, BindingFlags.InvokeMethod, null, obj, parms, CultureInfo.CurrentCulture);
+			var ret = (string)type.InvokeMember(METHOD_GETDATAITEM, BindingFlags.InvokeMethod, null, reader, parms, CultureInfo.CurrentCulture);
 			return ret ?? string.Empty;
 		}
 
@@ -418,9 +416,9 @@ namespace Torrador.DeviceManager.Drivers
     /// gives day 25, month 12, year 1980. An empty value gives DateTime.MinValue, and a value
     /// shorter than 10 characters throws from Substring.
     /// </summary>
-    private DateTime GetFieldDate(string fieldname, Type type, object obj)
+    private DateTime GetFieldDate(string fieldname, Type type, object reader)
 		{
-			var dateField = GetField(fieldname, type, obj);
+			var dateField = GetField(fieldname, type, reader);
 			if (dateField.Length == 0)
 				return new DateTime();
 
@@ -443,17 +441,15 @@ namespace Torrador.DeviceManager.Drivers
 
 			// A zero year, month or day makes this constructor throw, so an unparsable date still
 			// aborts the card read. Values are taken in the Gregorian calendar, as the card holds them.
-			var date = new DateTime(year, month, day, 
+			return new DateTime(year, month, day, 
 				new GregorianCalendar());
-
-			return date;
 		}
 
-		private void PresentPin(string pin, Type type, object obj)
+		private void PresentPin(string pin, Type type, object reader)
 		{
 			AddProgress(Strings.FUJITSU_PROGRESS_PIN);
 			var oParms = new object[]{pin};
-			type.InvokeMember(METHOD_PRESENTPIN, BindingFlags.InvokeMethod, null, obj, oParms, CultureInfo.CurrentCulture);
+			type.InvokeMember(METHOD_PRESENTPIN, BindingFlags.InvokeMethod, null, reader, oParms, CultureInfo.CurrentCulture);
 		}
 
     /// <summary>

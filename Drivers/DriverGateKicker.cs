@@ -103,8 +103,7 @@ namespace Torrador.DeviceManager.Drivers
             {                
                 // Each gate is opened by sending "g" followed by its number and CRLF, e.g. gate 3
                 // is sent as "g3\r\n".
-                string opn = $"g{gateNumber}\r\n";
-                _port.Write(opn);
+                _port.Write($"g{gateNumber}\r\n");
             }
         }
     }
@@ -186,8 +185,7 @@ namespace Torrador.DeviceManager.Drivers
         {
             if (_port != null && _port.IsOpen)
             {                
-                string opn = $"o";
-                _port.Write(opn);
+                _port.Write("o");
             }
         }
 

@@ -5,7 +5,6 @@ using Torrador.DeviceManager.Drivers.Interfaces;
 using Torrador.DeviceManager.Shared.Extensions;
 using System;
 using System.IO.Ports;
-using SerialPort = System.IO.Ports.SerialPort;
 
 namespace Torrador.DeviceManager.Drivers
 {
@@ -30,7 +29,7 @@ namespace Torrador.DeviceManager.Drivers
         private const string COMMS_STAR = "*";
         private const string COMMS_AT = "@";
         private const string COMMS_NEWLINE = "\n"; // 10
-        private const string COMMS_LINEFEED = "\r"; // 13
+        private const string COMMS_CARRIAGE_RETURN = "\r"; // 13
         private const string COMMS_COLON = ":";
         private const string COMMS_BARCODE_COMMAND = "R";
         private const string COMMS_GATE_COMMAND = "G";
@@ -129,15 +128,15 @@ namespace Torrador.DeviceManager.Drivers
             {
                 initialGate = gates[0];
             }
-            using (var _frmTest = new frmBarcodeScanTest())
+            using (var frmTest = new frmBarcodeScanTest())
             {
-                _frmTest.OnOpenGate += Test_OnOpenGate;
-                _frmTest.OnScanBarcode += Test_OnScanBarcode;
-                _frmTest.InitializeMe(initialGate);
-                _frmTest.ShowDialog();
+                frmTest.OnOpenGate += Test_OnOpenGate;
+                frmTest.OnScanBarcode += Test_OnScanBarcode;
+                frmTest.InitializeMe(initialGate);
+                frmTest.ShowDialog();
                 // The handlers are detached once the modal dialog closes, before it is disposed.
-                _frmTest.OnOpenGate -= Test_OnOpenGate;
-                _frmTest.OnScanBarcode -= Test_OnScanBarcode;
+                frmTest.OnOpenGate -= Test_OnOpenGate;
+                frmTest.OnScanBarcode -= Test_OnScanBarcode;
             }
         }
 
@@ -209,7 +208,7 @@ namespace Torrador.DeviceManager.Drivers
             // Clean up message incase the device uses a null terminating character
             // This replacement does not occur for the above reason
             strMessage = strMessage.Replace(COMMS_NEWLINE, string.Empty);
-            strMessage = strMessage.Replace(COMMS_LINEFEED, String.Empty);
+            strMessage = strMessage.Replace(COMMS_CARRIAGE_RETURN, String.Empty);
 
             // Validate
             // Example: R0:1234
@@ -269,11 +268,9 @@ namespace Torrador.DeviceManager.Drivers
             // Does nothing until DeviceInitialize has opened the port, or after DeviceTerminate.
             if (_port != null && _port.IsOpen)
             {
-                string strCommand = string.Empty;
-
                 // For example, gate "3" with GateOpenTime 5 sends "G3:05" followed by
                 // TerminatingCharacter.
-                strCommand = COMMS_GATE_COMMAND + gateNumber + COMMS_COLON + GetGateOpenTime() + TerminatingCharacter;
+                string strCommand = COMMS_GATE_COMMAND + gateNumber + COMMS_COLON + GetGateOpenTime() + TerminatingCharacter;
 
                 _port.Write(strCommand);
             }

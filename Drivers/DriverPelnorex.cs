@@ -63,12 +63,10 @@ namespace Torrador.DeviceManager.Drivers
 
         public void DeviceInitialize()
         {
-            string gfile = getConfiguredDevicesFileFullName();
-
-            _pelnorexClient = new PelnorexClient(IpAddress, Port, Password, ClientName, gfile);
+            _pelnorexClient = new PelnorexClient(IpAddress, Port, Password, ClientName, getConfiguredDevicesFileFullName());
 
             _pelnorexClient.ErrorOccurred += _client_ErrorOccurred;
-            _pelnorexClient.ClientDisconnected += _client_ClientDisconnected; ;
+            _pelnorexClient.ClientDisconnected += _client_ClientDisconnected;
             _pelnorexClient.CardIdentificationRequest += _client_CardIdentificationRequest;
             _pelnorexClient.CardDetected += _client_CardDetected;
             _pelnorexClient.InitializationStepOccurred += _pelnorexClient_InitializationStepOccurred;

@@ -9,7 +9,6 @@ using Torrador.DeviceManager.Drivers.Interfaces;
 using Torrador.DeviceManager.Drivers.Forms;
 using Torrador.DeviceManager.Shared.Extensions;
 
-using StringExtensions = Torrador.DeviceManager.Shared.Extensions.StringExtensions;
 #nullable enable
 namespace Torrador.DeviceManager.Drivers
 {
@@ -36,7 +35,7 @@ namespace Torrador.DeviceManager.Drivers
         #endregion
 
         #region IDriver Members
-        /// <exception cref="DriverInitialisationFailure">Throws exception if SerialPort does not exist or there's an IO error</exception>"
+        /// <exception cref="DriverInitialisationFailure">Throws exception if SerialPort does not exist or there's an IO error</exception>
         public void DeviceInitialize()
         {
             bool ok = false;
@@ -135,8 +134,7 @@ namespace Torrador.DeviceManager.Drivers
                 data = data.Replace(SerialPortEndSentinel, string.Empty);
             }
 
-            string scannerNumber = string.Empty;
-            string barcode = GetBarcode(data, out scannerNumber);
+            string barcode = GetBarcode(data, out string scannerNumber);
 
             OnBarcodeReceived?.Invoke(this, new BarcodeReceivedEventArgs(this, barcode, scannerNumber, IsMemberNo));
         }
@@ -154,7 +152,7 @@ namespace Torrador.DeviceManager.Drivers
             {
                 return;
             }
-            string new_existing = existing;
+            string received = existing;
             // A device that keeps sending without a pause holds this handler in the loop.
             while (existing != string.Empty)
             {
@@ -162,10 +160,10 @@ namespace Torrador.DeviceManager.Drivers
                 // Mono's ReadExisting waits for data when none has come.
                 existing = _port.BytesToRead > 0 ? _port.ReadExisting() : string.Empty;
 
-                new_existing += existing;
+                received += existing;
             }
 
-            Receive(new_existing);
+            Receive(received);
         }
 
         /// <summary>
@@ -193,14 +191,14 @@ namespace Torrador.DeviceManager.Drivers
             string[] parts = data.Split([ScannerNumberSeparator], StringSplitOptions.None);
 
             //if the barcode and sentinel are not simply separated by the character           
-            if (parts.GetLength(0) > 0)
+            if (parts.Length > 0)
             {
-                barcode = Convert.ToString(parts.GetValue(0))!;
+                barcode = parts[0];
             }
 
-            if (parts.GetLength(0) > 1)
+            if (parts.Length > 1)
             {
-                scannerNumber = Convert.ToString(parts.GetValue(1))!;
+                scannerNumber = parts[1];
             }
 
             return barcode;

@@ -13,7 +13,7 @@ namespace Torrador.DeviceManager.Drivers
     public class DriverSerialTillDrawer : SerialTillDrawer, IDriver, IDriverTestable
     {
         #region Public Members
-        /// <exception cref="DriverInitialisationFailure">Throws exception if SerialPort does not exist</exception>"
+        /// <exception cref="DriverInitialisationFailure">Throws exception if SerialPort does not exist</exception>
         public void DeviceInitialize()
         {
             // Initialization only confirms that the port name exists. A port busy elsewhere shows

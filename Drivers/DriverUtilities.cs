@@ -33,7 +33,7 @@ public static class DriverUtilities
   /// <summary>
   /// Turns an image into a byte array for easy transport 
   /// </summary>
-  public static byte[] ImageToBytes(System.Drawing.Image img)
+  public static byte[] ImageToBytes(Image img)
   {
     using var stream = new MemoryStream();
     // Always JPEG, so the round trip is lossy and does not keep transparency.
@@ -46,10 +46,10 @@ public static class DriverUtilities
   /// Converts a byte array to an Image object. The stream is left open, as GDI+ reads from it for
   /// the image's lifetime.
   /// </summary>
-  public static System.Drawing.Image BytesToImage(byte[] bytes)
+  public static Image BytesToImage(byte[] bytes)
   {
     var stream = new MemoryStream(bytes);
-    return System.Drawing.Image.FromStream(stream);
+    return Image.FromStream(stream);
   }
 
   /// <summary>

@@ -29,18 +29,18 @@ namespace Torrador.DeviceManager.Drivers
             // Set it up as a WIA camera and capture the image
             WIALib.Collection Col;
             // A null collection means the user dismissed the dialog.
-            Col = ((WIALib.ItemClass)(object)Item).GetItemsFromUI(WIALib.WiaFlag.SingleImage, WIALib.WiaIntent.BestPreview);
+            Col = ((WIALib.ItemClass)Item).GetItemsFromUI(WIALib.WiaFlag.SingleImage, WIALib.WiaIntent.BestPreview);
 
             if (Col != null)
             {
                 // Get the image from the Photoshoot into a temporary file
-                foreach (object Bitmap in (WIALib.ICollection)Col)
+                foreach (object entry in (WIALib.ICollection)Col)
                 {
-                    WIALib.ItemClass Item1 = (WIALib.ItemClass)Marshal.CreateWrapperOfType(Bitmap, typeof(WIALib.ItemClass));
+                    WIALib.ItemClass picture = (WIALib.ItemClass)Marshal.CreateWrapperOfType(entry, typeof(WIALib.ItemClass));
                     // GetTempFileName creates the file on disk, and nothing here deletes it
                     // afterwards.
                     string TempFilename = Path.GetTempFileName();
-                    Item1.Transfer(TempFilename, false);
+                    picture.Transfer(TempFilename, false);
 
                     // Load the image from that temp file
                     img = Image.FromFile(TempFilename); 

@@ -61,7 +61,7 @@ namespace Torrador.DeviceManager.Drivers
             {
                 // Centres the viewfinder over the feed, which sits at (10,10). For example, a
                 // 640x480 feed with a 200x150 viewfinder puts it at (230,175).
-                pictureBox1.Location = new Point((resolution.Width - viewfindersize.Width) / 2 + 10, (resolution.Height - viewfindersize.Height) / 2 + 10);
+                pictureBox1.Location = new Point((resolution.Width - viewfindersize.Width) / 2 + MARGIN_X, (resolution.Height - viewfindersize.Height) / 2 + MARGIN_Y);
                 pictureBox1.Size = viewfindersize;
             }
             else
@@ -73,7 +73,7 @@ namespace Torrador.DeviceManager.Drivers
             }
 
             aviCapture1.DriverIndex = driverIndex;
-            aviCapture1.Location = new Point(10, 10);
+            aviCapture1.Location = new Point(MARGIN_X, MARGIN_Y);
             aviCapture1.SetVideoFormat(resolution);
             aviCapture1.SetFrameRate(frameRate);
             // Subscribe before StartStreaming so that the first frame is not missed.
@@ -306,7 +306,7 @@ namespace Torrador.DeviceManager.Drivers
             // 
             this.aviCapture1.BorderStyle = BorderStyle.FixedSingle;
             this.aviCapture1.DriverIndex = 0;
-            this.aviCapture1.Location = new Point(10, 10);
+            this.aviCapture1.Location = new Point(MARGIN_X, MARGIN_Y);
             this.aviCapture1.Name = "aviCapture1";
             this.aviCapture1.Size = new Size(83, 50);
             this.aviCapture1.TabIndex = 0;

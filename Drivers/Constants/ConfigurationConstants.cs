@@ -15,8 +15,7 @@ namespace Torrador.DeviceManager.Drivers.Constants
     public static string MessagingService = "MESSAGING";
     public static string SIGNALR = "SIGNALR";
     /// <summary>
-    /// Software, Torrador and DeviceManager appear to be the nested registry key names, used in
-    /// that order.
+    /// The nested registry key names, in order (Software\Torrador\DeviceManager).
     /// </summary>
     public static string REG_DEVICES_SOFTWARE = "Software";
     public static string REG_DEVICES_TORRADOR = "Torrador";

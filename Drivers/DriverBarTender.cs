@@ -22,7 +22,7 @@ namespace Torrador.DeviceManager.Drivers
 
         private string _testPrint = @"inventoryname,startdate,starttime,duration" + Environment.NewLine + "abc,10-Dec-2018,11:00PM,60";
 
-        private bool _disabled = false;
+        private bool _disabled;
 
         #endregion
 
