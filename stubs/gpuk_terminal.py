@@ -1,6 +1,6 @@
 #!/usr/bin/env python3
 """Stand-in for the Global Payments UK pinpad, which connects in to the Device Manager's
-GlobalPaymentsUKServiceHost (006 GlobalPaymentsUK/, started by DriverGlobalPaymentsUKPinpad).
+GlobalPaymentsUKServiceHost (Drivers/GlobalPaymentsUK/, started by DriverGlobalPaymentsUKPinpad).
 
   python3 stubs/gpuk_terminal.py --host 192.0.2.2 --port 25300 [--decline-amount 5.00 ...] \
       [--cancel-amount 6.66 ...] [--signature-amount 7.00 ...] [--contactless-amount 3.00 ...] [--card-delay 0.3] \

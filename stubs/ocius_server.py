@@ -1,6 +1,6 @@
 #!/usr/bin/env python3
 """Stand-in for the Ocius (Commidea) integration server that the Device Manager's Ocius driver
-(006 DriverOcius) talks to: one TCP connection per request on loopback.
+(DriverOcius) talks to: one TCP connection per request on loopback.
 
   python3 stubs/ocius_server.py --port 25100 --user 1234 --pin 5678 [--logged-in] \
       [--decline-amount 5.00 ...] [--silent-amount 7.77 ...] [--no-ack-amount 4.44 ...] [--decline-reference REF ...] \
