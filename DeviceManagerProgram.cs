@@ -1858,11 +1858,18 @@ namespace Torrador.DeviceManager
 
         /// <summary>
         /// All outgoing messages go through the communicator; a null user is passed through
-        /// unchanged.
+        /// unchanged. A failed send ends here: the communicator has already reported it through
+        /// OnErrorOccurred, and the device handlers that send are async void on the devices' threads.
         /// </summary>
         async private Task SendMessageAsync(Message message, string user = null)
         {
-            await m_Communicator.SendMessageAsync(message, user);
+            try
+            {
+                await m_Communicator.SendMessageAsync(message, user);
+            }
+            catch
+            {
+            }
         }
 
 

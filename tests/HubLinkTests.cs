@@ -3,6 +3,8 @@ using Microsoft.AspNetCore.SignalR.Client;
 using Torrador.DeviceManager.Comms;
 using Torrador.DeviceManager.Comms.Models;
 using Torrador.DeviceManager.Comms.WebSockets;
+using Torrador.DeviceManager.Configuration;
+using Torrador.DeviceManager.Drivers;
 using Torrador.DeviceManager.Shared.TorradorDevice;
 
 namespace Torrador.DeviceManager.Tests;
@@ -46,7 +48,7 @@ public class HubLinkTests : IClassFixture<HubProgram>
         public ValueTask DisposeAsync() => Connection.DisposeAsync();
     }
 
-    private WebSocketCommunicator NewDeviceManagerLink(string? url = null, TorradorDeviceConfigurationService? store = null)
+    private WebSocketCommunicator NewDeviceManagerLink(TorradorDeviceConfigurationService? store = null)
     {
         var workstation = Guid.NewGuid();
         if (store == null)
@@ -56,7 +58,7 @@ public class HubLinkTests : IClassFixture<HubProgram>
             store.SaveRegisterationInfo(Guid.NewGuid(), "Centre", "jwt", Guid.NewGuid(), workstation, Environment.MachineName, "DM", DateTime.Now);
         }
         var service = new TorradorDeviceService(store, "http://127.0.0.1:9/", Path.GetTempFileName());
-        return new WebSocketCommunicator("dm", url ?? _hub.Url, "till-user", "till-pc", workstation, service, "1.2.3");
+        return new WebSocketCommunicator("dm", _hub.Url, "till-user", "till-pc", workstation, service, "1.2.3");
     }
 
     [Fact]
@@ -96,24 +98,62 @@ public class HubLinkTests : IClassFixture<HubProgram>
         await link.ShutDownAsync();
     }
 
+    /// <summary>
+    /// Keeps what an async void handler started on its thread leaves unhandled. The test host
+    /// outlives such an exception (its config keeps the legacy policy); the program ends on it.
+    /// </summary>
+    private sealed class UnhandledKeeper : SynchronizationContext
+    {
+        public readonly ConcurrentQueue<Exception> Unhandled = new();
+
+        public override void Post(SendOrPostCallback callback, object? state)
+        {
+            try
+            {
+                callback(state);
+            }
+            catch (Exception ex)
+            {
+                Unhandled.Enqueue(ex);
+            }
+        }
+    }
+
     [Fact]
-    public async Task A_send_while_the_hub_is_away_fails_and_is_not_reported_as_sent()
+    public async Task A_send_while_the_hub_is_away_fails_is_not_reported_as_sent_and_a_device_event_then_leaves_the_program_running()
     {
         var hub = new HubProgram();
-        var link = NewDeviceManagerLink(hub.Url);
+        using var api = new DevicesApiStandIn("--setup-token SETUP-AWAY", "--ws-port " + hub.Port);
+        var devices = ConfigurationController.GetConfiguredDevices("<Devices><SmartcardReader Id='14' Driver='FujitsuSmartcard'/></Devices>", true, null!);
+        await WinFormsPostTarget.EnsureRunningAsync();
+        var link = (await new UiThread().StartProgramAsync(devices, await api.RegisterAsync("SETUP-AWAY"))).Communicator;
         var sent = new ConcurrentQueue<Message>();
         var errors = new ConcurrentQueue<ErrorOccurredEventArgs>();
         link.OnMessageSent += (s, m) => { sent.Enqueue(m); return Task.CompletedTask; };
         link.OnErrorOccurred += (s, e) => { errors.Enqueue(e); return Task.CompletedTask; };
-        await link.InitLinkAsync();
-        Assert.Equal("CONNECT", (await sent.TakeAsync()).Subject);
+        await link.SendMessageAsync(new Message(3, "DRAWEROPENED"), "pos");
+        Assert.Equal("DRAWEROPENED", (await sent.TakeAsync()).Subject);
 
         hub.Dispose();
         await Waiting.UntilAsync(() => link.CommunicatorStatus.ConnectionStatus == HubConnectionStatus.Reconnecting);
         await Assert.ThrowsAnyAsync<Exception>(() => link.SendMessageAsync(new Message(3, "DRAWEROPENED"), "pos"));
-
-        Assert.Empty(sent);
         Assert.Contains("DRAWEROPENED", Assert.Single(errors).Data);
+
+        // Two reads of a reader that is not there, on the device's own thread: each BARCODEERROR
+        // fails to send the same way, and nothing is left unhandled to end the program.
+        var keeper = new UnhandledKeeper();
+        var reader = (DriverFujitsuSmartcard)devices.Single();
+        var reads = new Thread(() =>
+        {
+            SynchronizationContext.SetSynchronizationContext(keeper);
+            reader.RequestBarcodeScan();
+            reader.RequestBarcodeScan();
+        });
+        reads.Start();
+        reads.Join();
+        Assert.Equal(2, errors.Count(e => e.Data.Contains("BARCODEERROR")));
+        Assert.Empty(keeper.Unhandled);
+        Assert.Empty(sent);
         await link.ShutDownAsync();
     }
 
