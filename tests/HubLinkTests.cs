@@ -139,8 +139,9 @@ public class HubLinkTests : IClassFixture<HubProgram>
         await Assert.ThrowsAnyAsync<Exception>(() => link.SendMessageAsync(new Message(3, "DRAWEROPENED"), "pos"));
         Assert.Contains("DRAWEROPENED", Assert.Single(errors).Data);
 
-        // Two reads of a reader that is not there, on the device's own thread: each BARCODEERROR
-        // fails to send the same way, and nothing is left unhandled to end the program.
+        // Two reads of a reader that is not there, on a thread of their own as a device's thread
+        // is: each BARCODEERROR fails to send the same way, and nothing is left unhandled to end
+        // the program.
         var keeper = new UnhandledKeeper();
         var reader = (DriverFujitsuSmartcard)devices.Single();
         var reads = new Thread(() =>
