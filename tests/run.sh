@@ -5,9 +5,9 @@
 # leaves, and Mono's WinForms opens the display twice at start, so the second open could fail
 # ("Could not open display") while the server reset. A class that gives no result within 300 s (a
 # test process that hangs) is stopped with its whole process group, its last lines shown, and run
-# once more. Each test process has a home of its own, so no state that Mono keeps per user from an earlier run
-# comes in (its file dialog reopens the last folder it was in, and a folder since removed makes Open fail).
-# Prints "N passed, N failed" at the end.
+# once more. Each test process has a home of its own, so no state that Mono keeps per user from an
+# earlier run comes in (its file dialog reopens the last folder it was in, and a folder since removed
+# makes Open fail). Prints "N passed, N failed" at the end.
 set -uo pipefail
 cd "$(dirname "$0")/.."
 dotnet build tests || exit 1
